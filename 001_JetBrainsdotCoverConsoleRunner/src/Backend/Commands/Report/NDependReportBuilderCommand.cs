@@ -1,0 +1,34 @@
+using JetBrains.dotCover.ConsoleRunner.Backend.Parameters.Bag;
+using JetBrains.dotCover.Shared.LightContainer;
+using JetBrains.dotCover.Workspace.Contract.Reporting;
+using JetBrains.dotCover.Workspace.Contract.Infrastructure;
+using JetBrains.Util;
+
+namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Report
+{
+  /// <summary>
+  /// Writes the dependency-analysis XML report, with the type name "NDependXml". It takes no extra
+  /// parameters.
+  /// </summary>
+  internal class NDependReportBuilderCommand : IReportBuilderCommand
+  {
+    public string ReportType => "NDependXml";
+
+    public string DefaultExtension => "xml";
+
+    public void ConsumeParameters(CommandExecutionContext context, IParametersBag bag)
+    {
+    }
+
+    public void Execute(ILightContainer snapshotContainer, FileSystemPath fileName, bool includeEnvironmentSpecificInfo)
+    {
+      // The builder comes from the snapshot's container, so a snapshot must already be loaded.
+      var nDependXmlReportBuilder = snapshotContainer.GetComponent<INDependReportBuilder>();
+
+      nDependXmlReportBuilder.BuildReport(
+        fileName.FullPath,
+        includeEnvironmentSpecificInfo,
+        NullProgressId.Instance);
+    }
+  }
+}

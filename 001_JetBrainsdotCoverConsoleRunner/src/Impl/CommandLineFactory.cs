@@ -1,0 +1,37 @@
+using System.Collections.Generic;
+using JetBrains.Application;
+
+namespace JetBrains.dotCover.ConsoleRunner.Impl
+{
+  internal static class CommandLineFactory
+  {
+    /// <summary>
+    /// Arguments that start with this character are moved ahead of all other arguments. Each group
+    /// keeps its original relative order.
+    /// </summary>
+    private const char SpecialArgumentIdentifier = '/';
+    public static ICommandLine Create(IEnumerable<string> args)
+    {
+      /* Extracting special parameters and putting them to the beginning of the array */
+      var unprocessedArguments = new List<string>();
+      var processedArguments = new List<string>();
+      foreach (string arg in args)
+      {
+        // Null and empty arguments are dropped, which also protects the arg[0] check below.
+        if (string.IsNullOrEmpty(arg))
+          continue;
+
+        if (arg[0] == SpecialArgumentIdentifier)
+        {
+          processedArguments.Add(arg);
+        }
+        else unprocessedArguments.Add(arg);
+      }
+
+      // After this, the first non-slash argument becomes the first positional parameter, which is
+      // read as the command name even if options came before it on the original command line.
+      processedArguments.AddRange(unprocessedArguments);
+      return new CommandLine(processedArguments.ToArray());
+    }
+  }
+}

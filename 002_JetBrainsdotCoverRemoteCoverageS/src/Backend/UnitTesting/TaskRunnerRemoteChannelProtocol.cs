@@ -1,0 +1,32 @@
+using System;
+using System.Net.Sockets;
+using JetBrains.Application;
+using JetBrains.ReSharper.TaskRunnerFramework;
+
+namespace JetBrains.dotCover.RemoteCoverageServer.Backend.UnitTesting
+{
+  [ShellComponent]
+  internal class TaskRunnerRemoteChannelProtocol : IRemoteChannelProtocol
+  {
+    private readonly IRemoteChannelMessageListener myRemoteChannelMessageListener;
+
+    public TaskRunnerRemoteChannelProtocol(IRemoteChannelMessageListener remoteChannelMessageListener)
+    {
+      myRemoteChannelMessageListener = remoteChannelMessageListener;
+    }
+
+    public IRemoteChannel CreateChannel(Socket clientSocket)
+    {
+      var remoteChannel = new RemoteChannel(clientSocket, myRemoteChannelMessageListener)
+      {
+        ["packetReader"] = new PacketReader()
+      };
+      return remoteChannel;
+    }
+
+    public void OnError(Exception exception)
+    {
+      myRemoteChannelMessageListener.OnError(exception);
+    }
+  }
+}
