@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using JetBrains.Util;
 using JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover.Everything;
 using JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover.IIS;
 using JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover.Standalone;

@@ -40,14 +40,14 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend
       myLogger.Info(message, args);
       // Under TeamCity only Info stays plain text; warnings and errors become service messages so
       // the build reports them.
-      if (!myIsRunningUnderTeamCity || status == Status.Info)
+      if (!myIsRunningUnderTeamCity || status == Status.Normal)
       {
         if (status == Status.Error)
           Console.ForegroundColor = ConsoleColor.Red;
         if (status == Status.Warning)
           Console.ForegroundColor = ConsoleColor.Yellow;
 
-        Console.WriteLine(fullMessage + (status == Status.Info ? string.Format(" [{0}]", DateTime.Now) : string.Empty));
+        Console.WriteLine(fullMessage + (status == Status.Normal ? string.Format(" [{0}]", DateTime.Now) : string.Empty));
         // Restores the colour so later output is not tinted red or yellow.
         Console.ResetColor();
       }

@@ -9,7 +9,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend
   /// </summary>
   public static class TimeoutEx
   {
-    public static TimeSpan TimeLeft(this TimeSpan span, Stopwatch stopwatch)
+    public static TimeSpan SubtractElapsedTime(this TimeSpan span, Stopwatch stopwatch)
     {
       var timeLeft = span - stopwatch.Elapsed;
       return timeLeft < TimeSpan.Zero ? TimeSpan.Zero : timeLeft;

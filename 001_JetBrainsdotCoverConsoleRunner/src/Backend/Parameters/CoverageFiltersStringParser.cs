@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using JetBrains.Annotations;
+using JetBrains.Util;
 
 namespace JetBrains.dotCover.ConsoleRunner.Backend.Parameters
 {

@@ -72,6 +72,8 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Parameters
       return parameter.HasValue ? parameter.Value : defaultValue;
     }
 
+    public static TValue GetValueSafe<TValue>(this IParameter<TValue> parameter) => parameter.GetValueSafe(default(TValue));
+
     public static void IfHasValue<TValue>([NotNull] this IParameter<TValue> parameter, [NotNull] Action<TValue> action)
     {
       if (parameter.HasValue)

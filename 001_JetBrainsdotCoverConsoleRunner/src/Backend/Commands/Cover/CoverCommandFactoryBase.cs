@@ -4,7 +4,7 @@ using JetBrains.Annotations;
 using JetBrains.dotCover.ConsoleRunner.Backend.Parameters;
 using JetBrains.dotCover.ConsoleRunner.Backend.Parameters.Bag;
 using JetBrains.Util;
-using JetBrains.Util.PlatformUtil;
+using static JetBrains.Util.PlatformUtil;
 
 namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover
 {

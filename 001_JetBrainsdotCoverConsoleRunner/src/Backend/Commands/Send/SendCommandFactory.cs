@@ -10,7 +10,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Send
   internal class SendCommandFactory : ConsoleCommandFactoryBase
   {
     public SendCommandFactory()
-      : base("send", "s", new HelpResource("SendCommandHelp.txt"))
+      : base("send", "s", new HelpResource("SendCommandHelp.txt"), false, SupportedPlatforms.All)
     {
     }
 

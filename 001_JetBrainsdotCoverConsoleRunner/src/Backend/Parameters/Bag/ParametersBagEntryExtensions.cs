@@ -42,7 +42,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Parameters.Bag
 		/// Dispatches on the concrete entry type because XML and command-line values differ in
 		/// type; any other entry type throws.
 		/// </summary>
-		public static void HandleValues(this IParametersBagEntry entry, CommandLineValueHandler handleCommandLineValue, XmlValueHandler handleXmlValue)
+		public static void HandleValues(this IParametersBagEntry entry, CommandLineValueHandler commandLineValueHandler, XmlValueHandler xmlValueHandler)
 		{
 			foreach (var key in entry.Keys)
 			{
@@ -51,13 +51,13 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Parameters.Bag
 					case XmlParametersBagEntry xmlEntry:
 					{
 						foreach (var value in xmlEntry.GetValues(key))
-							handleXmlValue.Invoke(key, value);
+							xmlValueHandler.Invoke(key, value);
 						break;
 					}
 					case CommandLineParametersBagEntry cmdLineEntry:
 					{
 						foreach (var value in cmdLineEntry.GetValues(key))
-							handleCommandLineValue.Invoke(key, value);
+							commandLineValueHandler.Invoke(key, value);
 						break;
 					}
 					default:

@@ -5,6 +5,7 @@ using JetBrains.dotCover.ConsoleRunner.Backend.Parameters.Bag;
 using JetBrains.dotCover.Workspace.Contract.Filtering;
 using JetBrains.Profiler.Host;
 using JetBrains.ProfilingInstance;
+using JetBrains.Annotations;
 using JetBrains.Util;
 using JetBrains.Util.Extension;
 

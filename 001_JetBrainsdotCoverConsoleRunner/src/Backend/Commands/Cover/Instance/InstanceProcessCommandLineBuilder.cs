@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using JetBrains.dotCover.ConsoleRunner.CommandLineParser;
 using JetBrains.dotCover.ConsoleRunner.Startup;
+using JetBrains.Annotations;
 using JetBrains.Util;
 
 namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover.Instance

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using JetBrains.Annotations;
-using JetBrains.dotCover.ConsoleRunner.Backend.Commands.Coverage;
 using JetBrains.dotCover.ConsoleRunner.Backend.Parameters.Bag;
 using JetBrains.Util;
-using JetBrains.dotCover.ConsoleRunner.Operations;
 
 namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover.Standalone
 {
@@ -12,7 +10,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover.Standalone
     /// <summary>
     /// Extra command names that resolve to the same cover command as "cover" and "c".
     /// </summary>
-    [NotNull] private static readonly IEnumerable<string> ourAliases = new[] {"analyze", "a", "analyse"};
+    [NotNull] private static readonly string[] ourAliases = {"analyze", "a", "analyse"};
 
     public CoverCommandFactory()
       : base("cover",

@@ -1,5 +1,3 @@
-using JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover.Utils;
-using JetBrains.dotCover.ConsoleRunner.Backend.CommonOptions;
 using JetBrains.dotCover.ConsoleRunner.Backend.Parameters.Bag;
 using JetBrains.Util;
 

@@ -9,6 +9,7 @@ using JetBrains.dotCover.Workspace.Contract.Filtering;
 using JetBrains.Profiler.Host;
 using JetBrains.Profiler.Windows.Argument;
 using JetBrains.ProfilingInstance;
+using JetBrains.Annotations;
 using JetBrains.Util;
 using JetBrains.Util.Extension;
 
@@ -70,9 +71,9 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover.Standalone
         targetWorkingDir.ValidateDirectoryExists();
       }
 
-      // With DefaultDir the target runs from its own folder; any other choice uses the directory
+      // With TargetExecutable the target runs from its own folder; any other choice uses the directory
       // the runner was started from.
-      var defaultWorkingDir = defaultTargetWorkingDirType == DefaultTargetWorkingDirectory.DefaultDir
+      var defaultWorkingDir = defaultTargetWorkingDirType == DefaultTargetWorkingDirectory.TargetExecutable
         ? myTargetExecutableValue.Directory
         : context.StartupDirectory;
       myTargetWorkingDirValue = targetWorkingDir.GetValueSafe(defaultWorkingDir);

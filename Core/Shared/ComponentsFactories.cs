@@ -1,0 +1,69 @@
+using JetBrains.Application.Threading;
+using JetBrains.dotCover.ClientCore.Filtering.Model.Interface;
+using JetBrains.dotCover.ClientCore.Workspaces.Model.Interface;
+using JetBrains.dotCover.Shared.LightContainer;
+
+namespace JetBrains.dotCover.Shared.SimpleContainer
+{
+  /// <summary>The shell components every part of the product shares.</summary>
+  public static class SharedComponentsFactory
+  {
+    public static void AddShellComponents(IModifiableContainer container)
+    {
+      container.AddComponent(new SimpleThreading());
+      container.AddComponent(new SimpleShellLocks());
+    }
+  }
+}
+
+namespace JetBrains.dotCover.DataAccess.SimpleContainer
+{
+  /// <summary>The snapshot storage components.</summary>
+  public static class DataAccessComponentsFactory
+  {
+    public static void AddShellComponents(IModifiableContainer container)
+    {
+    }
+  }
+}
+
+namespace JetBrains.dotCover.Workspace.SimpleContainer
+{
+  /// <summary>The components that work on snapshots: merging, the coverage tree and reports.</summary>
+  public static class WorkspaceComponentsFactory
+  {
+    public static void AddShellComponents(IModifiableContainer container)
+    {
+    }
+
+    public static void AddWorkspaceComponents(IModifiableContainer container)
+    {
+    }
+
+    public static void AddSnapshotComponents(IModifiableContainer container)
+    {
+    }
+  }
+}
+
+namespace JetBrains.dotCover.ClientCore.SimpleContainer
+{
+  /// <summary>The components of the client side: workspaces, default filters and the profiler launch.</summary>
+  public static class ClientCoreComponentsFactory
+  {
+    public static void AddShellComponents(IModifiableContainer container)
+    {
+      container.AddComponent(new WorkspacesRegistry());
+      container.AddComponent(new SystemModuleFiltersProvider());
+      container.AddComponent(new GeneratedCodeFiltersProvider());
+    }
+
+    public static void AddWorkspaceComponents(IModifiableContainer container)
+    {
+    }
+
+    public static void AddSnapshotComponents(IModifiableContainer container)
+    {
+    }
+  }
+}

@@ -1,0 +1,46 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+namespace JetBrains.dotCover.Tests
+{
+  /// <summary>Runs a program of the build under Mono in a folder of its own and collects what it printed.</summary>
+  internal sealed class Run
+  {
+    public int ExitCode;
+    public string Output;
+
+    public static string Bin => Path.GetDirectoryName(typeof(Run).Assembly.Location);
+
+    public static string NewFolder()
+    {
+      var folder = Path.Combine(Path.GetTempPath(), "dotCoverTests", Guid.NewGuid().ToString("N"));
+      Directory.CreateDirectory(folder);
+      return folder;
+    }
+
+    public static Run ConsoleRunner(string folder, params string[] args) => Mono(folder, Path.Combine(Bin, "dotCover.exe"), args);
+
+    public static Run Mono(string folder, string exe, params string[] args)
+    {
+      var info = new ProcessStartInfo("mono", "--debug " + Quote(exe) + " " + string.Join(" ", Array.ConvertAll(args, Quote)))
+      {
+        WorkingDirectory = folder,
+        UseShellExecute = false,
+        RedirectStandardOutput = true,
+        RedirectStandardError = true,
+        RedirectStandardInput = true
+      };
+      using (var process = Process.Start(info))
+      {
+        process.StandardInput.Close();
+        var error = process.StandardError.ReadToEndAsync();
+        var output = process.StandardOutput.ReadToEnd();
+        if (!process.WaitForExit(300000)) process.Kill();
+        return new Run { ExitCode = process.ExitCode, Output = output + error.Result };
+      }
+    }
+
+    private static string Quote(string arg) => arg.IndexOfAny(new[] { ' ', '"' }) < 0 && arg.Length > 0 ? arg : "\"" + arg.Replace("\"", "\\\"") + "\"";
+  }
+}
