@@ -10,7 +10,7 @@ namespace JetBrains.dotCover.Tests
     public int ExitCode;
     public string Output;
 
-    public static string Bin => Path.GetDirectoryName(typeof(Run).Assembly.Location);
+    public static string Bin => Path.GetDirectoryName(new Uri(typeof(Run).Assembly.CodeBase).LocalPath);
 
     public static string NewFolder()
     {
