@@ -21,9 +21,19 @@ namespace JetBrains.dotCover.Tests
 
     public static Run ConsoleRunner(string folder, params string[] args) => Mono(folder, Path.Combine(Bin, "dotCover.exe"), args);
 
-    public static Run Mono(string folder, string exe, params string[] args)
+    public static Run Server(string folder, params string[] args) =>
+      Mono(folder, Path.Combine(Bin, "JetBrains.dotCover.RemoteCoverageServer.exe"), args);
+
+    public static Run Mono(string folder, string exe, params string[] args) =>
+      Start("mono", folder, "--debug " + Quote(exe) + " " + string.Join(" ", Array.ConvertAll(args, Quote)));
+
+    /// <summary>Runs the program as an unprivileged user, as an administrator's check sees it.</summary>
+    public static Run AsNobody(string folder, string exe, params string[] args) =>
+      Start("runuser", folder, "-u nobody -- env HOME=/tmp mono " + Quote(exe) + " " + string.Join(" ", Array.ConvertAll(args, Quote)));
+
+    private static Run Start(string program, string folder, string arguments)
     {
-      var info = new ProcessStartInfo("mono", "--debug " + Quote(exe) + " " + string.Join(" ", Array.ConvertAll(args, Quote)))
+      var info = new ProcessStartInfo(program, arguments)
       {
         WorkingDirectory = folder,
         UseShellExecute = false,

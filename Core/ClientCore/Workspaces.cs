@@ -63,7 +63,10 @@ namespace JetBrains.dotCover.Workspace.ContainersFactory
 
 namespace JetBrains.dotCover.Workspace.SimpleContainer
 {
-  /// <summary>Fills each new container through the abstract methods a host overrides.</summary>
+  /// <summary>
+  /// Fills each new container through the methods a host overrides: either one method per
+  /// container, or one for the workspace's host side and one for its client side.
+  /// </summary>
   public abstract class SimpleWorkspaceContainersFactoryBase : IWorkspaceContainersFactory
   {
     public LightContainer CreateWorkspaceContainer(LightContainer shellContainer, Lifetime lifetime)
@@ -71,6 +74,8 @@ namespace JetBrains.dotCover.Workspace.SimpleContainer
       var container = new LightContainer(shellContainer);
       container.AddComponent(lifetime);
       AddWorkspaceComponents(container);
+      AddHostWorkspaceComponents(container);
+      AddClientWorkspaceComponents(container);
       return container;
     }
 
@@ -78,12 +83,22 @@ namespace JetBrains.dotCover.Workspace.SimpleContainer
     {
       var container = new LightContainer(workspaceContainer);
       AddSnapshotComponents(container);
+      AddHostSnapshotComponents(container);
+      AddClientSnapshotComponents(container);
       return container;
     }
 
-    protected abstract void AddWorkspaceComponents(IModifiableContainer container);
+    protected virtual void AddWorkspaceComponents(IModifiableContainer container) { }
 
-    protected abstract void AddSnapshotComponents(IModifiableContainer container);
+    protected virtual void AddSnapshotComponents(IModifiableContainer container) { }
+
+    protected virtual void AddHostWorkspaceComponents(IModifiableContainer container) { }
+
+    protected virtual void AddClientWorkspaceComponents(IModifiableContainer container) { }
+
+    protected virtual void AddHostSnapshotComponents(IModifiableContainer container) { }
+
+    protected virtual void AddClientSnapshotComponents(IModifiableContainer container) { }
   }
 }
 

@@ -14,6 +14,18 @@ namespace JetBrains.dotCover.Shared.BuildScript
   }
 }
 
+namespace JetBrains.dotCover.Shared
+{
+  using JetBrains.dotCover.Shared.BuildScript;
+
+  /// <summary>Whether this build may run: a release build always may, a pre-release one until it expires.</summary>
+  public static class HardcodedTimeBomb
+  {
+    public static bool ProductIsAllowedToRun() =>
+      !DotCoverBuildConstants.IsPreRelease || DateTime.Now <= DotCoverBuildConstants.PreReleaseExpirationDate;
+  }
+}
+
 namespace JetBrains.dotCover.Shared.ConsoleTools
 {
   using JetBrains.dotCover.Shared.BuildScript;

@@ -1,6 +1,8 @@
 using JetBrains.Application.Threading;
 using JetBrains.dotCover.ClientCore.Filtering.Model.Interface;
+using JetBrains.dotCover.ClientCore.ProfilerLauncher.Impl;
 using JetBrains.dotCover.ClientCore.Workspaces.Model.Interface;
+using JetBrains.dotCover.DataAccess.SnapshotCore.Dal.Impl;
 using JetBrains.dotCover.Shared.LightContainer;
 
 namespace JetBrains.dotCover.Shared.SimpleContainer
@@ -23,6 +25,7 @@ namespace JetBrains.dotCover.DataAccess.SimpleContainer
   {
     public static void AddShellComponents(IModifiableContainer container)
     {
+      container.AddComponent(new CoverageSnapshotManager());
     }
   }
 }
@@ -38,6 +41,7 @@ namespace JetBrains.dotCover.Workspace.SimpleContainer
 
     public static void AddWorkspaceComponents(IModifiableContainer container)
     {
+      container.AddComponent(new SnapshotMerger());
     }
 
     public static void AddSnapshotComponents(IModifiableContainer container)
@@ -56,10 +60,12 @@ namespace JetBrains.dotCover.ClientCore.SimpleContainer
       container.AddComponent(new WorkspacesRegistry());
       container.AddComponent(new SystemModuleFiltersProvider());
       container.AddComponent(new GeneratedCodeFiltersProvider());
+      container.AddComponent(new ConfigurationFactory());
     }
 
     public static void AddWorkspaceComponents(IModifiableContainer container)
     {
+      container.AddComponent(new MonoProfilerLauncher());
     }
 
     public static void AddSnapshotComponents(IModifiableContainer container)

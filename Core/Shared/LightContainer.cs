@@ -60,25 +60,58 @@ namespace JetBrains.dotCover.Shared.LightContainer
 
 namespace JetBrains.dotCover.Shared.DotCoverHost
 {
+  using JetBrains.Application.Hosting;
   using JetBrains.dotCover.Shared.LightContainer;
 
   public interface IDotCoverHost
   {
     ILightContainer GetContainer();
+
+    /// <summary>Blocks the calling thread until a shutdown is requested.</summary>
+    void RunMessageLoop();
+
+    void RequestShutdown();
   }
 
   /// <summary>The host whose shell container the component factories fill by hand.</summary>
   public class SimpleHost : IDotCoverHost
   {
     private readonly LightContainer myContainer = new LightContainer();
+    private readonly System.Threading.ManualResetEvent myShutdownRequested = new System.Threading.ManualResetEvent(false);
 
     public SimpleHost(Lifetime lifetime)
     {
       myContainer.AddComponent(lifetime);
     }
 
+    public SimpleHost(Lifetime lifetime, IHostCommandLine commandLine)
+      : this(lifetime)
+    {
+      myContainer.AddComponent(commandLine);
+    }
+
     public IModifiableContainer GetModifiableContainer() => myContainer;
 
     public ILightContainer GetContainer() => myContainer;
+
+    public void RunMessageLoop() => myShutdownRequested.WaitOne();
+
+    public void RequestShutdown() => myShutdownRequested.Set();
+  }
+
+  /// <summary>
+  /// The host over the vendor's zone-based shell, which this build does not have: the programs run
+  /// on the simple host.
+  /// </summary>
+  public class ShellBasedHost : IDotCoverHost
+  {
+    public ShellBasedHost(Type entryPointZone, IHostCommandLine commandLine) =>
+      throw new NotSupportedException("The shell-based host is not part of this build; the simple host is used.");
+
+    public ILightContainer GetContainer() => throw new NotSupportedException();
+
+    public void RunMessageLoop() => throw new NotSupportedException();
+
+    public void RequestShutdown() => throw new NotSupportedException();
   }
 }

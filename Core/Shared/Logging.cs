@@ -5,6 +5,17 @@ using JetBrains.Util.Logging;
 
 namespace JetBrains.dotCover.Shared.Logging
 {
+  /// <summary>Hands out the platform's named loggers to components.</summary>
+  public interface ILoggerProvider
+  {
+    ILogger GetLogger(Type type);
+  }
+
+  public class LoggerProvider : ILoggerProvider
+  {
+    public ILogger GetLogger(Type type) => Logger.GetLogger(type);
+  }
+
   /// <summary>Points the platform logger at the log file of an entry point.</summary>
   public static class DotCoverLoggerInitializer
   {

@@ -4,6 +4,7 @@ using JetBrains.Application.BuildScript.Application.Zones;
 namespace JetBrains.dotCover
 {
   [ZoneDefinition] public interface IConsoleRunnerEntryPointEnvZone : IZone { }
+  [ZoneDefinition] public interface IRemoteCoverageServerEntryPointEnvZone : IZone { }
 }
 
 namespace JetBrains.dotCover.Core
@@ -29,4 +30,9 @@ namespace JetBrains.dotCover.ClientCore
 namespace JetBrains.dotCover.ClientCore.Workspaces
 {
   [ZoneDefinition] public interface IDotCoverEmbeddedWorkspaceZone : IZone { }
+}
+
+namespace JetBrains.dotCover.Resources
+{
+  [ZoneDefinition] public interface IDotCoverProductZone : IZone { }
 }

@@ -10,6 +10,7 @@ namespace JetBrains.Common.Util.Updates
 
     public static readonly ProductDetails DotCoverConsole = new ProductDetails("dotCover Console Runner");
     public static readonly ProductDetails DotCoverConsoleUnderTeamCity = new ProductDetails("dotCover Console Runner (TeamCity)");
+    public static readonly ProductDetails DotCoverRemoteCoverageServer = new ProductDetails("dotCover Remote Coverage Server");
   }
 
   public interface IUpdatesHandler

@@ -21,6 +21,7 @@ namespace JetBrains.DataFlow
   public interface ISignal<T>
   {
     void Advise(Lifetime lifetime, Action<T> handler);
+    void Fire(T value);
   }
 
   public interface IProperty<T>
@@ -33,6 +34,11 @@ namespace JetBrains.DataFlow
   public class Signal<T> : ISignal<T>
   {
     private readonly List<Action<T>> myHandlers = new List<Action<T>>();
+
+    public Signal() { }
+
+    /// <summary>The lifetime and the name serve the vendor's diagnostics; the stand-in keeps neither.</summary>
+    public Signal(Lifetime lifetime, string name) { }
 
     public void Advise(Lifetime lifetime, Action<T> handler)
     {

@@ -64,11 +64,15 @@ namespace JetBrains.Lifetimes
 
     internal Lifetime(LifetimeDefinition definition) { myDefinition = definition; }
 
-    public static Lifetime Eternal { get; } = new LifetimeDefinition().Lifetime;
+    internal static LifetimeDefinition EternalDefinition { get; } = new LifetimeDefinition();
+
+    public static Lifetime Eternal => EternalDefinition.Lifetime;
 
     public bool IsAlive => myDefinition.IsAlive;
 
     public bool IsNotAlive => !IsAlive;
+
+    public bool IsTerminated => !IsAlive;
 
     public static LifetimeDefinition Define(Lifetime parent, string id = null)
       => new LifetimeDefinition(parent) { Id = id };
@@ -83,11 +87,24 @@ namespace JetBrains.Lifetimes
 
     public Lifetime OnTermination(IDisposable disposable) => OnTermination(disposable.Dispose);
 
+    public void AddAction(Action action) => OnTermination(action);
+
+    /// <summary>A definition that ends as soon as either lifetime ends.</summary>
+    public static LifetimeDefinition DefineIntersection(Lifetime first, Lifetime second)
+    {
+      var definition = new LifetimeDefinition();
+      first.OnTermination(definition.Terminate);
+      second.OnTermination(definition.Terminate);
+      return definition;
+    }
+
     /// <summary>Runs the first action now and the second when the lifetime ends.</summary>
     public void Bracket(Action opening, Action closing)
     {
       opening();
       OnTermination(closing);
     }
+
+    public void AddBracket(Action opening, Action closing) => Bracket(opening, closing);
   }
 }

@@ -7,7 +7,8 @@ namespace JetBrains.Profiler.Host
   {
     Info,
     Warning,
-    Error
+    Error,
+    INFO = Info
   }
 
   public class AlertEventArgs : EventArgs

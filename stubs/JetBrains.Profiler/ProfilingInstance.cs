@@ -14,6 +14,13 @@ namespace JetBrains.ProfilingInstance
     DetachAllImmediately
   }
 
+  /// <summary>A profiling session as the remote server's launcher hands it out.</summary>
+  public interface IProfilingInstance
+  {
+    /// <summary>Ends every profiled process of the session.</summary>
+    void KillAllCores();
+  }
+
   public interface IMeasureProfilingInstance
   {
     /// <summary>Sends the command to the connected cores, or keeps it until a core connects.</summary>

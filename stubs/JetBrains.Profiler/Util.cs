@@ -14,6 +14,21 @@ namespace JetBrains.Profiler.Util
 
 namespace JetBrains.Profiler.Util.IO
 {
+  /// <summary>A string written as its byte count and its bytes in the encoding.</summary>
+  public static class StringIO<TEncoding> where TEncoding : System.Text.Encoding, new()
+  {
+    private static readonly TEncoding ourEncoding = new TEncoding();
+
+    public static void Write(BinaryWriter writer, string value)
+    {
+      var bytes = ourEncoding.GetBytes(value);
+      writer.Write(bytes.Length);
+      writer.Write(bytes);
+    }
+
+    public static string ReadString(BinaryReader reader) => ourEncoding.GetString(reader.ReadBytes(reader.ReadInt32()));
+  }
+
   public static class TempUtil
   {
     public static FileSystemPath TempPath => FileSystemPath.Parse(Path.GetTempPath());

@@ -77,6 +77,10 @@ namespace JetBrains.Util
     public FileSystemPath MakeAbsoluteBasedOn(FileSystemPath basePath) =>
       IsAbsolute ? this : basePath.Combine(FullPath);
 
+    /// <summary>The path itself when it is absolute, else the path resolved against the base.</summary>
+    public static FileSystemPath ParseRelativelyTo(string path, FileSystemPath basePath) =>
+      Parse(path).MakeAbsoluteBasedOn(basePath);
+
     public FileSystemPath MakeRelativeTo(FileSystemPath basePath)
     {
       var baseUri = new Uri(basePath.FullPath.TrimEnd('/') + "/");
@@ -124,6 +128,13 @@ namespace JetBrains.Util
     public void DeleteFile()
     {
       if (ExistsFile) File.Delete(FullPath);
+    }
+
+    /// <summary>Deletes the file, or the directory with all it holds.</summary>
+    public void Delete()
+    {
+      DeleteFile();
+      DeleteDirectory();
     }
 
     public IEnumerable<FileSystemPath> GetChildFiles(string mask = "*") =>

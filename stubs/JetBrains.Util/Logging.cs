@@ -50,6 +50,30 @@ namespace JetBrains.Util
     public static void LogExceptionSilently(this ILogger logger, Exception exception) =>
       logger.Log(LoggingLevel.WARN, exception.Message, exception);
 
+    public static void Trace(this ILogger logger, string message, params object[] args) =>
+      Write(logger, LoggingLevel.TRACE, message, args);
+
+    /// <summary>Runs the action; an exception it throws is logged and goes no further.</summary>
+    public static void CatchSilent(this ILogger logger, Action action)
+    {
+      try { action(); }
+      catch (Exception e) { logger.LogExceptionSilently(e); }
+    }
+
+    /// <summary>Runs the action; an exception it throws is dropped.</summary>
+    public static void CatchIgnore(this ILogger logger, Action action)
+    {
+      try { action(); }
+      catch (Exception) { }
+    }
+
+    public static void LogAggregatedException(this ILogger logger, AggregateException exception)
+    {
+      if (exception == null) return;
+      foreach (var inner in exception.Flatten().InnerExceptions)
+        logger.Error(inner);
+    }
+
     private static void Write(ILogger logger, LoggingLevel level, string message, object[] args)
     {
       if (!logger.IsEnabled(level)) return;
@@ -89,6 +113,8 @@ namespace JetBrains.Util.Logging
 
     public bool IsFileLoggingEnabled => myConfig.LogFile != null && myConfig.Level != LoggingLevel.OFF;
 
+    public string LogFile => myConfig.LogFile;
+
     internal bool IsEnabled(LoggingLevel level) => IsFileLoggingEnabled && level <= myConfig.Level;
 
     internal void Write(string category, LoggingLevel level, string message, Exception exception)
@@ -123,6 +149,10 @@ namespace JetBrains.Util.Logging
     public static ILogger GetLogger<T>() => GetLogger(typeof(T));
 
     public static bool IsFileLoggingEnabled => LogManager.Instance.IsFileLoggingEnabled;
+
+    public static string LogFileName => LogManager.Instance.LogFile;
+
+    public static void CatchIgnore(Action action) => ourRoot.CatchIgnore(action);
 
     public static void LogError(string message, params object[] args) => ourRoot.Error(message, args);
 

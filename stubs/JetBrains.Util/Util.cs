@@ -44,6 +44,13 @@ namespace JetBrains.Util
 
     public static TValue GetValueSafe<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key) =>
       dictionary.TryGetValue(key, out var value) ? value : default(TValue);
+
+    public static TValue GetOrCreateValue<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key, Func<TValue> create)
+    {
+      if (!dictionary.TryGetValue(key, out var value))
+        dictionary[key] = value = create();
+      return value;
+    }
   }
 
   public static class StringUtil

@@ -36,7 +36,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend
     {
       // Castle would otherwise copy [ServiceContract] from the contract onto each generated proxy,
       // so WCF would see a second contract declaration on the proxy type.
-      Generators.AttributesToAvoidReplicating.Add<ServiceContractAttribute>();
+      AttributesToAvoidReplicating.Add<ServiceContractAttribute>();
     }
 
     public WorkspaceBridgeFactory([NotNull] IServerConfigurationProvider serverConfigurationProvider,

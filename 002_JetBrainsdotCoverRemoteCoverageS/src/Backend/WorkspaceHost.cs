@@ -35,7 +35,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend
         "net.pipe://localhost",
         null,
         new ThroughCommunicationExceptionsHandler());
-      var clientsLifetimeDefinition = Lifetimes.Define(EternalLifetime.Instance);
+      var clientsLifetimeDefinition = Lifetime.Define(EternalLifetime.Instance);
       // Terminating under the same lock keeps client creation from racing with shutdown.
       lifetimeDefinition.Lifetime.AddAction(() =>
         {
@@ -58,10 +58,10 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend
         if (myClientsLifetime.IsTerminated)
           throw new ApplicationException("Workspace host lifetime is terminated");
 
-        var serviceLifetimeDefinition = Lifetimes.Define(EternalLifetime.Instance);
+        var serviceLifetimeDefinition = Lifetime.Define(EternalLifetime.Instance);
         // The service ends when either the host or the caller's lifetime ends, whichever comes
         // first.
-        Lifetimes.CreateIntersection2(myClientsLifetime, lifetime).Lifetime.AddAction(
+        Lifetime.DefineIntersection(myClientsLifetime, lifetime).Lifetime.AddAction(
           () =>
             {
               lock (myClientsAccess)

@@ -60,7 +60,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend
       {
         myLogger.Info("Starting new workspace: {0}", startReason);
         var id = new WorkspaceId(Guid.NewGuid().ToString());
-        var workspaceHostLifetimeDefinition = Lifetimes.Define(mySynchronizedLifetime.Lifetime);
+        var workspaceHostLifetimeDefinition = Lifetime.Define(mySynchronizedLifetime.Lifetime);
         try
         {
           WorkspaceHostProcessStarter.StartProcess(workspaceHostLifetimeDefinition.Lifetime,

@@ -64,7 +64,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Commands
 
           // The server gets its own lifetime under the eternal one so Ctrl-C can end the server
           // alone while the host keeps running its message loop until shutdown.
-          var serverLifetimeDefinition = Lifetimes.Define(EternalLifetime.Instance);
+          var serverLifetimeDefinition = Lifetime.Define(EternalLifetime.Instance);
 
           RemoteCoverageServerStarter.Start(serverLifetimeDefinition.Lifetime, hostContainer, messageWriter);
 

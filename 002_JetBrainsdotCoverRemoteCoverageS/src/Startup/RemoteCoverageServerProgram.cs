@@ -38,7 +38,8 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Startup
 
       // Under the service control manager there is no interactive session, so run as a service and
       // ignore any commands.
-      if (!Environment.UserInteractive)
+      // Mono never reports one; there mono-service runs Main in an app domain of its own.
+      if (!Environment.UserInteractive && (!PlatformUtil.IsRunningOnMono || !AppDomain.CurrentDomain.IsDefaultAppDomain()))
       {
         var winService = new RemoteCoverageServerWinService();
         ServiceBase.Run(winService);

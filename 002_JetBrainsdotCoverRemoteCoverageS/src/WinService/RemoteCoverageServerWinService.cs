@@ -40,7 +40,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.WinService
       {
         if (myServerLifetimeDefinition != null)
           throw new ApplicationException("Service is already started");
-        myServerLifetimeDefinition = Lifetimes.Define(EternalLifetime.Definition);
+        myServerLifetimeDefinition = Lifetime.Define(EternalLifetime.Definition);
 
         ManualResetEvent startCompleted = new ManualResetEvent(false);
         Exception startError = null;

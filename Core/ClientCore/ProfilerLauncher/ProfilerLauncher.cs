@@ -1,9 +1,11 @@
-using System;
+using System.IO;
 using JetBrains.Profiler.Host;
 using JetBrains.Profiler.Identities;
 using JetBrains.Profiler.Profile;
 using JetBrains.Profiler.Profile.Bridge;
 using JetBrains.ProfilingInstance;
+using JetBrains.Util;
+using JetBrains.Util.Logging;
 
 namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Model.Interface
 {
@@ -36,14 +38,13 @@ namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Model.Interface
     /// <summary>Copies a profiler log into the main log, passing each entry to the consumer if one is given.</summary>
     public static void EmbedProfilerLogIntoMainLog(string logFile, LogSource logSource, ILogFileConsumer consumer)
     {
-      throw new NotImplementedException("Embedding profiler logs is not written yet.");
+      var logger = Logger.GetLogger("Profiler." + logSource);
+      foreach (var entry in File.ReadLines(logFile))
+      {
+        logger.Info(entry);
+        consumer?.ConsumeEntry(entry);
+      }
+      consumer?.LogFileFullyConsumed();
     }
   }
-}
-
-namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Impl
-{
-  // Imported by the console runner, which takes no type from it yet; the launcher's
-  // implementations belong here.
-  internal static class NamespaceMarker {}
 }

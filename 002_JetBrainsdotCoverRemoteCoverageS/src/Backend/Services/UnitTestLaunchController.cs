@@ -88,7 +88,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend.Services
       myCallbackService = callbackService;
       myThreading = threading;
 
-      myProfilerEventsHandlingLifetimeDefinition = Lifetimes.Define(lifetime);
+      myProfilerEventsHandlingLifetimeDefinition = Lifetime.Define(lifetime);
       myProfilerEventsHandlingScheduler =
         new SingleThreadExecutorView(myProfilerEventsHandlingLifetimeDefinition.Lifetime, threading.Tasks,
           typeof(UnitTestLaunchController).Name + ".ProfilerEventsHandlingScheduler");

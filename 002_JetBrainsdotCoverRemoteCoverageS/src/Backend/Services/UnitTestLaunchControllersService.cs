@@ -102,7 +102,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend.Services
       {
         // Each launch gets a nested lifetime under the service lifetime, so it ends either when
         // the launch finishes, when its client is lost, or when the service shuts down.
-        var lifetimeDefinition = Lifetimes.Define(myLifetime);
+        var lifetimeDefinition = Lifetime.Define(myLifetime);
         var controller = new UnitTestLaunchController(lifetimeDefinition.Lifetime,
                                                       sessionId,
                                                       launchId,

@@ -1,0 +1,16 @@
+using JetBrains.dotCover.RemoteCoverageServer.Api;
+using JetBrains.dotCover.RemoteCoverageServer.Backend.UnitTesting;
+
+namespace JetBrains.dotCover.RemoteCoverageServer.Backend.Services
+{
+  /// <summary>Passes the packets of a client to the task runner of their run, through the bridge.</summary>
+  internal class TaskRunnersService : ITaskRunnersService
+  {
+    private readonly ITaskRunnerPacketsBridge myTaskRunnerPacketsBridge;
+
+    public TaskRunnersService(ITaskRunnerPacketsBridge taskRunnerPacketsBridge)
+    {
+      myTaskRunnerPacketsBridge = taskRunnerPacketsBridge;
+    }
+  }
+}

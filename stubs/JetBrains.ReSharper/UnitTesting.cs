@@ -1,0 +1,136 @@
+// Stand-in for the vendor's JetBrains.ReSharper.TaskRunnerFramework and .UnitTestFramework: the
+// channel over which a unit-test task-runner process talks to the server, its packets, and the
+// server that accepts such channels. The channel protocol and the server's socket are not
+// written yet.
+using System;
+using System.Collections.Generic;
+using System.Net.Sockets;
+using System.Xml;
+using JetBrains.Application.BuildScript.Application.Zones;
+using JetBrains.Application.Threading.Tasks;
+using JetBrains.Lifetimes;
+using JetBrains.Util;
+
+namespace JetBrains.ReSharper.TaskRunnerFramework
+{
+  /// <summary>A task of a test run, as the task runner reports it.</summary>
+  public class RemoteTask { }
+
+  public interface IRemoteChannel
+  {
+    /// <summary>Values kept with the channel by name; null for a name not set.</summary>
+    object this[string key] { get; set; }
+
+    void OnFinish(Action action);
+
+    void SendPacket(string packet);
+  }
+
+  public interface ITaskRunnerPacketHandler
+  {
+    string PacketName { get; }
+
+    void Accept(RemoteTask remoteTask, IDictionary<string, string> attributes, XmlReader reader, IRemoteChannel remoteChannel);
+  }
+
+  public interface IRemoteChannelMessageListener
+  {
+    void RegisterPacketHandler(ITaskRunnerPacketHandler packetHandler);
+    void OnPacket(XmlReader reader, IRemoteChannel remoteChannel);
+    void Info(string message, params object[] args);
+    void OnError(string message);
+    void OnError(Exception exception);
+  }
+
+  public interface IRemoteChannelProtocol
+  {
+    IRemoteChannel CreateChannel(Socket clientSocket);
+    void OnError(Exception exception);
+  }
+
+  public class PacketData
+  {
+    public PacketData(RemoteTask remoteTask, IDictionary<string, string> attributes)
+    {
+      RemoteTask = remoteTask;
+      Attributes = attributes;
+    }
+
+    public RemoteTask RemoteTask { get; }
+    public IDictionary<string, string> Attributes { get; }
+  }
+
+  /// <summary>Reads a packet element's attributes; the packet carries no task here.</summary>
+  public class PacketReader
+  {
+    public PacketData ReadPacket(XmlReader reader)
+    {
+      reader.MoveToContent();
+      var attributes = new Dictionary<string, string>();
+      if (reader.MoveToFirstAttribute())
+        do attributes[reader.Name] = reader.Value; while (reader.MoveToNextAttribute());
+      return new PacketData(null, attributes);
+    }
+  }
+
+  /// <summary>The channel over one task runner's socket.</summary>
+  public class RemoteChannel : IRemoteChannel
+  {
+    private readonly Dictionary<string, object> myValues = new Dictionary<string, object>();
+    private readonly List<Action> myOnFinish = new List<Action>();
+
+    public RemoteChannel(Socket socket, IRemoteChannelMessageListener listener) { }
+
+    public object this[string key]
+    {
+      get { lock (myValues) return myValues.TryGetValue(key, out var value) ? value : null; }
+      set { lock (myValues) myValues[key] = value; }
+    }
+
+    public void OnFinish(Action action)
+    {
+      lock (myOnFinish) myOnFinish.Add(action);
+    }
+
+    public void SendPacket(string packet) =>
+      throw new NotImplementedException("The task runner channel protocol is not written yet.");
+  }
+
+  public static class TaskRunnerCommandLineBuilder
+  {
+    /// <summary>The arguments a task runner is started with to connect back to the server's port.</summary>
+    public static string BuildCommandLine(string id, int port, string runId) =>
+      throw new NotImplementedException("The task runner command line is not written yet.");
+  }
+}
+
+namespace JetBrains.ReSharper.UnitTestFramework
+{
+  using JetBrains.ReSharper.TaskRunnerFramework;
+
+  [ZoneDefinition] public interface IUnitTestingZone : IZone { }
+
+  public interface IUnitTestServer
+  {
+    /// <summary>The loopback port that task runners connect to.</summary>
+    int PortNumber { get; }
+  }
+
+  /// <summary>Accepts the task runners' connections and makes a channel of each through the protocol.</summary>
+  public abstract class UnitTestServerBase : IUnitTestServer
+  {
+    protected UnitTestServerBase(Lifetime lifetime, ILogger logger, ITaskHost tasks, IRemoteChannelProtocol protocol) { }
+
+    public int PortNumber => throw new NotImplementedException("The unit-test server is not written yet.");
+  }
+
+  public abstract class TaskRunnerBase
+  {
+    protected TaskRunnerBase(IUnitTestServer unitTestServer)
+    {
+      UnitTestServer = unitTestServer;
+    }
+
+    public IUnitTestServer UnitTestServer { get; }
+  }
+}
