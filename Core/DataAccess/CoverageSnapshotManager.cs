@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
 using JetBrains.Application.Progress;
@@ -26,7 +27,17 @@ namespace JetBrains.dotCover.DataAccess.SnapshotCore.Dal.Impl
     {
       if (!IsCoverageSnapshot(source))
         throw new InvalidDataException($"'{source}' is not a coverage snapshot");
-      if (source.Path != target.Path)
+      if (target is ZipStreamStorageDescriptor)
+      {
+        // read first: the source may be the target itself
+        var data = new MemoryStream();
+        using (var stream = CoverageSnapshotFile.OpenRead(source.Path.FullPath))
+          stream.CopyTo(data);
+        using (var zip = new ZipArchive(File.Create(target.Path.FullPath), ZipArchiveMode.Create))
+        using (var entry = zip.CreateEntry(Path.GetFileName(source.Path.FullPath)).Open())
+          data.WriteTo(entry);
+      }
+      else if (source.Path != target.Path)
         File.Copy(source.Path.FullPath, target.Path.FullPath, true);
     }
 
@@ -93,12 +104,24 @@ namespace JetBrains.dotCover.DataAccess.SnapshotCore.Dal.Impl
   /// <summary>Merges snapshot files into one: a statement in several gets the sum of its hits.</summary>
   public class SnapshotMerger : ISnapshotMerger
   {
+    private readonly IWorkspaceProgressTracker myProgressTracker;
+
+    public SnapshotMerger(IWorkspaceProgressTracker progressTracker = null) { myProgressTracker = progressTracker; }
+
     public Task Merge(string[] sources, string output, MergeOptions options, string tempDir, IProgressId progressId) =>
       Task.Run(() =>
       {
+        var progress = myProgressTracker?.TryGetIndicator(progressId);
+        var bad = sources.FirstOrDefault(s => !CoverageSnapshotFile.IsSnapshotFile(s));
+        if (bad != null)
+          throw new InvalidDataException($"'{bad}' is not a coverage snapshot");
         var result = new CoverageSnapshotFile();
-        foreach (var source in sources)
-          result.MergeFrom(CoverageSnapshotFile.Load(source));
+        for (var i = 0; i < sources.Length; i++)
+        {
+          progress?.StepName.SetValue($"Merging snapshot {i + 1} of {sources.Length}: {sources[i]}");
+          result.MergeFrom(CoverageSnapshotFile.Load(sources[i]));
+        }
+        progress?.StepName.SetValue($"Saving merged snapshot: {output}");
         result.Save(output);
         if (options.RemoveSourceSnapshots)
           foreach (var source in sources.Where(s => Path.GetFullPath(s) != Path.GetFullPath(output)))

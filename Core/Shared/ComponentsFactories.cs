@@ -4,6 +4,7 @@ using JetBrains.dotCover.ClientCore.ProfilerLauncher.Impl;
 using JetBrains.dotCover.ClientCore.Workspaces.Model.Interface;
 using JetBrains.dotCover.DataAccess.SnapshotCore.Dal.Impl;
 using JetBrains.dotCover.Shared.LightContainer;
+using JetBrains.dotCover.Workspace.Contract.Infrastructure;
 
 namespace JetBrains.dotCover.Shared.SimpleContainer
 {
@@ -41,7 +42,7 @@ namespace JetBrains.dotCover.Workspace.SimpleContainer
 
     public static void AddWorkspaceComponents(IModifiableContainer container)
     {
-      container.AddComponent(new SnapshotMerger());
+      container.AddComponent(new SnapshotMerger(container.TryGetComponent<IWorkspaceProgressTracker>()));
     }
 
     public static void AddSnapshotComponents(IModifiableContainer container)

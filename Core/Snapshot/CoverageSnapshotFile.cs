@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
@@ -15,6 +16,8 @@ namespace JetBrains.dotCover.Snapshot
   ///       &lt;method name="Main (string[])" token="100663300" file="/abs/Program.cs"&gt;
   ///         &lt;statement offset="0" line="13" column="5" hits="1"/&gt;   IL offset, source position, hit count
   /// </code>
+  /// A zipped snapshot (see the zip command) is a zip archive whose one entry is that file; it is read
+  /// wherever a plain one is.
   /// A method is known by its module's name and its metadata token, a statement by its method and IL
   /// offset. Code that did not run is present with hits="0"; code left out by filters is absent.
   /// </summary>
@@ -55,16 +58,41 @@ namespace JetBrains.dotCover.Snapshot
     {
       try
       {
-        using (var reader = XmlReader.Create(path))
+        using (var stream = OpenRead(path))
+        using (var reader = XmlReader.Create(stream))
           return reader.MoveToContent() == XmlNodeType.Element && reader.Name == RootName;
       }
       catch (XmlException) { return false; }
       catch (IOException) { return false; }
+      catch (InvalidDataException) { return false; }
+    }
+
+    /// <summary>The snapshot's XML: the file itself, or the first entry of a zip archive.</summary>
+    public static Stream OpenRead(string path)
+    {
+      var file = File.OpenRead(path);
+      var header = new byte[4];
+      var isZip = file.Read(header, 0, 4) == 4 && header[0] == 'P' && header[1] == 'K' && header[2] == 3 && header[3] == 4;
+      file.Position = 0;
+      if (!isZip)
+        return file;
+      using (file)
+      using (var zip = new ZipArchive(file, ZipArchiveMode.Read))
+      {
+        var entry = zip.Entries.FirstOrDefault() ?? throw new InvalidDataException($"'{path}' is an empty zip archive");
+        var data = new MemoryStream();
+        using (var stream = entry.Open())
+          stream.CopyTo(data);
+        data.Position = 0;
+        return data;
+      }
     }
 
     public static CoverageSnapshotFile Load(string path)
     {
-      var root = XDocument.Load(path).Root;
+      XElement root;
+      using (var stream = OpenRead(path))
+        root = XDocument.Load(stream).Root;
       if (root?.Name != RootName)
         throw new InvalidDataException($"'{path}' is not a coverage snapshot");
       var snapshot = new CoverageSnapshotFile();

@@ -73,6 +73,9 @@ namespace JetBrains.dotCover.Workspace.Contract.Infrastructure
   public interface IWorkspaceProgressTracker
   {
     IProgressId CreateAndBindProgress(Lifetime lifetime, IProgressIndicator progressIndicator);
+
+    /// <summary>The indicator bound to the id, or null.</summary>
+    IProgressIndicator TryGetIndicator(IProgressId id);
   }
 }
 
