@@ -7,11 +7,6 @@ namespace JetBrains.Annotations
   [AttributeUsage(AttributeTargets.All)] public sealed class NotNullAttribute : Attribute { }
   [AttributeUsage(AttributeTargets.All)] public sealed class CanBeNullAttribute : Attribute { }
   [AttributeUsage(AttributeTargets.All)] public sealed class ItemNotNullAttribute : Attribute { }
-  [AttributeUsage(AttributeTargets.All)] public sealed class ItemCanBeNullAttribute : Attribute { }
-  [AttributeUsage(AttributeTargets.All)] public sealed class PublicAPIAttribute : Attribute { }
-  [AttributeUsage(AttributeTargets.All)] public sealed class UsedImplicitlyAttribute : Attribute { }
-  [AttributeUsage(AttributeTargets.All)] public sealed class PureAttribute : Attribute { }
-  [AttributeUsage(AttributeTargets.All)] public sealed class InstantHandleAttribute : Attribute { }
 
   [AttributeUsage(AttributeTargets.Method | AttributeTargets.Constructor | AttributeTargets.Property | AttributeTargets.Delegate)]
   public sealed class StringFormatMethodAttribute : Attribute
