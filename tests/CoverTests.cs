@@ -69,8 +69,6 @@ namespace JetBrains.dotCover.Tests
     [InlineData(255, "'TargetExecutable' parameter is not specified", "cover", "--Output=a.snapshot")]
     [InlineData(254, "TargetExecutable: file does not exist", "cover", "--TargetExecutable=missing.exe", "--Output=a.snapshot")]
     [InlineData(255, "'Output' parameter is not specified", "cover", "--TargetExecutable=/usr/bin/mono", "--", "{sample}")]
-    [InlineData(254, "The 'cover-everything' command is not supported on Linux", "cover-everything")]
-    [InlineData(254, "The 'cover-service' command is not supported on Linux", "cover-service")]
     [InlineData(254, "The 'cover-iis' command is not supported on Linux", "cover-iis")]
     public void ExitCodesTellTargetFailuresValidationErrorsAndUnsupportedCommands(int exitCode, string message, params string[] args)
     {

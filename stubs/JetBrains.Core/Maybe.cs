@@ -18,8 +18,6 @@ namespace JetBrains.Core
     public bool HasValue { get; }
 
     public T Value => HasValue ? myValue : throw new InvalidOperationException("Maybe has no value");
-
-    public T OrElse(T other) => HasValue ? myValue : other;
   }
 
   public struct Unit

@@ -81,13 +81,6 @@ namespace JetBrains.Util
     public static FileSystemPath ParseRelativelyTo(string path, FileSystemPath basePath) =>
       Parse(path).MakeAbsoluteBasedOn(basePath);
 
-    public FileSystemPath MakeRelativeTo(FileSystemPath basePath)
-    {
-      var baseUri = new Uri(basePath.FullPath.TrimEnd('/') + "/");
-      var relative = Uri.UnescapeDataString(baseUri.MakeRelativeUri(new Uri(FullPath)).ToString());
-      return Parse(relative.Replace('/', Path.DirectorySeparatorChar));
-    }
-
     public FileSystemPath ChangeExtension(string extension) => Parse(Path.ChangeExtension(FullPath, extension));
 
     public string FullPathWithTrailingPathSeparator() =>
