@@ -69,13 +69,22 @@ namespace JetBrains.dotCover.Core.ProfilerLauncher.Model.Interface
 
 namespace JetBrains.dotCover.Core.SimpleContainer
 {
+  using JetBrains.dotCover.ClientCore.Filtering.Model.Interface;
   using JetBrains.dotCover.ClientCore.SimpleContainer;
+  using JetBrains.dotCover.Core.Filtering.Model.Impl;
+  using JetBrains.dotCover.Core.ProfilerLauncher.Impl;
   using JetBrains.dotCover.Shared.LightContainer;
 
   public static class CoreComponentsFactory
   {
-    public static void AddShellComponents(IModifiableContainer container) =>
+    public static void AddShellComponents(IModifiableContainer container)
+    {
       ClientCoreComponentsFactory.AddShellComponents(container);
+      container.AddComponent(new DefaultFiltersProvider(container.GetComponent<ISystemModuleFiltersProvider>(),
+        container.GetComponent<IGeneratedCodeFiltersProvider>()));
+      container.AddComponent(new TaskRunnerConfigurationFactory());
+      container.AddComponent(new TaskRunnerProfilerLauncher());
+    }
 
     public static void AddWorkspaceComponents(IModifiableContainer container) =>
       ClientCoreComponentsFactory.AddWorkspaceComponents(container);

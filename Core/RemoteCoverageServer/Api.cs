@@ -1,6 +1,7 @@
 // The remote coverage server's service contracts and the callbacks its clients serve.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.ServiceModel;
 using System.Threading.Tasks;
 using JetBrains.dotCover.RemoteCoverageServer.Api.Callbacks;
@@ -44,7 +45,12 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Api
 {
   /// <summary>The server's version.</summary>
   [ServiceContract]
-  public interface IVersionService { }
+  public interface IVersionService
+  {
+    /// <summary>The product version, as in "1.0.0".</summary>
+    [OperationContract]
+    string GetVersion();
+  }
 
   [ServiceContract(CallbackContract = typeof(IClientRegistrationServiceCallbackContract))]
   public interface IClientRegistrationService
@@ -57,9 +63,40 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Api
     void UnregisterClient(string clientId);
   }
 
-  /// <summary>Storages of the files that clients send to the server.</summary>
+  /// <summary>
+  /// Storages of the files that clients send to the server: one folder on the server per client id,
+  /// dropped when the client is gone or has not used it for the allowed inactivity period.
+  /// </summary>
   [ServiceContract]
-  public interface IFileStorageService { }
+  public interface IFileStorageService
+  {
+    /// <summary>The full path of the client's storage folder on the server; made on first use.</summary>
+    [OperationContract]
+    string GetStorageFolder(string clientId);
+
+    /// <summary>Writes the file at its path below the client's storage folder, replacing one there.</summary>
+    [OperationContract]
+    void UploadFile(FileUploadRequest request);
+
+    /// <summary>The content of the file at the path below the client's storage folder.</summary>
+    [OperationContract]
+    Stream DownloadFile(string clientId, string relativePath);
+  }
+
+  /// <summary>A file for a client's storage: the content is the message body, so it may be streamed.</summary>
+  [MessageContract]
+  public class FileUploadRequest
+  {
+    [MessageHeader]
+    public string ClientId { get; set; }
+
+    /// <summary>Below the storage folder, with '/' between folders.</summary>
+    [MessageHeader]
+    public string RelativePath { get; set; }
+
+    [MessageBodyMember]
+    public Stream Content { get; set; }
+  }
 
   [ServiceContract]
   public interface IWorkspaceHostsService
@@ -93,20 +130,18 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Api
     Task BeforeLaunchFinished(string launchId);
   }
 
-  /// <summary>The task runners' side of the runs.</summary>
+  /// <summary>The clients' way to the task runners of their runs.</summary>
   [ServiceContract]
-  public interface ITaskRunnersService { }
+  public interface ITaskRunnersService
+  {
+    /// <summary>Sends the packet to the task runner of the run; fails when none is connected for it.</summary>
+    [OperationContract]
+    void SendPacket(string runId, string packet);
+  }
 
   public static class RemoteCoverageServerServicesAddressHelper
   {
     /// <summary>Each service is at the name of its contract below the server's address.</summary>
     public static string GetRelativeServiceAddress(Type contractType) => contractType.Name;
   }
-}
-
-namespace JetBrains.dotCover.RemoteCoverageServer.Backend.Services
-{
-  using JetBrains.dotCover.RemoteCoverageServer.Api;
-
-  public class VersionService : IVersionService { }
 }

@@ -4,7 +4,14 @@ using JetBrains.dotCover.ClientCore.ProfilerLauncher.Impl;
 using JetBrains.dotCover.ClientCore.Workspaces.Model.Interface;
 using JetBrains.dotCover.DataAccess.SnapshotCore.Dal.Impl;
 using JetBrains.dotCover.Shared.LightContainer;
+using JetBrains.dotCover.Shared.Logging;
 using JetBrains.dotCover.Workspace.Contract.Infrastructure;
+using JetBrains.dotCover.Workspace.Impl.CoverageTree.Model;
+using JetBrains.dotCover.Workspace.Impl.CoverageTree.Model.Interface;
+using JetBrains.dotCover.Workspace.Impl.Reporting.Model;
+using JetBrains.dotCover.Workspace.Impl.Reporting.Model.Html;
+using JetBrains.dotCover.Workspace.Impl.Reporting.Model.Json;
+using JetBrains.dotCover.Workspace.Impl.Reporting.Model.Xml;
 
 namespace JetBrains.dotCover.Shared.SimpleContainer
 {
@@ -15,6 +22,7 @@ namespace JetBrains.dotCover.Shared.SimpleContainer
     {
       container.AddComponent(new SimpleThreading());
       container.AddComponent(new SimpleShellLocks());
+      container.AddComponent(new LoggerProvider());
     }
   }
 }
@@ -43,10 +51,25 @@ namespace JetBrains.dotCover.Workspace.SimpleContainer
     public static void AddWorkspaceComponents(IModifiableContainer container)
     {
       container.AddComponent(new SnapshotMerger(container.TryGetComponent<IWorkspaceProgressTracker>()));
+      container.AddComponent(new SnapshotChangeHandler(container));
+      container.AddComponent(new CoverageTreeBuildConfigurator());
+      container.AddComponent(new HotSpotsBuildConfigurator());
+      container.AddComponent(new ReportBuilderSettings());
     }
 
+    /// <summary>The opened snapshot's tree (also its filters and grouping) and the report builders reading it.</summary>
     public static void AddSnapshotComponents(IModifiableContainer container)
     {
+      var model = new CoverageTreeModel(container.GetComponent<ICoverageTreeBuildConfigurator>());
+      container.AddComponent(model);
+      container.AddComponent(new XmlReportBuilder(model));
+      container.AddComponent(new DetailedXmlReportBuilder(model));
+      container.AddComponent(new TeamCityReportBuilder(model));
+      container.AddComponent(new UncoveredLinesReportBuilder(model));
+      container.AddComponent(new HtmlReportBuilder(model));
+      container.AddComponent(new JsonReportBuilder(model));
+      container.AddComponent(new NDependReportBuilder(model));
+      container.AddComponent(new SummaryXmlReportBuilder(model));
     }
   }
 }

@@ -2,5 +2,3 @@
 namespace JetBrains.dotCover.Cli { internal static class NamespaceMarker { } }
 namespace JetBrains.dotCover.Shared.Utils { internal static class NamespaceMarker { } }
 namespace JetBrains.dotCover.Workspace.Diagnostics { internal static class NamespaceMarker { } }
-namespace JetBrains.dotCover.Workspace.Impl.Reporting.Model.Json { internal static class NamespaceMarker { } }
-namespace JetBrains.dotCover.Workspace.Impl.Reporting.Model.Xml { internal static class NamespaceMarker { } }

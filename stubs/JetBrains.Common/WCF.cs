@@ -1,10 +1,59 @@
 // Stand-in for the vendor's JetBrains.Common.WCF: a pool of WCF service hosts under one base
-// address, and a pool of clients of such services. Hosting and connecting are not written yet.
+// address, and a pool of clients of such services, on Mono's System.ServiceModel.
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.ServiceModel.Description;
+using System.Text;
+using System.Threading;
+using System.Xml;
 using JetBrains.Lifetimes;
 using JetBrains.Util;
+using JetBrains.Util.Logging;
+
+namespace JetBrains.Common.WCF
+{
+  /// <summary>
+  /// The bindings of an address's scheme that work on Mono: no security, no reliable sessions (Mono
+  /// has none), buffered messages of any size (Mono's streamed net.tcp hangs), idle sessions kept a day.
+  /// </summary>
+  internal static class WcfBindings
+  {
+    public static Binding Create(Uri address)
+    {
+      switch (address.Scheme)
+      {
+        case "net.tcp":
+          return new NetTcpBinding(SecurityMode.None)
+          {
+            MaxReceivedMessageSize = int.MaxValue, MaxBufferSize = int.MaxValue,
+            ReaderQuotas = XmlDictionaryReaderQuotas.Max,
+            ReceiveTimeout = TimeSpan.FromDays(1), SendTimeout = TimeSpan.FromMinutes(10)
+          };
+        case "http":
+          return new BasicHttpBinding
+          {
+            MaxReceivedMessageSize = int.MaxValue, MaxBufferSize = int.MaxValue,
+            ReaderQuotas = XmlDictionaryReaderQuotas.Max, SendTimeout = TimeSpan.FromMinutes(10)
+          };
+        case "net.pipe":
+          // Mono's pipes have no duplex sessions; kept for the addresses that name them.
+          return new NetNamedPipeBinding(NetNamedPipeSecurityMode.None)
+          {
+            MaxReceivedMessageSize = int.MaxValue, MaxBufferSize = int.MaxValue,
+            ReaderQuotas = XmlDictionaryReaderQuotas.Max
+          };
+        default:
+          throw new NotSupportedException($"No binding for the address '{address}'");
+      }
+    }
+
+    /// <summary>The address below the base one; the base is taken as a folder.</summary>
+    public static Uri Combine(string baseAddress, string relativeAddress) =>
+      new Uri(new Uri(baseAddress.TrimEnd('/') + "/"), relativeAddress.Trim('/'));
+  }
+}
 
 namespace JetBrains.Common.WCF.Host
 {
@@ -15,14 +64,26 @@ namespace JetBrains.Common.WCF.Host
     public Type ContractType { get; set; }
     public string RelativeServiceAddress { get; set; }
     public ConcurrencyMode ConcurrencyMode { get; set; } = ConcurrencyMode.Single;
+
+    /// <summary>Not followed on Mono: messages are buffered whole (see WcfBindings).</summary>
     public TransferMode TransferMode { get; set; } = TransferMode.Buffered;
+
+    /// <summary>Not followed: Mono has no reliable sessions.</summary>
     public bool UseReliableSession { get; set; }
   }
 
-  /// <summary>Hosts the services added to it from Open until the lifetime ends.</summary>
+  /// <summary>
+  /// Hosts the services added to it, each at its address below the net.tcp base address, from Open
+  /// until the lifetime ends. All pools of one port share it through a <see cref="PortRouter"/>; a
+  /// service added with a metadata endpoint serves its WSDL at http://host:port/address?wsdl.
+  /// </summary>
   public class HostsPool
   {
+    private readonly ILogger myLogger;
     private readonly List<KeyValuePair<ServiceEntry, bool>> myEntries = new List<KeyValuePair<ServiceEntry, bool>>();
+    private readonly List<ServiceHost> myHosts = new List<ServiceHost>();
+    private readonly List<KeyValuePair<string, string>> myRoutes = new List<KeyValuePair<string, string>>();
+    private PortRouter myRouter;
 
     public HostsPool(Lifetime lifetime, string baseAddress)
       : this(null, lifetime, baseAddress)
@@ -31,19 +92,103 @@ namespace JetBrains.Common.WCF.Host
 
     public HostsPool(ILogger logger, Lifetime lifetime, string baseAddress)
     {
+      myLogger = logger ?? Logger.GetLogger(typeof(HostsPool));
       Lifetime = lifetime;
       BaseAddress = baseAddress;
+      lifetime.OnTermination(Close);
     }
 
     public Lifetime Lifetime { get; }
 
     public string BaseAddress { get; }
 
-    public void AddService(ServiceEntry entry, bool addMetadataExchangeEndpoint) =>
-      myEntries.Add(new KeyValuePair<ServiceEntry, bool>(entry, addMetadataExchangeEndpoint));
+    public void AddService(ServiceEntry entry, bool addMetadataExchangeEndpoint)
+    {
+      lock (myEntries)
+        myEntries.Add(new KeyValuePair<ServiceEntry, bool>(entry, addMetadataExchangeEndpoint));
+    }
 
-    public void Open(bool waitUntilOpened = true) =>
-      throw new NotImplementedException("Hosting WCF services is not written yet.");
+    /// <summary>Opens the services added so far; without waiting, failures are only logged.</summary>
+    public void Open(bool waitUntilOpened = true)
+    {
+      if (waitUntilOpened)
+        DoOpen();
+      else
+        ThreadPool.QueueUserWorkItem(_ => myLogger.CatchSilent(DoOpen));
+    }
+
+    private void DoOpen()
+    {
+      lock (myHosts)
+      {
+        if (Lifetime.IsNotAlive)
+          return;
+        var baseUri = WcfBindings.Combine(BaseAddress, "");
+        if (baseUri.Scheme != "net.tcp")
+          throw new NotSupportedException($"Only net.tcp base addresses are hosted, not '{BaseAddress}'");
+        myRouter = myRouter ?? PortRouter.Acquire(baseUri);
+        KeyValuePair<ServiceEntry, bool>[] entries;
+        lock (myEntries)
+        {
+          entries = myEntries.ToArray();
+          myEntries.Clear();
+        }
+        foreach (var pair in entries)
+        {
+          var host = CreateHost(baseUri, pair.Key, pair.Value);
+          myHosts.Add(host);
+          host.Open();
+        }
+        myLogger.Info("Services opened at {0}", BaseAddress);
+      }
+    }
+
+    private ServiceHost CreateHost(Uri baseUri, ServiceEntry entry, bool addMetadataEndpoint)
+    {
+      var host = new ServiceHost(entry.Service);
+      var behavior = host.Description.Behaviors.Find<ServiceBehaviorAttribute>();
+      behavior.InstanceContextMode = InstanceContextMode.Single;
+      behavior.ConcurrencyMode = entry.ConcurrencyMode;
+      behavior.IncludeExceptionDetailInFaults = true;
+      var path = entry.RelativeServiceAddress.Trim('/');
+      // Clients call the public address; the host listens on the loopback port the router forwards to.
+      host.AddServiceEndpoint(entry.ContractType, WcfBindings.Create(baseUri), new Uri(baseUri, path),
+        AddRoute(baseUri.Scheme, path));
+      // Mono's mex endpoints answer with empty metadata; its WSDL pages work. An exact host name keeps
+      // the page's listener on loopback.
+      if (addMetadataEndpoint)
+        host.Description.Behaviors.Add(new ServiceMetadataBehavior
+        {
+          HttpGetEnabled = true, HttpGetUrl = AddRoute("http", path),
+          HttpGetBinding = new CustomBinding(new TextMessageEncodingBindingElement(MessageVersion.None, Encoding.UTF8),
+            new HttpTransportBindingElement { HostNameComparisonMode = HostNameComparisonMode.Exact })
+        });
+      return host;
+    }
+
+    private Uri AddRoute(string scheme, string path)
+    {
+      myRoutes.Add(new KeyValuePair<string, string>(scheme, path));
+      return myRouter.AddRoute(scheme, path);
+    }
+
+    private void Close()
+    {
+      lock (myHosts)
+      {
+        foreach (var host in myHosts)
+        {
+          try { host.Close(TimeSpan.FromSeconds(5)); }
+          catch (Exception) { host.Abort(); }
+        }
+        myHosts.Clear();
+        foreach (var route in myRoutes)
+          myRouter.RemoveRoute(route.Key, route.Value);
+        myRoutes.Clear();
+        myRouter?.Release();
+        myRouter = null;
+      }
+    }
   }
 }
 
@@ -58,22 +203,46 @@ namespace JetBrains.Common.WCF.Client
   /// <summary>Clients of the services under one base address, each made once and kept while its lifetime lives.</summary>
   public class ClientsPool
   {
-    public ClientsPool(ILogger logger, string baseAddress, System.ServiceModel.Channels.Binding binding,
+    private readonly Binding myBinding;
+    private readonly Dictionary<Type, object> myServices = new Dictionary<Type, object>();
+
+    /// <summary>Without a binding, the one of the address's scheme (see WcfBindings).</summary>
+    public ClientsPool(ILogger logger, string baseAddress, Binding binding,
       ICommunicationExceptionsHandler exceptionsHandler)
     {
       BaseAddress = baseAddress;
+      myBinding = binding;
     }
 
     public string BaseAddress { get; }
 
     public bool TryGetService(Type contractType, out object service)
     {
-      service = null;
-      return false;
+      lock (myServices)
+        return myServices.TryGetValue(contractType, out service);
     }
 
     /// <summary>Makes a client of the contract at the address below the base one; a callback makes it a duplex one.</summary>
-    public object RegisterAndGetService(Lifetime lifetime, Type contractType, string relativeAddress, object callbackService) =>
-      throw new NotImplementedException("WCF clients are not written yet.");
+    public object RegisterAndGetService(Lifetime lifetime, Type contractType, string relativeAddress, object callbackService)
+    {
+      var address = WcfBindings.Combine(BaseAddress, relativeAddress);
+      var binding = myBinding ?? WcfBindings.Create(address);
+      var endpoint = new EndpointAddress(address);
+      var factory = callbackService == null
+        ? (ChannelFactory) Activator.CreateInstance(typeof(ChannelFactory<>).MakeGenericType(contractType), binding, endpoint)
+        : (ChannelFactory) Activator.CreateInstance(typeof(DuplexChannelFactory<>).MakeGenericType(contractType),
+          new InstanceContext(callbackService), binding, endpoint);
+      var service = factory.GetType().GetMethod("CreateChannel", Type.EmptyTypes).Invoke(factory, null);
+      lock (myServices)
+        myServices[contractType] = service;
+      lifetime.OnTermination(() =>
+      {
+        lock (myServices)
+          myServices.Remove(contractType);
+        try { factory.Close(); }
+        catch (Exception) { factory.Abort(); }
+      });
+      return service;
+    }
   }
 }

@@ -1,7 +1,6 @@
 // Stand-in for the vendor's JetBrains.ReSharper.TaskRunnerFramework and .UnitTestFramework: the
 // channel over which a unit-test task-runner process talks to the server, its packets, and the
-// server that accepts such channels. The channel protocol and the server's socket are not
-// written yet.
+// server that accepts such channels. The channel protocol is not written yet.
 using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
@@ -119,9 +118,28 @@ namespace JetBrains.ReSharper.UnitTestFramework
   /// <summary>Accepts the task runners' connections and makes a channel of each through the protocol.</summary>
   public abstract class UnitTestServerBase : IUnitTestServer
   {
-    protected UnitTestServerBase(Lifetime lifetime, ILogger logger, ITaskHost tasks, IRemoteChannelProtocol protocol) { }
+    private readonly TcpListener myListener = new TcpListener(System.Net.IPAddress.Loopback, 0);
 
-    public int PortNumber => throw new NotImplementedException("The unit-test server is not written yet.");
+    /// <summary>Listens on a free loopback port until the lifetime ends.</summary>
+    protected UnitTestServerBase(Lifetime lifetime, ILogger logger, ITaskHost tasks, IRemoteChannelProtocol protocol)
+    {
+      myListener.Start();
+      lifetime.OnTermination(myListener.Stop);
+      PortNumber = ((System.Net.IPEndPoint) myListener.LocalEndpoint).Port;
+      tasks.Factory.StartNew(() =>
+      {
+        while (true)
+        {
+          Socket socket;
+          try { socket = myListener.AcceptSocket(); }
+          catch (Exception) { return; } // stopped
+          try { protocol.CreateChannel(socket); }
+          catch (Exception e) { protocol.OnError(e); socket.Close(); }
+        }
+      }, System.Threading.Tasks.TaskCreationOptions.LongRunning);
+    }
+
+    public int PortNumber { get; }
   }
 
   public abstract class TaskRunnerBase

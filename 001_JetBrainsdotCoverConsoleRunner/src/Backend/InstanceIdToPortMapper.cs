@@ -29,8 +29,12 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend
       {
         // The owner keeps the file open for write, so opening it for write fails while the
         // instance is alive. A successful open means a stale file with no running owner.
-        using (instanceFilePath.OpenStream(FileMode.Open, FileAccess.Write))
+        // Mono does not keep share modes across processes, so the owner's lock is tried as well.
+        using (var stream = instanceFilePath.OpenStream(FileMode.Open, FileAccess.Write))
+        {
+          stream.Lock(0, 1);
           return false;
+        }
       }
       catch(Exception e) when(e is UnauthorizedAccessException || e is IOException)
       {
@@ -54,6 +58,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend
         // The stream stays open for the whole lifetime; that open handle is what InstanceExists
         // detects.
         lifetime.OnTermination(stream);
+        stream.Lock(0, 1);
 
         stream.WriteUtf8(port.ToString());
         // Flush to disk so a reader in another process sees the port at once.

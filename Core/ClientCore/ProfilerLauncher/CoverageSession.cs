@@ -25,6 +25,9 @@ namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Impl
     public string TempPath { get; private set; }
     public ControlKind? ControlKind { get; private set; }
 
+    /// <summary>Set only for a session that an instance controls: whether coverage is recorded from the start.</summary>
+    public bool? StartImmediately { get; private set; }
+
     /// <summary>What was asked for that no launcher here can run, or null.</summary>
     public string UnsupportedTarget { get; private set; }
 
@@ -54,7 +57,7 @@ namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Impl
 
     public void SetControlKindSettings(ControlKind controlKind, string settings) => ControlKind = controlKind;
 
-    public void SetStartImmediately(bool startImmediately) { }
+    public void SetStartImmediately(bool startImmediately) => StartImmediately = startImmediately;
 
     public void SetCoreOptions(bool allowSymbolServerAccess, IEnumerable<string> symbolSearchPaths,
       CoreConfiguration coreConfiguration, CoreDebug coreDebug, InstructionSet coreInstructionSet,

@@ -27,6 +27,13 @@ namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Impl
   /// process is offered to Connecting (process filters first), then core connected, snapshot done
   /// and log done are raised; profiling finished comes last, with the target's exit code. Child
   /// processes still running when the target exits are not waited for.
+  /// A session that an instance controls (start-immediately set) gives the target a standard input
+  /// of its own and passes its output on. Mono's counters come only at exit and cover the whole
+  /// process, so Start and Pause can decide only this much: a process's hits count if recording
+  /// had been started before it ended, else they are saved as 0. Detach closes the target's input,
+  /// the one end that still lets Mono write the coverage (signals, measured, end Mono without it);
+  /// a target still running after a grace time is killed, as is every process on KillAllCores, and
+  /// leaves no coverage.
   /// </summary>
   public class MonoProfilerLauncher : IProfilerLauncher
   {
@@ -39,8 +46,9 @@ namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Impl
       return new Session(config, resultsHandler, customProfilingViewer);
     }
 
-    private sealed class Session : IMeasureProfilingInstance, IHostProfileSubscription
+    private sealed class Session : IMeasureProfilingInstance, IProfilingInstance, IHostProfileSubscription
     {
+      private static readonly TimeSpan ourDetachGrace = TimeSpan.FromSeconds(5);
       private readonly CoverageConfiguration myConfig;
       private readonly IProfilerResultsHandler myHandler;
       private readonly LifetimeDefinition myLifetime = new LifetimeDefinition();
@@ -49,6 +57,7 @@ namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Impl
       private readonly FileSystemPath myTempDir;
       private readonly FileSystemPath mySessionDir;
       private readonly Process myProcess;
+      private long myRecordingSince = long.MaxValue; // UTC ticks of the first Start
 
       public Session(CoverageConfiguration config, IProfilerResultsHandler handler, ICustomProfilingViewer viewer)
       {
@@ -62,13 +71,19 @@ namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Impl
           var filters = mySessionDir.Combine("filters.txt");
           using (var filter = new SnapshotFilter(config.Filters, config.AttributeFilters))
             File.WriteAllLines(filters.FullPath, filter.GetMonoExcludeLines());
+          // A controlled target gets its own input, and its output is passed on: the instance's
+          // own output outlives its reader, and Mono throws on writes to such a pipe.
+          var controlled = config.StartImmediately != null;
           var info = new ProcessStartInfo(config.Executable, config.Arguments ?? "")
           {
             UseShellExecute = false,
             WorkingDirectory = config.WorkingDirectory ?? Environment.CurrentDirectory,
-            RedirectStandardOutput = config.InterceptConsoleOutput,
-            RedirectStandardError = config.InterceptConsoleOutput
+            RedirectStandardOutput = config.InterceptConsoleOutput || controlled,
+            RedirectStandardError = config.InterceptConsoleOutput || controlled,
+            RedirectStandardInput = controlled
           };
+          if (config.StartImmediately ?? true)
+            myRecordingSince = DateTime.UtcNow.Ticks;
           info.EnvironmentVariables["MONO_ENV_OPTIONS"] = (Environment.GetEnvironmentVariable("MONO_ENV_OPTIONS") +
             $" --debug --profile=coverage:output=+{mySessionDir.Combine("coverage.xml")},covfilter-file={filters}").Trim();
           myProcess = new Process { StartInfo = info };
@@ -82,7 +97,7 @@ namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Impl
           myLifetime.Terminate();
           throw;
         }
-        if (config.InterceptConsoleOutput)
+        if (myProcess.StartInfo.RedirectStandardOutput)
         {
           myProcess.BeginOutputReadLine();
           myProcess.BeginErrorReadLine();
@@ -92,8 +107,19 @@ namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Impl
 
       public ISignal<CoreConnectingEventArgs> Connecting => myConnecting;
 
-      /// <summary>Mono's coverage profiler collects from start to end; commands do not change that.</summary>
-      public void ExecuteOrQueueCoreCommand(MeasureCoreCommand command) { }
+      /// <summary>Pause changes nothing that Mono's counters can tell (see the class).</summary>
+      public void ExecuteOrQueueCoreCommand(MeasureCoreCommand command)
+      {
+        if (command == MeasureCoreCommand.Start)
+          Interlocked.CompareExchange(ref myRecordingSince, DateTime.UtcNow.Ticks, long.MaxValue);
+        if (command != MeasureCoreCommand.DetachAllImmediately)
+          return;
+        try { if (myProcess.StartInfo.RedirectStandardInput) myProcess.StandardInput.Close(); }
+        catch (Exception e) when (e is IOException || e is InvalidOperationException) { }
+        new Thread(() => { if (!myProcess.WaitForExit((int) ourDetachGrace.TotalMilliseconds)) KillAllCores(); }) { IsBackground = true }.Start();
+      }
+
+      public void KillAllCores() => ProcessUtil.KillTree(myProcess);
 
       public void WaitForProfilingFinished() => myFinished.Wait();
 
@@ -103,7 +129,11 @@ namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Impl
         {
           myProcess.WaitForExit();
           foreach (var file in mySessionDir.GetChildFiles("coverage.xml.*"))
-            CollectProcess(file, int.Parse(file.ExtensionNoDot));
+            if (new FileInfo(file.FullPath).Length == 0)
+              myHandler.OnHostAlert(new AlertEventArgs(DateTime.Now, AlertSeverity.Warning,
+                $"Process {file.ExtensionNoDot} was killed before Mono wrote its coverage", 0));
+            else
+              CollectProcess(file, int.Parse(file.ExtensionNoDot));
         }
         catch (Exception e)
         {
@@ -125,6 +155,9 @@ namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Impl
         string mainAssembly;
         using (var filter = new SnapshotFilter(myConfig.Filters, myConfig.AttributeFilters))
           mainAssembly = MonoCoverageReader.Read(coverageFile.FullPath, filter, snapshot);
+        if (File.GetLastWriteTimeUtc(coverageFile.FullPath).Ticks < Interlocked.Read(ref myRecordingSince))
+          foreach (var statement in snapshot.Modules.SelectMany(m => m.Types).SelectMany(t => t.Methods).SelectMany(m => m.Statements))
+            statement.Hits = 0;
         var executable = processId == myProcess.Id ? myConfig.Executable : mainAssembly ?? "mono";
         var commandLine = processId == myProcess.Id ? (executable + " " + myConfig.Arguments).Trim() : executable;
         var processInfo = new ProfileeProcessInfo(processId, executable, commandLine);

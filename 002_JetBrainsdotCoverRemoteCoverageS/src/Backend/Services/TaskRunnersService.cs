@@ -1,3 +1,4 @@
+using System;
 using JetBrains.dotCover.RemoteCoverageServer.Api;
 using JetBrains.dotCover.RemoteCoverageServer.Backend.UnitTesting;
 
@@ -11,6 +12,13 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend.Services
     public TaskRunnersService(ITaskRunnerPacketsBridge taskRunnerPacketsBridge)
     {
       myTaskRunnerPacketsBridge = taskRunnerPacketsBridge;
+    }
+
+    public void SendPacket(string runId, string packet)
+    {
+      if (!myTaskRunnerPacketsBridge.TryGetTaskRunnerChannel(runId, out var channel))
+        throw new ApplicationException($"No task runner is connected for run '{runId}'");
+      channel.SendPacket(packet);
     }
   }
 }

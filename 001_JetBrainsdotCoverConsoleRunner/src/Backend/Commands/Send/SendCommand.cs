@@ -89,7 +89,8 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Send
       elapsedTimeout = timeout.SubtractElapsedTime(overallExecutionTimeoutStopwatch);
       // Only the snapshot command waits for the instance process to exit; Cover and Pause leave it
       // running.
-      if (toBeKilledProcess != null && !toBeKilledProcess.WaitForExit((int)elapsedTimeout.TotalMilliseconds))
+      // HasExited is polled: Mono's WaitForExit gives false at once for a process not its own child.
+      if (toBeKilledProcess != null && !JetDispatcher.RunOrSleep(() => !toBeKilledProcess.HasExited, elapsedTimeout, OnWaitTimeout.ReturnFalse))
       {
         myContext.MessageWriter.WriteStatusMessage(Status.Error, 
           $"dotCover instance process failed to exit within timeout: {elapsedTimeout.TotalSeconds} sec");

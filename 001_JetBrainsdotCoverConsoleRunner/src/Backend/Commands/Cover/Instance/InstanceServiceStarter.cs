@@ -95,6 +95,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover.Instance
       // ready line in its output.
       myContext.MessageWriter.WriteStatusMessage(Status.Normal, 
         "{0}: InstanceId='{1}', Port={2}".FormatEx(InstanceConstants.InstanceStartedMessagePrefix, myInstance.Value, instancePort));
+      OrphanedConsole.DropWriteFaults();
     }
 
     public void ApplyParameters(ICoverageConfiguration configuration)

@@ -56,6 +56,9 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover.Instance
           throw new CommandExecutionException("Failed to detect current dotCover instance executable file location");
         commandLine = PlatformUtil.IsRunningUnderWindows ? $"\"{assemblyFile}\" {commandLine}" : $"exec --runtimeconfig \"{assemblyFile.ChangeExtension("unix.runtimeconfig.json")}\" \"{assemblyFile}\" {commandLine}";
       }
+      // Under Mono the process is the runtime; the child runs the same assembly on it.
+      else if (PlatformUtil.IsRunningOnMono)
+        commandLine = $"\"{System.Reflection.Assembly.GetEntryAssembly()?.Location}\" {commandLine}";
 
       myContext.MessageWriter.WriteStatusMessage(Status.Normal, "Starting instance with parameters: '{0}'", commandLine);
 
