@@ -15,10 +15,11 @@ namespace JetBrains.dotCover.ClientCore.Filtering.Model.Interface
     IEnumerable<AttributeFilter> GetAttributeFilters();
   }
 
+  /// <summary>Also the test platform's hosts (testhost*) and the console runner's data collector, which run in covered test hosts.</summary>
   public class SystemModuleFiltersProvider : ISystemModuleFiltersProvider
   {
     public IEnumerable<string> GetExcludeModuleMasks() =>
-      new[] { "mscorlib", "System", "System.*", "Microsoft.*", "Mono.*", "netstandard" };
+      new[] { "mscorlib", "System", "System.*", "Microsoft.*", "Mono.*", "netstandard", "testhost*", "JetBrains.dotCover.ConsoleRunner.VsTestDataCollectors" };
   }
 
   public class GeneratedCodeFiltersProvider : IGeneratedCodeFiltersProvider

@@ -5,6 +5,9 @@ using JetBrains.dotCover.ClientCore.Workspaces.Model.Interface;
 using JetBrains.dotCover.DataAccess.SnapshotCore.Dal.Impl;
 using JetBrains.dotCover.Shared.LightContainer;
 using JetBrains.dotCover.Shared.Logging;
+using JetBrains.dotCover.Workspace.Contract;
+using JetBrains.dotCover.Workspace.Contract.UnitTesting;
+using JetBrains.dotCover.Workspace.Contract.WorkspaceCore;
 using JetBrains.dotCover.Workspace.Contract.Infrastructure;
 using JetBrains.dotCover.Workspace.Impl.CoverageTree.Model;
 using JetBrains.dotCover.Workspace.Impl.CoverageTree.Model.Interface;
@@ -44,8 +47,11 @@ namespace JetBrains.dotCover.Workspace.SimpleContainer
   /// <summary>The components that work on snapshots: merging, the coverage tree and reports.</summary>
   public static class WorkspaceComponentsFactory
   {
+    /// <summary>The services a workspace offers to remote clients.</summary>
     public static void AddShellComponents(IModifiableContainer container)
     {
+      container.AddComponent(new ServiceDescriptor(typeof(IWorkspaceSnapshotManager)));
+      container.AddComponent(new ServiceDescriptor(typeof(IUnitTestSessionsManager)));
     }
 
     public static void AddWorkspaceComponents(IModifiableContainer container)

@@ -15,6 +15,7 @@ namespace JetBrains.dotCover.Snapshot
   ///     &lt;type name="Sample.Program"&gt;                           namespace-qualified, nested with '.'
   ///       &lt;method name="Main (string[])" token="100663300" file="/abs/Program.cs"&gt;
   ///         &lt;statement offset="0" line="13" column="5" hits="1"/&gt;   IL offset, source position, hit count
+  ///   &lt;test name="SampleTests.ProgramTests.Square"/&gt;               a test that ran in the covered processes
   /// </code>
   /// A zipped snapshot (see the zip command) is a zip archive whose one entry is that file; it is read
   /// wherever a plain one is.
@@ -29,6 +30,15 @@ namespace JetBrains.dotCover.Snapshot
 
     public List<SnapshotModule> Modules { get; } = new List<SnapshotModule>();
 
+    /// <summary>The tests that ran, each once, in the order first seen; their coverage is not told apart.</summary>
+    public List<string> Tests { get; } = new List<string>();
+
+    public void AddTest(string name)
+    {
+      if (!Tests.Contains(name))
+        Tests.Add(name);
+    }
+
     public SnapshotModule GetOrAddModule(string name, string file)
     {
       if (!myModules.TryGetValue(name, out var module))
@@ -41,9 +51,10 @@ namespace JetBrains.dotCover.Snapshot
 
     public bool HasModule(string name) => myModules.ContainsKey(name);
 
-    /// <summary>Adds the other snapshot's code: hits of a statement in both are summed.</summary>
+    /// <summary>Adds the other snapshot's code and tests: hits of a statement in both are summed.</summary>
     public void MergeFrom(CoverageSnapshotFile other)
     {
+      other.Tests.ForEach(AddTest);
       foreach (var module in other.Modules)
       {
         var target = GetOrAddModule(module.Name, module.File);
@@ -112,6 +123,8 @@ namespace JetBrains.dotCover.Snapshot
           }
         }
       }
+      foreach (var t in root.Elements("test"))
+        snapshot.AddTest((string) t.Attribute("name"));
       return snapshot;
     }
 
@@ -123,7 +136,8 @@ namespace JetBrains.dotCover.Snapshot
             t.Methods.Select(e => new XElement("method", new XAttribute("name", e.Name), new XAttribute("token", e.Token),
               new XAttribute("file", e.File ?? ""),
               e.Statements.Select(s => new XElement("statement", new XAttribute("offset", s.Offset),
-                new XAttribute("line", s.Line), new XAttribute("column", s.Column), new XAttribute("hits", s.Hits))))))))));
+                new XAttribute("line", s.Line), new XAttribute("column", s.Column), new XAttribute("hits", s.Hits))))))))),
+        Tests.Select(t => new XElement("test", new XAttribute("name", t))));
       new XDocument(root).Save(path);
     }
   }

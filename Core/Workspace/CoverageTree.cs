@@ -101,6 +101,9 @@ namespace JetBrains.dotCover.Workspace.Impl.CoverageTree.Model
 
     public IProperty<bool> GroupingEnabled { get; } = new Property<bool>("GroupingEnabled");
 
+    /// <summary>The tests that ran, as the snapshot lists them.</summary>
+    public IReadOnlyList<string> Tests => myData.Tests;
+
     public void Load(CoverageSnapshotFile data)
     {
       myData = data;

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.ServiceModel;
 using System.Threading.Tasks;
 using JetBrains.Common.WCF.Client;
@@ -12,6 +13,7 @@ using JetBrains.dotCover.Workspace;
 using JetBrains.dotCover.Workspace.Contract.ExternalWorkspace;
 using JetBrains.dotCover.Workspace.Contract.Infrastructure;
 using JetBrains.Lifetimes;
+using JetBrains.Util;
 
 namespace JetBrains.dotCover.Workspace
 {
@@ -41,13 +43,30 @@ namespace JetBrains.dotCover.Workspace.Contract
     /// <summary>A time-critical service is called as it is, never through the asynchronous pattern.</summary>
     bool TimeCritical { get; }
   }
+
+  public sealed class ServiceDescriptor : IServiceDescriptor
+  {
+    public ServiceDescriptor(Type contractType, bool timeCritical = false)
+    {
+      ContractType = contractType;
+      TimeCritical = timeCritical;
+    }
+
+    public Type ContractType { get; }
+    public bool TimeCritical { get; }
+  }
 }
 
 namespace JetBrains.dotCover.Workspace.Contract.Infrastructure
 {
   /// <summary>The progress of a workspace's long operations.</summary>
   [ServiceContract]
-  public interface IProgressService { }
+  public interface IProgressService
+  {
+    /// <summary>What the workspace is busy with, one line an operation.</summary>
+    [OperationContract]
+    string[] GetRunningOperations();
+  }
 }
 
 namespace JetBrains.dotCover.Workspace.Contract.ExternalWorkspace
@@ -101,7 +120,7 @@ namespace JetBrains.dotCover.Workspace.Contract.WorkspaceCore
     OnRequest
   }
 
-  [ServiceContract]
+  [ServiceContract, ServiceKnownType(typeof(NullProgressId))]
   public interface IWorkspaceSnapshotManager
   {
     [OperationContract]
@@ -116,7 +135,7 @@ namespace JetBrains.dotCover.Workspace.Contract.WorkspaceCore
 namespace JetBrains.dotCover.Workspace.Contract.UnitTesting
 {
   /// <summary>The coverage of a workspace's unit-test sessions.</summary>
-  [ServiceContract]
+  [ServiceContract, ServiceKnownType(typeof(NullProgressId))]
   public interface IUnitTestSessionsManager
   {
     [OperationContract]
@@ -132,14 +151,30 @@ namespace JetBrains.dotCover.Workspace.Contract.UnitTesting
 namespace JetBrains.dotCover.Core.Workspaces.Model.Interface.External
 {
   /// <summary>How the server starts a workspace host process.</summary>
-  public interface IWorkspaceHostProcessParameters { }
+  public interface IWorkspaceHostProcessParameters
+  {
+    /// <summary>The workspace host program.</summary>
+    string ExecutablePath { get; }
+
+    /// <summary>Takes what the host prints.</summary>
+    ILogger Logger { get; }
+  }
 }
 
 namespace JetBrains.dotCover.Core.Workspaces.Model.External
 {
+  /// <summary>The workspace host program installed beside the server.</summary>
   public class DefaultWorkspaceHostProcessParameters : IWorkspaceHostProcessParameters
   {
-    public DefaultWorkspaceHostProcessParameters(ILoggerProvider loggerProvider) { }
+    public const string ExecutableName = "JetBrains.dotCover.WorkspaceHost.exe";
+
+    public DefaultWorkspaceHostProcessParameters(ILoggerProvider loggerProvider)
+    {
+      Logger = loggerProvider.GetLogger(typeof(WorkspaceHostProcessStarter));
+    }
+
+    public string ExecutablePath { get; } = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ExecutableName);
+    public ILogger Logger { get; }
   }
 
   public class WorkspaceHostTimeoutException : Exception
@@ -154,15 +189,82 @@ namespace JetBrains.dotCover.Core.Workspaces.Model.External
     public int Timeout { get; }
   }
 
+  /// <summary>
+  /// A workspace host is started with its workspace id, prints <see cref="ReadyLine"/> once its services
+  /// are up, and serves until its standard input closes.
+  /// </summary>
   public static class WorkspaceHostProcessStarter
   {
+    public const string ReadyLine = "Workspace host is ready";
+    private const int ExitTimeout = 5000;
+
     /// <summary>
     /// Starts the workspace host process of the id for the lifetime and waits until its services are
     /// up; throws WorkspaceHostTimeoutException when that takes longer than the timeout (ms).
     /// </summary>
     public static void StartProcess(Lifetime lifetime, WorkspaceId workspaceId, IWorkspaceHostProcessParameters parameters,
-      int initializationTimeout, out Process process) =>
-      throw new NotImplementedException("Starting workspace host processes is not written yet.");
+      int initializationTimeout, out Process process)
+    {
+      var program = parameters.ExecutablePath;
+      if (!File.Exists(program))
+        throw new FileNotFoundException($"No workspace host program '{program}'", program);
+      var info = PlatformUtil.IsRunningOnMono
+        ? new ProcessStartInfo("mono", $"--debug \"{program}\" {workspaceId}")
+        : new ProcessStartInfo(program, workspaceId.ToString());
+      info.UseShellExecute = false;
+      info.CreateNoWindow = true;
+      info.RedirectStandardInput = info.RedirectStandardOutput = info.RedirectStandardError = true;
+
+      var ready = new TaskCompletionSource<bool>();
+      var host = process = new Process { StartInfo = info };
+      host.OutputDataReceived += (_, e) =>
+      {
+        if (e.Data == null)
+          ready.TrySetResult(false); // exited
+        else if (e.Data == ReadyLine)
+          ready.TrySetResult(true);
+        else
+          parameters.Logger.Info("Workspace host '{0}': {1}", workspaceId, e.Data);
+      };
+      host.ErrorDataReceived += (_, e) =>
+      {
+        if (e.Data != null)
+          parameters.Logger.Warn("Workspace host '{0}': {1}", workspaceId, e.Data);
+      };
+      host.Start();
+      host.BeginOutputReadLine();
+      host.BeginErrorReadLine();
+      parameters.Logger.Info("Workspace host '{0}' started, process {1}", workspaceId, host.Id);
+      lifetime.OnTermination(() => Stop(host));
+
+      if (!ready.Task.Wait(initializationTimeout))
+      {
+        Stop(host);
+        throw new WorkspaceHostTimeoutException(initializationTimeout);
+      }
+      if (!ready.Task.Result)
+      {
+        host.WaitForExit();
+        throw new ApplicationException($"The workspace host '{workspaceId}' exited with code {host.ExitCode} before it was ready");
+      }
+    }
+
+    /// <summary>Closes the host's input; kills a host that does not exit then.</summary>
+    private static void Stop(Process host)
+    {
+      try
+      {
+        if (host.HasExited)
+          return;
+        host.StandardInput.Close();
+        if (!host.WaitForExit(ExitTimeout))
+          host.Kill();
+      }
+      catch (Exception)
+      {
+        // gone already
+      }
+    }
   }
 
   public static class ClientsPoolEx

@@ -152,8 +152,8 @@ namespace JetBrains.Common.WCF.Host
       behavior.IncludeExceptionDetailInFaults = true;
       var path = entry.RelativeServiceAddress.Trim('/');
       // Clients call the public address; the host listens on the loopback port the router forwards to.
-      host.AddServiceEndpoint(entry.ContractType, WcfBindings.Create(baseUri), new Uri(baseUri, path),
-        AddRoute(baseUri.Scheme, path));
+      TaskOperations.Apply(host.AddServiceEndpoint(entry.ContractType, WcfBindings.Create(baseUri), new Uri(baseUri, path),
+        AddRoute(baseUri.Scheme, path)));
       // Mono's mex endpoints answer with empty metadata; its WSDL pages work. An exact host name keeps
       // the page's listener on loopback.
       if (addMetadataEndpoint)
@@ -225,14 +225,15 @@ namespace JetBrains.Common.WCF.Client
     /// <summary>Makes a client of the contract at the address below the base one; a callback makes it a duplex one.</summary>
     public object RegisterAndGetService(Lifetime lifetime, Type contractType, string relativeAddress, object callbackService)
     {
-      var address = WcfBindings.Combine(BaseAddress, relativeAddress);
+      var address = NamedPipes.Resolve(WcfBindings.Combine(BaseAddress, relativeAddress));
       var binding = myBinding ?? WcfBindings.Create(address);
       var endpoint = new EndpointAddress(address);
       var factory = callbackService == null
         ? (ChannelFactory) Activator.CreateInstance(typeof(ChannelFactory<>).MakeGenericType(contractType), binding, endpoint)
         : (ChannelFactory) Activator.CreateInstance(typeof(DuplexChannelFactory<>).MakeGenericType(contractType),
           new InstanceContext(callbackService), binding, endpoint);
-      var service = factory.GetType().GetMethod("CreateChannel", Type.EmptyTypes).Invoke(factory, null);
+      TaskOperations.Apply(factory.Endpoint);
+      var service = ChannelForwarder.Wrap(contractType, factory.GetType().GetMethod("CreateChannel", Type.EmptyTypes).Invoke(factory, null));
       lock (myServices)
         myServices[contractType] = service;
       lifetime.OnTermination(() =>

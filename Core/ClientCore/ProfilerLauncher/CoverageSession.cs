@@ -25,6 +25,9 @@ namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Impl
     public string TempPath { get; private set; }
     public ControlKind? ControlKind { get; private set; }
 
+    /// <summary>The control kind's settings: for InProc, the endpoint of the remote profile that drives the cores.</summary>
+    public string ControlSettings { get; private set; }
+
     /// <summary>Set only for a session that an instance controls: whether coverage is recorded from the start.</summary>
     public bool? StartImmediately { get; private set; }
 
@@ -55,7 +58,11 @@ namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Impl
 
     public void SetTempPath(string tempPath) => TempPath = tempPath;
 
-    public void SetControlKindSettings(ControlKind controlKind, string settings) => ControlKind = controlKind;
+    public void SetControlKindSettings(ControlKind controlKind, string settings)
+    {
+      ControlKind = controlKind;
+      ControlSettings = settings;
+    }
 
     public void SetStartImmediately(bool startImmediately) => StartImmediately = startImmediately;
 

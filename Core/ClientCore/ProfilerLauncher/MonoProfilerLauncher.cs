@@ -10,11 +10,13 @@ using JetBrains.DataFlow;
 using JetBrains.dotCover.ClientCore.ProfilerLauncher.Model.Interface;
 using JetBrains.dotCover.Snapshot;
 using JetBrains.Lifetimes;
+using JetBrains.Profiler.Configuration.Options;
 using JetBrains.Profiler.Host;
 using JetBrains.Profiler.Identities;
 using JetBrains.Profiler.Profile;
 using JetBrains.Profiler.Profile.Bridge;
 using JetBrains.Profiler.Util.IO;
+using JetBrains.Profiler.Windows.RemoteApi;
 using JetBrains.ProfilingInstance;
 using JetBrains.Util;
 
@@ -34,6 +36,12 @@ namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Impl
   /// the one end that still lets Mono write the coverage (signals, measured, end Mono without it);
   /// a target still running after a grace time is killed, as is every process on KillAllCores, and
   /// leaves no coverage.
+  /// With InProc control (a test run's data collector drives the session through a remote profile),
+  /// each Mono process of the session connects to the remote profile as a core as soon as it is
+  /// seen (processes are looked at every 100 ms through /proc); its hits count if the core was
+  /// started, and the groups it was started in, but the default "Auxiliary" one, are the tests
+  /// that the snapshot lists. Mono's counters cover the whole process, so the tests' own coverage
+  /// is not told apart.
   /// </summary>
   public class MonoProfilerLauncher : IProfilerLauncher
   {
@@ -41,14 +49,18 @@ namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Impl
       IProfilerResultsHandler resultsHandler, ICustomProfilingViewer customProfilingViewer)
     {
       var config = (CoverageConfiguration) configuration;
-      if (config.UnsupportedTarget != null || config.ControlKind != null)
+      if (config.UnsupportedTarget != null || config.ControlKind != null && config.ControlKind != ControlKind.InProc)
         throw new NotSupportedException($"Covering {config.UnsupportedTarget ?? config.ControlKind + " control"} is not supported by this profiler");
-      return new Session(config, resultsHandler, customProfilingViewer);
+      var profile = config.ControlKind == ControlKind.InProc
+        ? RemoteProfileFactory.Find(config.ControlSettings) ?? throw new NotSupportedException($"No remote profile at '{config.ControlSettings}'")
+        : null;
+      return new Session(config, resultsHandler, customProfilingViewer, profile);
     }
 
     private sealed class Session : IMeasureProfilingInstance, IProfilingInstance, IHostProfileSubscription
     {
       private static readonly TimeSpan ourDetachGrace = TimeSpan.FromSeconds(5);
+      private const string DefaultGroup = "Auxiliary"; // the console runner's group for code run between tests
       private readonly CoverageConfiguration myConfig;
       private readonly IProfilerResultsHandler myHandler;
       private readonly LifetimeDefinition myLifetime = new LifetimeDefinition();
@@ -58,11 +70,15 @@ namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Impl
       private readonly FileSystemPath mySessionDir;
       private readonly Process myProcess;
       private long myRecordingSince = long.MaxValue; // UTC ticks of the first Start
+      private readonly RemoteProfile myProfile;
+      private readonly Dictionary<int, RemoteCore> myCores = new Dictionary<int, RemoteCore>();
+      private readonly HashSet<int> mySeen = new HashSet<int>();
 
-      public Session(CoverageConfiguration config, IProfilerResultsHandler handler, ICustomProfilingViewer viewer)
+      public Session(CoverageConfiguration config, IProfilerResultsHandler handler, ICustomProfilingViewer viewer, RemoteProfile profile)
       {
         myConfig = config;
         myHandler = handler;
+        myProfile = profile;
         myTempDir = string.IsNullOrEmpty(config.TempPath) ? TempUtil.TempPath : FileSystemPath.Parse(config.TempPath);
         mySessionDir = TempUtil.CreateSpecificTempDirectory(myTempDir, ".cov");
         try
@@ -73,7 +89,7 @@ namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Impl
             File.WriteAllLines(filters.FullPath, filter.GetMonoExcludeLines());
           // A controlled target gets its own input, and its output is passed on: the instance's
           // own output outlives its reader, and Mono throws on writes to such a pipe.
-          var controlled = config.StartImmediately != null;
+          var controlled = config.StartImmediately != null && config.ControlKind == null;
           var info = new ProcessStartInfo(config.Executable, config.Arguments ?? "")
           {
             UseShellExecute = false,
@@ -127,6 +143,12 @@ namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Impl
       {
         try
         {
+          if (myProfile != null)
+          {
+            while (!myProcess.WaitForExit(100))
+              WatchCores();
+            WatchCores();
+          }
           myProcess.WaitForExit();
           foreach (var file in mySessionDir.GetChildFiles("coverage.xml.*"))
             if (new FileInfo(file.FullPath).Length == 0)
@@ -155,7 +177,10 @@ namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Impl
         string mainAssembly;
         using (var filter = new SnapshotFilter(myConfig.Filters, myConfig.AttributeFilters))
           mainAssembly = MonoCoverageReader.Read(coverageFile.FullPath, filter, snapshot);
-        if (File.GetLastWriteTimeUtc(coverageFile.FullPath).Ticks < Interlocked.Read(ref myRecordingSince))
+        myCores.TryGetValue(processId, out var core);
+        foreach (var test in core?.Groups.Where(g => g != DefaultGroup) ?? new string[0])
+          snapshot.AddTest(test);
+        if (myProfile != null ? core?.Started != true : File.GetLastWriteTimeUtc(coverageFile.FullPath).Ticks < Interlocked.Read(ref myRecordingSince))
           foreach (var statement in snapshot.Modules.SelectMany(m => m.Types).SelectMany(t => t.Methods).SelectMany(m => m.Statements))
             statement.Hits = 0;
         var executable = processId == myProcess.Id ? myConfig.Executable : mainAssembly ?? "mono";
@@ -177,6 +202,52 @@ namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Impl
           $"Process {processId}: {commandLine}", $"Coverage of {snapshot.Modules.Count} module(s) saved to {snapshotFile}", "Finished"
         });
         myHandler.OnLogDone(new LogDoneEventArgs(LogSource.EmbeddedProfiler, log), processInfo);
+      }
+
+      /// <summary>
+      /// Connects each new Mono process of the session (its environment names the session's folder)
+      /// as a core, reports the paused cores again and tells the cores whose process has ended. A
+      /// process that is not Mono is looked at again: it may be about to exec Mono. (Kernel threads,
+      /// with no command line, have an environment that Mono can't read without a warning.)
+      /// </summary>
+      private void WatchCores()
+      {
+        foreach (var dir in Directory.Exists("/proc") ? Directory.GetDirectories("/proc") : new string[0])
+        {
+          if (!int.TryParse(Path.GetFileName(dir), out var pid) || mySeen.Contains(pid))
+            continue;
+          string[] environment, commandLine;
+          try
+          {
+            commandLine = File.ReadAllText(dir + "/cmdline").Split(new[] { '\0' }, StringSplitOptions.RemoveEmptyEntries);
+            if (commandLine.Length > 0 && !Path.GetFileName(commandLine[0]).StartsWith("mono"))
+              continue;
+            mySeen.Add(pid);
+            if (commandLine.Length == 0)
+              continue;
+            environment = File.ReadAllText(dir + "/environ").Split('\0');
+          }
+          catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+          {
+            mySeen.Add(pid);
+            continue;
+          }
+          if (environment.Any(v => v.StartsWith("MONO_ENV_OPTIONS=") && v.Contains(mySessionDir.FullPath)))
+          {
+            var core = myProfile.Connect(new RemoteConnectionInfo
+            {
+              ProcessId = (uint) pid, FileName = commandLine[0], CommandLine = string.Join(" ", commandLine),
+              CoreGuid = Guid.NewGuid(), IsFirstProcess = pid == myProcess.Id, ProfileInfo = "Mono coverage profiler",
+              Runtime = new RemoteRuntimeInfo { Type = "Mono", Version = Environment.Version.ToString() },
+              EnvironmentVariables = environment.Where(v => v.Length > 0).ToArray()
+            });
+            if (core != null)
+              myCores[pid] = core;
+          }
+        }
+        foreach (var pair in myCores.Where(c => !Directory.Exists("/proc/" + c.Key)))
+          pair.Value.Exited();
+        myProfile.ReportPausedCores();
       }
 
       /// <summary>Process masks match the process's name, for Mono the name of its .exe assembly.</summary>

@@ -15,8 +15,10 @@ namespace JetBrains.dotCover.Workspace.Impl.Reporting.Model.Json
   /// <code>
   /// {"ReportType": "Json", "Kind": "Root", "CoveredStatements": 18, "TotalStatements": 20, "CoveragePercent": 90,
   ///  "Generated": ..., "MachineName": ...,
-  ///  "Children": [{"Kind": "Assembly", "Name": "Sample", ..., "Children": [...]}]}
+  ///  "Children": [{"Kind": "Assembly", "Name": "Sample", ..., "Children": [...]}],
+  ///  "Tests": {"CoverageByTest": "NotRecorded", "Note": ..., "Names": ["SampleTests.ProgramTests.Square"]}}
   /// </code>
+  /// Tests comes only with per-test info (see ReportTree.TestsElement).
   /// </summary>
   public class JsonReportBuilder : IJsonReportBuilder
   {
@@ -30,6 +32,8 @@ namespace JetBrains.dotCover.Workspace.Impl.Reporting.Model.Json
       root.AddFirst(new JProperty("ReportType", "Json"));
       foreach (var (name, value) in Environment(reportFeatures.IncludeEnvironmentSpecificInfo))
         root.Add(name, value);
+      if (reportFeatures.PerTestInfo != null)
+        root["Tests"] = new JObject { ["CoverageByTest"] = "NotRecorded", ["Note"] = PerTestNote, ["Names"] = new JArray(myModel.Tests) };
       Save(root.ToString(Formatting.Indented), output);
     });
 

@@ -17,6 +17,7 @@ namespace JetBrains.dotCover.Workspace.Impl.Reporting.Model.Xml
   ///     &lt;method name="Describe(int)" class="Sample.Program" CoveredStatements="4" TotalStatements="5" CoveragePercent="80"&gt;
   ///       &lt;seqpnt visitcount="1" line="22" column="5" document="/abs/Program.cs"/&gt;
   /// </code>
+  /// With per-test info, &lt;Tests&gt; ends the report (see ReportTree.TestsElement).
   /// </summary>
   public class NDependReportBuilder : INDependReportBuilder
   {
@@ -32,6 +33,7 @@ namespace JetBrains.dotCover.Workspace.Impl.Reporting.Model.Xml
           assembly.Descendants().Where(n => n.Kind == CoverageNodeKind.Method).Select(method => new XElement("method",
             new XAttribute("name", method.Name), new XAttribute("class", method.Parent.QualifiedName), Counts(method),
             method.Statements.Select(s => new XElement("seqpnt", new XAttribute("visitcount", s.Hits), new XAttribute("line", s.Line),
-              new XAttribute("column", s.Column), new XAttribute("document", method.File)))))))), output));
+              new XAttribute("column", s.Column), new XAttribute("document", method.File))))))),
+        TestsElement(myModel, reportFeatures)), output));
   }
 }

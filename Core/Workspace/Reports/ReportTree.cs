@@ -4,16 +4,21 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Xml.Linq;
+using JetBrains.dotCover.Workspace.Contract.Reporting;
 using JetBrains.dotCover.Workspace.Impl.CoverageTree.Model;
 
 namespace JetBrains.dotCover.Workspace.Impl.Reporting.Model
 {
   /// <summary>
-  /// What the reports share: a node's counts, the machine-specific info, the writing of files.
-  /// Snapshots hold no per-test coverage, so asking for per-test info adds nothing to a report.
+  /// What the reports share: a node's counts, the machine-specific info, the per-test info, the
+  /// writing of files.
   /// </summary>
   internal static class ReportTree
   {
+    /// <summary>What the per-test info can tell: snapshots list the tests that ran, not their own coverage.</summary>
+    public const string PerTestNote =
+      "Mono's coverage counters cover whole processes: the tests that ran are listed, and their coverage is not told apart";
+
     public static object[] Counts(CoverageNode node) => new object[]
     {
       new XAttribute("CoveredStatements", node.CoveredStatements), new XAttribute("TotalStatements", node.TotalStatements),
@@ -27,6 +32,15 @@ namespace JetBrains.dotCover.Workspace.Impl.Reporting.Model
 
     public static object[] EnvironmentAttributes(bool include) =>
       Environment(include).Select(e => (object) new XAttribute(e.Name, e.Value)).ToArray();
+
+    /// <summary>
+    /// With per-test info asked for: &lt;Tests CoverageByTest="NotRecorded" Note&gt;&lt;Test Name/&gt;...;
+    /// else nothing.
+    /// </summary>
+    public static XElement TestsElement(CoverageTreeModel model, ReportFeatures features) => features.PerTestInfo == null
+      ? null
+      : new XElement("Tests", new XAttribute("CoverageByTest", "NotRecorded"), new XAttribute("Note", PerTestNote),
+        model.Tests.Select(t => new XElement("Test", new XAttribute("Name", t))));
 
     public static int Percent(int covered, int total) => total == 0 ? 0 : covered * 100 / total;
 

@@ -22,7 +22,8 @@ namespace JetBrains.dotCover.Workspace.Impl.Reporting.Model.Xml
   /// with &lt;Statistics&gt;&lt;Statistic Key Value/&gt;, under the keys a TeamCity build reads:
   /// CodeCoverageAbs{C,M,S}Covered, CodeCoverageAbs{C,M,S}Total and the percentages CodeCoverage{C,M,S},
   /// for classes, methods and statements (a class or method is covered when one of its statements is).
-  /// Generated and MachineName are the machine-specific info.
+  /// Generated and MachineName are the machine-specific info. With per-test info, &lt;Tests&gt; ends the
+  /// report (see ReportTree.TestsElement).
   /// </summary>
   public abstract class XmlTreeReportBuilderBase
   {
@@ -53,7 +54,7 @@ namespace JetBrains.dotCover.Workspace.Impl.Reporting.Model.Xml
         myStatistics ? Statistics(tree) : null,
         myDetailed ? new XElement("FileIndices", files.Select(f => new XElement("File", new XAttribute("Index", f.Value),
           new XAttribute("Name", f.Key)))) : null,
-        tree.Children.Select(Node)), output);
+        tree.Children.Select(Node), TestsElement(myModel, reportFeatures)), output);
     });
 
     private static XElement Statistics(CoverageNode tree)
