@@ -146,13 +146,14 @@ namespace JetBrains.Common.WCF.Host
     private ServiceHost CreateHost(Uri baseUri, ServiceEntry entry, bool addMetadataEndpoint)
     {
       var host = new ServiceHost(entry.Service);
+      ListenerThreads.Reserve();
       var behavior = host.Description.Behaviors.Find<ServiceBehaviorAttribute>();
       behavior.InstanceContextMode = InstanceContextMode.Single;
       behavior.ConcurrencyMode = entry.ConcurrencyMode;
       behavior.IncludeExceptionDetailInFaults = true;
       var path = entry.RelativeServiceAddress.Trim('/');
       // Clients call the public address; the host listens on the loopback port the router forwards to.
-      TaskOperations.Apply(host.AddServiceEndpoint(entry.ContractType, WcfBindings.Create(baseUri), new Uri(baseUri, path),
+      MonoOperations.Apply(host.AddServiceEndpoint(entry.ContractType, WcfBindings.Create(baseUri), new Uri(baseUri, path),
         AddRoute(baseUri.Scheme, path)));
       // Mono's mex endpoints answer with empty metadata; its WSDL pages work. An exact host name keeps
       // the page's listener on loopback.
@@ -232,8 +233,9 @@ namespace JetBrains.Common.WCF.Client
         ? (ChannelFactory) Activator.CreateInstance(typeof(ChannelFactory<>).MakeGenericType(contractType), binding, endpoint)
         : (ChannelFactory) Activator.CreateInstance(typeof(DuplexChannelFactory<>).MakeGenericType(contractType),
           new InstanceContext(callbackService), binding, endpoint);
-      TaskOperations.Apply(factory.Endpoint);
-      var service = ChannelForwarder.Wrap(contractType, factory.GetType().GetMethod("CreateChannel", Type.EmptyTypes).Invoke(factory, null));
+      MonoOperations.Apply(factory.Endpoint);
+      var service = ChannelForwarder.WrapClient(contractType,
+        factory.GetType().GetMethod("CreateChannel", Type.EmptyTypes).Invoke(factory, null), callbackService != null);
       lock (myServices)
         myServices[contractType] = service;
       lifetime.OnTermination(() =>

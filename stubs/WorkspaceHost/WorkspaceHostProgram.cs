@@ -12,9 +12,7 @@ using JetBrains.dotCover.Workspace.Contract.ExternalWorkspace;
 using JetBrains.dotCover.Workspace.Contract.Infrastructure;
 using JetBrains.dotCover.Workspace.Contract.UnitTesting;
 using JetBrains.dotCover.Workspace.Contract.WorkspaceCore;
-using JetBrains.Diagnostics;
 using JetBrains.Lifetimes;
-using JetBrains.Util.Logging;
 
 namespace JetBrains.dotCover.WorkspaceHost
 {
@@ -28,7 +26,6 @@ namespace JetBrains.dotCover.WorkspaceHost
         return 2;
       }
       var workspaceId = new WorkspaceId(args[0]);
-      LogManager.Instance.SetConfig(new XmlLogConfigModel { LogFile = "/tmp/wshx/host-" + args[0] + ".log", Level = LoggingLevel.TRACE }, true); // DEBUG
       using (var lifetime = new LifetimeDefinition())
       {
         var address = new Uri($"net.tcp://127.0.0.1:{FreePort()}/");
