@@ -1,6 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.ServiceModel;
+using System.Threading;
+using Xunit;
 
 namespace JetBrains.dotCover.Tests
 {
@@ -52,5 +55,40 @@ namespace JetBrains.dotCover.Tests
     }
 
     private static string Quote(string arg) => arg.IndexOfAny(new[] { ' ', '"' }) < 0 && arg.Length > 0 ? arg : "\"" + arg.Replace("\"", "\\\"") + "\"";
+  }
+
+  /// <summary>Waiting on servers that answer once they are ready.</summary>
+  internal static class Poll
+  {
+    /// <summary>False when the call failed on the wire (not answering yet, or gone).</summary>
+    public static bool Try(Action action)
+    {
+      try
+      {
+        action();
+        return true;
+      }
+      catch (Exception e) when (e is CommunicationException || e is TimeoutException || e is AggregateException)
+      {
+        return false;
+      }
+    }
+
+    public static void WaitFor(Func<bool> condition, string what, int seconds = 60)
+    {
+      var deadline = DateTime.Now.AddSeconds(seconds);
+      while (!condition())
+      {
+        Assert.True(DateTime.Now < deadline, "no " + what);
+        Thread.Sleep(200);
+      }
+    }
+
+    /// <summary>A file of a process that may be gone (then "").</summary>
+    public static string Read(string file)
+    {
+      try { return File.ReadAllText(file); }
+      catch (Exception) { return ""; } // gone
+    }
   }
 }

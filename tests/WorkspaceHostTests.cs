@@ -15,6 +15,7 @@ using JetBrains.dotCover.Workspace.Contract.Infrastructure;
 using JetBrains.dotCover.Workspace.Contract.WorkspaceCore;
 using JetBrains.Lifetimes;
 using Xunit;
+using static JetBrains.dotCover.Tests.Poll;
 
 namespace JetBrains.dotCover.Tests
 {
@@ -86,29 +87,6 @@ namespace JetBrains.dotCover.Tests
       WaitFor(() => hosts.All(host => Read($"/proc/{host}/cmdline") == ""), "end of the hosts", 10);
     }
 
-    private static bool Try(Action action)
-    {
-      try
-      {
-        action();
-        return true;
-      }
-      catch (Exception e) when (e is CommunicationException || e is TimeoutException)
-      {
-        return false;
-      }
-    }
-
-    private static void WaitFor(Func<bool> condition, string what, int seconds = 60)
-    {
-      var deadline = DateTime.Now.AddSeconds(seconds);
-      while (!condition())
-      {
-        Assert.True(DateTime.Now < deadline, "no " + what);
-        Thread.Sleep(200);
-      }
-    }
-
     /// <summary>A ready host has published its pipe (see NamedPipes).</summary>
     private static int ReadyHosts(RunningServer server) => Hosts(server).Values.Count(id =>
       File.Exists(Path.Combine(Path.GetTempPath(), "JetBrains.Common.WCF.pipes", id)));
@@ -126,12 +104,6 @@ namespace JetBrains.dotCover.Tests
           hosts[int.Parse(process)] = args[args.Length - 2];
       }
       return hosts;
-    }
-
-    private static string Read(string file)
-    {
-      try { return File.ReadAllText(file); }
-      catch (Exception) { return ""; } // gone
     }
   }
 }

@@ -7,6 +7,8 @@ using JetBrains.dotCover.ClientCore.ProfilerLauncher.Impl;
 using JetBrains.dotCover.Core.Filtering.Model.Interface;
 using JetBrains.dotCover.Core.ProfilerLauncher.Model.Interface;
 using JetBrains.dotCover.Workspace.Contract.Filtering;
+using JetBrains.Profiler.Profile;
+using JetBrains.Profiler.Profile.Bridge;
 using JetBrains.ProfilingInstance;
 
 namespace JetBrains.dotCover.Core.Filtering.Model.Impl
@@ -52,10 +54,29 @@ namespace JetBrains.dotCover.Core.ProfilerLauncher.Impl
     public ICoverageConfiguration CreateConfiguration(ConfigurationContext context) => new TaskRunnerCoverageConfiguration();
   }
 
-  /// <summary>Covers the task runners of unit-test launches; written with those launches.</summary>
+  /// <summary>
+  /// Covers a task runner with the Mono launcher; with SkipCoverage the runner's own process gives
+  /// no snapshot, only the processes it starts do.
+  /// </summary>
   public class TaskRunnerProfilerLauncher : IProfilerLauncher
   {
-    public IProfilingInstance StartProfiling(ICoverageConfiguration configuration, IProfilerResultsHandler resultsHandler) =>
-      throw new NotImplementedException("Covering unit-test task runners is not written yet.");
+    private readonly MonoProfilerLauncher myLauncher = new MonoProfilerLauncher();
+
+    public IProfilingInstance StartProfiling(ICoverageConfiguration configuration, IProfilerResultsHandler resultsHandler)
+    {
+      var skip = (configuration as TaskRunnerCoverageConfiguration)?.SkipCoverage == true;
+      return (IProfilingInstance) myLauncher.StartProfiling(configuration, resultsHandler, skip ? new RunnerSkipper(configuration) : null);
+    }
+
+    /// <summary>Turns away the runner's own process (the launcher names it by the configured executable).</summary>
+    private sealed class RunnerSkipper : ICustomProfilingViewer
+    {
+      private readonly string myExecutable;
+
+      public RunnerSkipper(ICoverageConfiguration configuration) => myExecutable = ((CoverageConfiguration) configuration).Executable;
+
+      public void BeforeProfilingStarted(JetBrains.Lifetimes.Lifetime lifetime, IHostProfileSubscription subscription) =>
+        subscription.Connecting.Advise(lifetime, e => e.Cancel |= e.ProfileeProcessInfo.Executable == myExecutable);
+    }
   }
 }

@@ -16,23 +16,26 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Api.Callbacks
     ERROR
   }
 
+  // The callbacks without a result are one-way: Mono's service side reads a callback's reply from
+  // the session its dispatcher reads too, so a reply that arrives while the session is idle is lost.
+
   public interface IClientRegistrationServiceCallbackContract
   {
     /// <summary>Fails when the client is gone.</summary>
-    [OperationContract]
+    [OperationContract(IsOneWay = true)]
     void CheckClientAvailability();
   }
 
   /// <summary>Takes the packets a task runner sends for a run of the client.</summary>
   public interface ITaskRunnerPacketsReceivingServiceCallbackContract
   {
-    [OperationContract]
+    [OperationContract(IsOneWay = true)]
     void AcceptPacket(string runId, string packet);
   }
 
   public interface IUnitTestLaunchControllersServiceCallbackContract : ITaskRunnerPacketsReceivingServiceCallbackContract
   {
-    [OperationContract]
+    [OperationContract(IsOneWay = true)]
     void WriteToLaunchOutput(string launchId, string output, LaunchOutputSeverity severity);
 
     /// <summary>For each test group of the run, the ids of its elements.</summary>

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 
 namespace JetBrains.dotCover.Workspace.Contract.Filtering
 {
@@ -7,6 +8,7 @@ namespace JetBrains.dotCover.Workspace.Contract.Filtering
   /// Which code enters a snapshot: masks for assembly, namespace-qualified class and method, with
   /// '*' matching any run of characters. A disabled filter is kept but not applied.
   /// </summary>
+  [DataContract]
   public class CoverageFilter
   {
     public CoverageFilter()
@@ -28,13 +30,14 @@ namespace JetBrains.dotCover.Workspace.Contract.Filtering
       IsEnabled = isEnabled;
     }
 
-    public string ModuleMask { get; set; }
-    public string NamespaceMask { get; set; }
-    public string ClassMask { get; set; }
-    public string FunctionMask { get; set; }
-    public bool IsEnabled { get; set; }
+    [DataMember] public string ModuleMask { get; set; }
+    [DataMember] public string NamespaceMask { get; set; }
+    [DataMember] public string ClassMask { get; set; }
+    [DataMember] public string FunctionMask { get; set; }
+    [DataMember] public bool IsEnabled { get; set; }
   }
 
+  [DataContract] // passed to the remote server's launch controllers
   public class CoverageFilterSet
   {
     public CoverageFilterSet(IEnumerable<CoverageFilter> includeFilters, IEnumerable<CoverageFilter> excludeFilters,
@@ -44,11 +47,12 @@ namespace JetBrains.dotCover.Workspace.Contract.Filtering
       ExcludeFilters = excludeFilters?.ToList() ?? new List<CoverageFilter>();
     }
 
-    public IList<CoverageFilter> IncludeFilters { get; }
-    public IList<CoverageFilter> ExcludeFilters { get; }
+    [DataMember] public IList<CoverageFilter> IncludeFilters { get; private set; }
+    [DataMember] public IList<CoverageFilter> ExcludeFilters { get; private set; }
   }
 
   /// <summary>Code marked with an attribute whose full name matches the mask is left out.</summary>
+  [DataContract]
   public class AttributeFilter
   {
     public AttributeFilter(string classMask, bool isEnabled)
@@ -57,10 +61,11 @@ namespace JetBrains.dotCover.Workspace.Contract.Filtering
       IsEnabled = isEnabled;
     }
 
-    public string ClassMask { get; }
-    public bool IsEnabled { get; }
+    [DataMember] public string ClassMask { get; private set; }
+    [DataMember] public bool IsEnabled { get; private set; }
   }
 
+  [DataContract]
   public class AttributeFilterSet
   {
     public AttributeFilterSet(IEnumerable<AttributeFilter> excludeFilters)
@@ -68,7 +73,7 @@ namespace JetBrains.dotCover.Workspace.Contract.Filtering
       ExcludeFilters = excludeFilters?.ToList() ?? new List<AttributeFilter>();
     }
 
-    public IList<AttributeFilter> ExcludeFilters { get; }
+    [DataMember] public IList<AttributeFilter> ExcludeFilters { get; private set; }
   }
 
   /// <summary>Process name masks: which processes of a session are profiled.</summary>

@@ -235,7 +235,8 @@ namespace JetBrains.Common.WCF.Client
           new InstanceContext(callbackService), binding, endpoint);
       MonoOperations.Apply(factory.Endpoint);
       var service = ChannelForwarder.WrapClient(contractType,
-        factory.GetType().GetMethod("CreateChannel", Type.EmptyTypes).Invoke(factory, null), callbackService != null);
+        factory.GetType().GetMethod("CreateChannel", Type.EmptyTypes).Invoke(factory, null),
+        callbackService != null && BaseAddress.StartsWith("net.pipe:"));
       lock (myServices)
         myServices[contractType] = service;
       lifetime.OnTermination(() =>

@@ -213,7 +213,7 @@ namespace JetBrains.Common.WCF
   {
     /// <summary>
     /// A Mono duplex client does not notice that its connection is gone and waits out the timeout of
-    /// each call; the duplex clients here make quick registrations.
+    /// each call; the duplex clients of workspace hosts (over pipes) make quick registrations.
     /// </summary>
     private static readonly TimeSpan ourDuplexCallTimeout = TimeSpan.FromSeconds(10);
 
@@ -222,9 +222,9 @@ namespace JetBrains.Common.WCF
 
     private ChannelForwarder(object channel) => myChannel = channel;
 
-    public static object WrapClient(Type contractType, object channel, bool duplex)
+    public static object WrapClient(Type contractType, object channel, bool hostDuplex)
     {
-      if (duplex)
+      if (hostDuplex)
         ((IContextChannel) channel).OperationTimeout = ourDuplexCallTimeout;
       return Wrap(contractType, channel);
     }

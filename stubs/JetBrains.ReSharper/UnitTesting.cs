@@ -1,9 +1,13 @@
 // Stand-in for the vendor's JetBrains.ReSharper.TaskRunnerFramework and .UnitTestFramework: the
 // channel over which a unit-test task-runner process talks to the server, its packets, and the
-// server that accepts such channels. The channel protocol is not written yet.
+// server that accepts such channels. A packet is one XML element, framed as BinaryWriter writes a
+// string (length-prefixed UTF-8), both ways.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using System.Xml;
 using JetBrains.Application.BuildScript.Application.Zones;
 using JetBrains.Application.Threading.Tasks;
@@ -72,13 +76,21 @@ namespace JetBrains.ReSharper.TaskRunnerFramework
     }
   }
 
-  /// <summary>The channel over one task runner's socket.</summary>
+  /// <summary>The channel over one task runner's socket; reads its packets until the socket closes.</summary>
   public class RemoteChannel : IRemoteChannel
   {
     private readonly Dictionary<string, object> myValues = new Dictionary<string, object>();
     private readonly List<Action> myOnFinish = new List<Action>();
+    private readonly Socket mySocket;
+    private readonly BinaryWriter myWriter;
 
-    public RemoteChannel(Socket socket, IRemoteChannelMessageListener listener) { }
+    public RemoteChannel(Socket socket, IRemoteChannelMessageListener listener)
+    {
+      mySocket = socket;
+      var stream = new NetworkStream(socket, true);
+      myWriter = new BinaryWriter(stream, Encoding.UTF8);
+      new Thread(() => Read(new BinaryReader(stream, Encoding.UTF8), listener)) { IsBackground = true, Name = "Task runner channel" }.Start();
+    }
 
     public object this[string key]
     {
@@ -91,15 +103,37 @@ namespace JetBrains.ReSharper.TaskRunnerFramework
       lock (myOnFinish) myOnFinish.Add(action);
     }
 
-    public void SendPacket(string packet) =>
-      throw new NotImplementedException("The task runner channel protocol is not written yet.");
-  }
+    public void SendPacket(string packet)
+    {
+      lock (myWriter)
+      {
+        myWriter.Write(packet);
+        myWriter.Flush();
+      }
+    }
 
-  public static class TaskRunnerCommandLineBuilder
-  {
-    /// <summary>The arguments a task runner is started with to connect back to the server's port.</summary>
-    public static string BuildCommandLine(string id, int port, string runId) =>
-      throw new NotImplementedException("The task runner command line is not written yet.");
+    private void Read(BinaryReader reader, IRemoteChannelMessageListener listener)
+    {
+      try
+      {
+        while (true)
+        {
+          var packet = reader.ReadString();
+          using (var xml = XmlReader.Create(new StringReader(packet)))
+            listener.OnPacket(xml, this);
+        }
+      }
+      catch (Exception e) when (e is IOException || e is ObjectDisposedException) { } // closed
+      catch (Exception e) { listener.OnError(e); }
+      finally
+      {
+        mySocket.Close();
+        List<Action> actions;
+        lock (myOnFinish) actions = new List<Action>(myOnFinish);
+        foreach (var action in actions)
+          try { action(); } catch (Exception e) { listener.OnError(e); }
+      }
+    }
   }
 }
 

@@ -159,12 +159,14 @@ namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Impl
         }
         catch (Exception e)
         {
-          myHandler.OnHostAlert(new AlertEventArgs(DateTime.Now, AlertSeverity.Error, e.Message, 0));
+          try { myHandler.OnHostAlert(new AlertEventArgs(DateTime.Now, AlertSeverity.Error, e.Message, 0)); }
+          catch (Exception) { } // a handler that has gone (a remote client) must not end the process
         }
         finally
         {
           int? exitCode = myProcess.HasExited ? myProcess.ExitCode : (int?) null;
-          myHandler.OnProfilingFinished(_ => exitCode);
+          try { myHandler.OnProfilingFinished(_ => exitCode); }
+          catch (Exception) { } // likewise
           mySessionDir.DeleteDirectory();
           myLifetime.Terminate();
           myFinished.Set();
