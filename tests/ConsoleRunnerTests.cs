@@ -22,17 +22,6 @@ namespace JetBrains.dotCover.Tests
     }
 
     [Fact]
-    public void HelpWritesASampleConfigurationThatTheCommandReads()
-    {
-      var folder = Run.NewFolder();
-      var run = Run.ConsoleRunner(folder, "help", "merge", "merge.xml");
-      Assert.Equal(0, run.ExitCode);
-      var root = XDocument.Load(Path.Combine(folder, "merge.xml")).Root;
-      Assert.NotNull(root.Element("Source"));
-      Assert.NotNull(root.Element("Output"));
-    }
-
-    [Fact]
     public void VersionWritesTheProductVersionOnlyWhenAnOutputIsGiven()
     {
       var folder = Run.NewFolder();

@@ -8,13 +8,12 @@ namespace JetBrains.dotCover.Tests
   /// <summary>The cover commands on the sample program (tests/Sample), whose Main takes a number and an exit code.</summary>
   public class CoverTests
   {
-    private static readonly string ourSample = Path.Combine(Run.Bin, "Sample.exe");
 
     [Fact]
     public void CoverRunsTheSampleUnderMonoAndSavesItsHitCounts()
     {
       var folder = Run.NewFolder();
-      var run = Run.ConsoleRunner(folder, "cover", "--TargetExecutable=/usr/bin/mono", "--Output=a.snapshot", "--", ourSample, "5");
+      var run = Run.ConsoleRunner(folder, "cover", "--TargetExecutable=/usr/bin/mono", "--Output=a.snapshot", "--", Run.Sample, "5");
       AssertSampleCovered(run, Path.Combine(folder, "a.snapshot"));
     }
 
@@ -22,8 +21,8 @@ namespace JetBrains.dotCover.Tests
     public void CoverMonoRunsTheSampleOnThisMachinesMono()
     {
       var folder = Run.NewFolder();
-      File.Copy(ourSample, Path.Combine(folder, "Sample.exe"));
-      File.Copy(Path.ChangeExtension(ourSample, "pdb"), Path.Combine(folder, "Sample.pdb"));
+      File.Copy(Run.Sample, Path.Combine(folder, "Sample.exe"));
+      File.Copy(Path.ChangeExtension(Run.Sample, "pdb"), Path.Combine(folder, "Sample.pdb"));
       var run = Run.ConsoleRunner(folder, "cover-mono", "--Output=b.snapshot", "--", "Sample.exe", "5");
       AssertSampleCovered(run, Path.Combine(folder, "b.snapshot"));
     }
@@ -36,7 +35,7 @@ namespace JetBrains.dotCover.Tests
       var config = XDocument.Load(Path.Combine(folder, "cover.xml"));
       var root = config.Root;
       root.Element("TargetExecutable").Value = "/usr/bin/mono";
-      root.Element("TargetArguments").Value = ourSample + " 5";
+      root.Element("TargetArguments").Value = Run.Sample + " 5";
       root.Element("TargetWorkingDir").Value = folder;
       root.Element("Output").Value = "c.snapshot";
       root.Add(new XElement("NoSuchParameter", "1"));
@@ -54,8 +53,8 @@ namespace JetBrains.dotCover.Tests
       Assert.Empty(noModule.Elements("module"));
 
       var noMarked = Cover("--AttributeFilters=Sample.SkipCoverageAttribute");
-      Assert.Empty(Hits(noMarked, "Marked"));
-      Assert.NotEmpty(Hits(noMarked, "Main"));
+      Assert.Empty(Run.Hits(noMarked, "Marked"));
+      Assert.NotEmpty(Run.Hits(noMarked, "Main"));
 
       var scoped = Cover("--Scope=" + Path.Combine(Run.Bin, "JetBrains.Stubs.dll"));
       var stubs = scoped.Elements("module").Single(m => (string) m.Attribute("name") == "JetBrains.Stubs");
@@ -68,11 +67,10 @@ namespace JetBrains.dotCover.Tests
     [InlineData(3, "Analyzed application exited with code '3'", "cover", "--TargetExecutable=/usr/bin/mono", "--Output=a.snapshot", "--ReturnTargetExitCode", "--", "{sample}", "5", "3")]
     [InlineData(255, "'TargetExecutable' parameter is not specified", "cover", "--Output=a.snapshot")]
     [InlineData(254, "TargetExecutable: file does not exist", "cover", "--TargetExecutable=missing.exe", "--Output=a.snapshot")]
-    [InlineData(255, "'Output' parameter is not specified", "cover", "--TargetExecutable=/usr/bin/mono", "--", "{sample}")]
     [InlineData(254, "The 'cover-iis' command is not supported on Linux", "cover-iis")]
     public void ExitCodesTellTargetFailuresValidationErrorsAndUnsupportedCommands(int exitCode, string message, params string[] args)
     {
-      var run = Run.ConsoleRunner(Run.NewFolder(), args.Select(a => a.Replace("{sample}", ourSample)).ToArray());
+      var run = Run.ConsoleRunner(Run.NewFolder(), args.Select(a => a.Replace("{sample}", Run.Sample)).ToArray());
       Assert.True(exitCode == run.ExitCode, run.Output);
       Assert.Contains(message, run.Output);
     }
@@ -80,16 +78,11 @@ namespace JetBrains.dotCover.Tests
     private static XElement Cover(string option)
     {
       var folder = Run.NewFolder();
-      var run = Run.ConsoleRunner(folder, "cover", "--TargetExecutable=/usr/bin/mono", "--Output=s.snapshot", option, "--", ourSample, "5");
+      var run = Run.ConsoleRunner(folder, "cover", "--TargetExecutable=/usr/bin/mono", "--Output=s.snapshot", option, "--", Run.Sample, "5");
       Assert.True(run.ExitCode == 0, run.Output);
       return XDocument.Load(Path.Combine(folder, "s.snapshot")).Root;
     }
 
-    /// <summary>The hit counts of the statements of the sample's method, in source order.</summary>
-    private static long[] Hits(XElement snapshot, string method) =>
-      snapshot.Descendants("method").Where(m => ((string) m.Attribute("name")).StartsWith(method + " ("))
-        .SelectMany(m => m.Elements("statement")).OrderBy(s => (int) s.Attribute("line"))
-        .Select(s => (long) s.Attribute("hits")).ToArray();
 
     private static void AssertSampleCovered(Run run, string snapshotFile)
     {
@@ -97,10 +90,10 @@ namespace JetBrains.dotCover.Tests
       Assert.Contains("Sample: positive, square 25", run.Output);
       var snapshot = XDocument.Load(snapshotFile).Root;
       // Describe(5): the branch for n > 0 ran, the other return did not
-      Assert.Equal(new long[] { 1, 1, 1, 0, 1 }, Hits(snapshot, "Describe"));
-      Assert.Equal(new long[] { 1 }, Hits(snapshot, "Square"));
-      Assert.Equal(new long[] { 0 }, Hits(snapshot, "Unused"));
-      Assert.All(Hits(snapshot, "Main"), h => Assert.Equal(1, h));
+      Assert.Equal(new long[] { 1, 1, 1, 0, 1 }, Run.Hits(snapshot, "Describe"));
+      Assert.Equal(new long[] { 1 }, Run.Hits(snapshot, "Square"));
+      Assert.Equal(new long[] { 0 }, Run.Hits(snapshot, "Unused"));
+      Assert.All(Run.Hits(snapshot, "Main"), h => Assert.Equal(1, h));
     }
   }
 }

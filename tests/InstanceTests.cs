@@ -10,7 +10,6 @@ namespace JetBrains.dotCover.Tests
   /// <summary>Coverage instances: cover --StartInstance relaunches the runner as an instance that send controls over Rd.</summary>
   public class InstanceTests
   {
-    private static readonly string ourSample = Path.Combine(Run.Bin, "Sample.exe");
 
     [Fact]
     public void SendCoversPausesAndEndsAnInstanceWhichThenSavesItsSnapshot()
@@ -31,7 +30,7 @@ namespace JetBrains.dotCover.Tests
           Assert.Contains("Send command successfully completed", send.Output);
         }
         // "wait" counts as 1 once the instance closed the sample's input
-        Assert.Equal(new long[] { 1, 1, 1, 0, 1 }, Hits(Path.Combine(folder, "i.snapshot"), "Describe"));
+        Assert.Equal(new long[] { 1, 1, 1, 0, 1 }, Run.Hits(XDocument.Load(Path.Combine(folder, "i.snapshot")).Root, "Describe"));
         Assert.Contains("not found", Run.ConsoleRunner(folder, "send", "--Command=Cover", "--Instance=" + id).Output);
       }
       finally { Kill(id); }
@@ -47,7 +46,7 @@ namespace JetBrains.dotCover.Tests
         Assert.True(start.ExitCode == 0, start.Output);
         var send = Run.ConsoleRunner(folder, "send", "--Command=GetSnapshotAndKillChildren", "--Instance=" + id);
         Assert.True(send.ExitCode == 0, send.Output);
-        Assert.All(Hits(Path.Combine(folder, "p.snapshot"), "Describe"), h => Assert.Equal(0, h));
+        Assert.All(Run.Hits(XDocument.Load(Path.Combine(folder, "p.snapshot")).Root, "Describe"), h => Assert.Equal(0, h));
       }
       finally { Kill(id); }
     }
@@ -79,8 +78,8 @@ namespace JetBrains.dotCover.Tests
     private static (string, string) NewInstance()
     {
       var folder = Run.NewFolder();
-      File.Copy(ourSample, Path.Combine(folder, "Sample.exe"));
-      File.Copy(Path.ChangeExtension(ourSample, "pdb"), Path.Combine(folder, "Sample.pdb"));
+      File.Copy(Run.Sample, Path.Combine(folder, "Sample.exe"));
+      File.Copy(Path.ChangeExtension(Run.Sample, "pdb"), Path.Combine(folder, "Sample.pdb"));
       return (folder, "t" + Guid.NewGuid().ToString("N"));
     }
 
@@ -117,9 +116,5 @@ namespace JetBrains.dotCover.Tests
       File.Delete(Path.Combine(Path.GetTempPath(), "JetBrains", "DotCoverInstances", id));
     }
 
-    private static long[] Hits(string snapshotFile, string method) =>
-      XDocument.Load(snapshotFile).Descendants("method").Where(m => ((string) m.Attribute("name")).StartsWith(method + " ("))
-        .SelectMany(m => m.Elements("statement")).OrderBy(s => (int) s.Attribute("line"))
-        .Select(s => (long) s.Attribute("hits")).ToArray();
   }
 }

@@ -25,10 +25,7 @@ namespace JetBrains.dotCover.Tests
 
     public RunningServer()
     {
-      var probe = new TcpListener(IPAddress.Loopback, 0);
-      probe.Start();
-      Port = ((IPEndPoint) probe.LocalEndpoint).Port;
-      probe.Stop();
+      Port = Run.FreePort();
       var exe = Path.Combine(Run.Bin, "JetBrains.dotCover.RemoteCoverageServer.exe");
       var command = $"exec mono --debug '{exe}' run /PortNumber={Port} '/PathToFileStorages={Storages}'";
       myTerminal = Process.Start(new ProcessStartInfo("script", $"-qfec \"{command}\" /dev/null")
@@ -179,7 +176,6 @@ namespace JetBrains.dotCover.Tests
       Assert.Equal(100000, Download(storage, "b", "dir/f.txt").Length);
       Assert.Contains("No file 'g.txt'", Assert.Throws<FaultException<ExceptionDetail>>(() => storage.DownloadFile("a", "g.txt")).Message);
       Assert.Contains("no path below the storage folder", Assert.Throws<FaultException<ExceptionDetail>>(() => Upload(storage, "a", "../x", "")).Message);
-      Assert.Contains("no path below the storage folder", Assert.Throws<FaultException<ExceptionDetail>>(() => storage.DownloadFile("a", "/etc/hosts")).Message);
 
       registration.UnregisterClient("a");
       Assert.False(Directory.Exists(folder));

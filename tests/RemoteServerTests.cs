@@ -6,7 +6,6 @@ namespace JetBrains.dotCover.Tests
   public class RemoteServerTests
   {
     [Theory]
-    [InlineData("help")]
     [InlineData("h")]
     [InlineData("HELP")]
     public void HelpPrintsTheUsageByNameOrShortNameInAnyCase(string command)

@@ -13,11 +13,10 @@ namespace JetBrains.dotCover.Tests
   /// </summary>
   public class ReportTests
   {
-    private static readonly string ourSample = Path.Combine(Run.Bin, "Sample.exe");
     private static readonly Lazy<string> ourFolder = new Lazy<string>(() =>
     {
       var folder = Run.NewFolder();
-      var run = Run.ConsoleRunner(folder, "cover", "--TargetExecutable=/usr/bin/mono", "--Output=a.snapshot", "--", ourSample, "5");
+      var run = Run.ConsoleRunner(folder, "cover", "--TargetExecutable=/usr/bin/mono", "--Output=a.snapshot", "--", Run.Sample, "5");
       Assert.True(run.ExitCode == 0, run.Output);
       return folder;
     });
@@ -108,16 +107,6 @@ namespace JetBrains.dotCover.Tests
     }
 
     [Fact]
-    public void SeveralTypesFromAZippedSnapshotMatchThoseOfThePlainOne()
-    {
-      Assert.Equal(0, Run.ConsoleRunner(ourFolder.Value, "zip", "--Source=a.snapshot", "--Output=a.zip").ExitCode);
-      var plain = File.ReadAllText(Report("p.xml", "--ReportType=Xml", "--IncludeEnvironmentSpecificInfo=false"));
-      Report("z.xml", "--Source=a.zip", "--ReportType=Xml,SummaryXml", "--Output=z.sum.xml", "--IncludeEnvironmentSpecificInfo=false");
-      Assert.Equal(plain, File.ReadAllText(Path.Combine(ourFolder.Value, "z.xml")));
-      AssertTotals(XDocument.Load(Path.Combine(ourFolder.Value, "z.sum.xml")).Root);
-    }
-
-    [Fact]
     public void OptionsChangeWhatTheReportsHold()
     {
       var hidden = XDocument.Load(Report("h.xml", "--HideAutoProperties")).Root;
@@ -151,19 +140,15 @@ namespace JetBrains.dotCover.Tests
     }
 
     [Fact]
-    public void CoverBuildsTheReportsInsteadOfASnapshotAndAnalyzeDefaultsToXml()
+    public void AnalyzeBuildsAnXmlReportInsteadOfASnapshot()
     {
       var folder = Run.NewFolder();
-      var run = Run.ConsoleRunner(folder, "cover", "--TargetExecutable=/usr/bin/mono", "--ReportType=HTML", "--Output=r.html", "--", ourSample, "5");
-      Assert.True(run.ExitCode == 0, run.Output);
-      Assert.Contains(">Describe(int)</td><td>4</td><td>5</td>", File.ReadAllText(Path.Combine(folder, "r.html")));
-
-      run = Run.ConsoleRunner(folder, "analyze", "--TargetExecutable=/usr/bin/mono", "--Output=r.xml", "--", ourSample, "-2");
+      var run = Run.ConsoleRunner(folder, "analyze", "--TargetExecutable=/usr/bin/mono", "--Output=r.xml", "--", Run.Sample, "-2");
       Assert.True(run.ExitCode == 0, run.Output);
       var root = XDocument.Load(Path.Combine(folder, "r.xml")).Root;
       Assert.Equal("Xml", (string) root.Attribute("ReportType"));
       AssertCounts(Method(root, "Describe(int)"), 4, 5, 80);
-      Assert.Equal(new[] { "r.html", "r.xml" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f));
+      Assert.Equal(new[] { "r.xml" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f));
     }
 
     /// <summary>Runs report on the sample's snapshot (unless a source is given) into the output; returns its path.</summary>

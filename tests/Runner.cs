@@ -1,8 +1,12 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.ServiceModel;
 using System.Threading;
+using System.Xml.Linq;
 using Xunit;
 
 namespace JetBrains.dotCover.Tests
@@ -12,6 +16,23 @@ namespace JetBrains.dotCover.Tests
   {
     public int ExitCode;
     public string Output;
+
+    public static string Sample => Path.Combine(Bin, "Sample.exe");
+
+    /// <summary>The hit counts of the statements of the sample's method in a snapshot, in source order.</summary>
+    public static long[] Hits(XElement snapshot, string method) =>
+      snapshot.Descendants("method").Where(m => ((string) m.Attribute("name")).StartsWith(method + " ("))
+        .SelectMany(m => m.Elements("statement")).OrderBy(s => (int) s.Attribute("line"))
+        .Select(s => (long) s.Attribute("hits")).ToArray();
+
+    public static int FreePort()
+    {
+      var probe = new TcpListener(IPAddress.Loopback, 0);
+      probe.Start();
+      var port = ((IPEndPoint) probe.LocalEndpoint).Port;
+      probe.Stop();
+      return port;
+    }
 
     public static string Bin => Path.GetDirectoryName(new Uri(typeof(Run).Assembly.CodeBase).LocalPath);
 

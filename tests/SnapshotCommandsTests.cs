@@ -9,7 +9,6 @@ namespace JetBrains.dotCover.Tests
   /// <summary>merge, list, delete and zip on snapshots that cover made of the sample program.</summary>
   public class SnapshotCommandsTests
   {
-    private static readonly string ourSample = Path.Combine(Run.Bin, "Sample.exe");
 
     [Fact]
     public void MergeSumsTheHitsOfTwoRunsAndPrintsItsSteps()
@@ -20,9 +19,9 @@ namespace JetBrains.dotCover.Tests
       Assert.Contains("Merging snapshot 2 of 2", run.Output);
       var merged = XDocument.Load(Path.Combine(folder, "m.snapshot")).Root;
       // Describe(5) took the n > 0 branch, Describe(-2) the other
-      Assert.Equal(new long[] { 2, 2, 1, 1, 2 }, Hits(merged, "Describe"));
-      Assert.Equal(new long[] { 2 }, Hits(merged, "Square"));
-      Assert.Equal(new long[] { 0 }, Hits(merged, "Unused"));
+      Assert.Equal(new long[] { 2, 2, 1, 1, 2 }, Run.Hits(merged, "Describe"));
+      Assert.Equal(new long[] { 2 }, Run.Hits(merged, "Square"));
+      Assert.Equal(new long[] { 0 }, Run.Hits(merged, "Unused"));
     }
 
     [Fact]
@@ -64,7 +63,7 @@ namespace JetBrains.dotCover.Tests
     {
       var folder = CoverTwice();
       Xml(folder, "merge", new XElement("Source", "a.snapshot"), new XElement("Source", "b*.snapshot"), new XElement("Output", "m.snapshot"));
-      Assert.Equal(new long[] { 2, 2, 1, 1, 2 }, Hits(XDocument.Load(Path.Combine(folder, "m.snapshot")).Root, "Describe"));
+      Assert.Equal(new long[] { 2, 2, 1, 1, 2 }, Run.Hits(XDocument.Load(Path.Combine(folder, "m.snapshot")).Root, "Describe"));
       Xml(folder, "list", new XElement("Source", "m.snapshot"), new XElement("Output", "files.txt"));
       Assert.Equal(new[] { Path.Combine(folder, "m.snapshot") }, File.ReadAllLines(Path.Combine(folder, "files.txt")));
       Xml(folder, "zip", new XElement("Source", "m.snapshot"), new XElement("Output", "m.zip"));
@@ -97,7 +96,7 @@ namespace JetBrains.dotCover.Tests
       var folder = Run.NewFolder();
       foreach (var (output, n) in new[] { ("a.snapshot", "5"), ("b.snapshot", "-2") })
       {
-        var run = Run.ConsoleRunner(folder, "cover", "--TargetExecutable=/usr/bin/mono", "--Output=" + output, "--", ourSample, n);
+        var run = Run.ConsoleRunner(folder, "cover", "--TargetExecutable=/usr/bin/mono", "--Output=" + output, "--", Run.Sample, n);
         Assert.True(run.ExitCode == 0, run.Output);
       }
       return folder;
@@ -112,9 +111,5 @@ namespace JetBrains.dotCover.Tests
       Assert.True(run.ExitCode == 0, run.Output);
     }
 
-    private static long[] Hits(XElement snapshot, string method) =>
-      snapshot.Descendants("method").Where(m => ((string) m.Attribute("name")).StartsWith(method + " ("))
-        .SelectMany(m => m.Elements("statement")).OrderBy(s => (int) s.Attribute("line"))
-        .Select(s => (long) s.Attribute("hits")).ToArray();
   }
 }

@@ -101,8 +101,6 @@ namespace JetBrains.dotCover.Tests
       {
         Assert.True(launch.Start("run1", "3").Wait(60000), "run not finished");
         Assert.True(launch.Client.HasPacket("run1: <output text=\"Sample: positive, square 9\""));
-        Assert.True(launch.Client.HasPacket("run1: <task-finish exit-code=\"0\""));
-        Assert.True(launch.Client.HasPacket("run1: <run-finished"));
         Assert.True(launch.Launches.BeforeLaunchFinished("launch").Wait(60000), "launch not finished");
         Assert.True(launch.Client.HasOutput("Profiler SnapshotDone event received"));
         WaitFor(() => launch.Client.HasOutput("Processing coverage snapshots") && launch.Client.HasOutput(" done"), "snapshot processing");

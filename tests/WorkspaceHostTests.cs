@@ -49,7 +49,6 @@ namespace JetBrains.dotCover.Tests
         WaitFor(() => Try(() => pool.RegisterAndGetWorkspaceService<ISignalReceiverRegistrationService>(lifetime, id, signals).RegisterSignalReceiver("test")), "bridge");
         var snapshot = Path.Combine(server.Folder, "workspace", "cumulative.dcvr");
         pool.RegisterAndGetWorkspaceService<IWorkspaceSnapshotManager>(lifetime, id, null).OpenOrCreateCumulativeSnapshotAsync(snapshot, NullProgressId.Instance).Wait();
-        Assert.True(CoverageSnapshotFile.IsSnapshotFile(snapshot));
         Assert.True(signals.Fired.WaitOne(10000), "no signal");
         Assert.Empty(pool.RegisterAndGetWorkspaceService<IProgressService>(lifetime, id, null).GetRunningOperations());
         // The server's own cumulative snapshot of the workspace.

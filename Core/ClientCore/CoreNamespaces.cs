@@ -54,13 +54,11 @@ namespace JetBrains.dotCover.Core.ProfilerLauncher.Model.Interface
     {
       Message = args.Message;
       Severity = args.Severity;
-      ProcessId = processId;
       ExecutableName = executableName;
     }
 
     public string Message { get; }
     public AlertSeverity Severity { get; }
-    public int ProcessId { get; }
 
     /// <summary>Null for an alert of the host.</summary>
     public string ExecutableName { get; }

@@ -31,23 +31,12 @@ namespace JetBrains.dotCover.ClientCore.Workspaces.Model.Interface
   public interface IWorkspacesRegistry
   {
     void Register(Lifetime lifetime, IWorkspace workspace);
-    IReadOnlyCollection<IWorkspace> Workspaces { get; }
   }
 
+  /// <summary>Nothing in the console runner asks for its workspaces, so none are kept.</summary>
   public class WorkspacesRegistry : IWorkspacesRegistry
   {
-    private readonly List<IWorkspace> myWorkspaces = new List<IWorkspace>();
-
-    public void Register(Lifetime lifetime, IWorkspace workspace)
-    {
-      lock (myWorkspaces) myWorkspaces.Add(workspace);
-      lifetime.OnTermination(() => { lock (myWorkspaces) myWorkspaces.Remove(workspace); });
-    }
-
-    public IReadOnlyCollection<IWorkspace> Workspaces
-    {
-      get { lock (myWorkspaces) return myWorkspaces.ToArray(); }
-    }
+    public void Register(Lifetime lifetime, IWorkspace workspace) { }
   }
 }
 
@@ -147,14 +136,10 @@ namespace JetBrains.dotCover.ClientCore.Workspaces.Model.Embedded
     }
   }
 
-  /// <summary>Tells whether the workspace still works; an embedded one lives as long as its lifetime.</summary>
+  /// <summary>An embedded workspace lives as long as its lifetime; nothing asks it more.</summary>
   public class EmbeddedWorkspaceHealthTracker
   {
-    private readonly Lifetime myLifetime;
-
-    public EmbeddedWorkspaceHealthTracker(Lifetime lifetime) { myLifetime = lifetime; }
-
-    public bool IsAlive => myLifetime.IsAlive;
+    public EmbeddedWorkspaceHealthTracker(Lifetime lifetime) { }
   }
 
   /// <summary>Binds progress indicators so that operations given their id report to them.</summary>

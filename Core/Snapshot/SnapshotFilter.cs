@@ -78,7 +78,7 @@ namespace JetBrains.dotCover.Snapshot
 
     private static bool IsMatch(string mask, string value) => IsAll(mask) || MaskRegex(mask).IsMatch(value);
 
-    private static Regex MaskRegex(string mask) => ourRegexes.GetOrAdd(mask, m =>
+    internal static Regex MaskRegex(string mask) => ourRegexes.GetOrAdd(mask, m =>
       new Regex("^" + Regex.Escape(m).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", RegexOptions.IgnoreCase));
 
     private static readonly ConcurrentDictionary<string, Regex> ourRegexes = new ConcurrentDictionary<string, Regex>();

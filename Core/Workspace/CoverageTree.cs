@@ -123,8 +123,7 @@ namespace JetBrains.dotCover.Workspace.Impl.CoverageTree.Model
     /// </summary>
     public Task SetFilteredDocumentMasks(IEnumerable<string> masks)
     {
-      myExcludedFiles = masks.Select(m => m.Replace('\\', '/')).Select(m => (new Regex(
-        "^" + Regex.Escape(m).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", RegexOptions.IgnoreCase), m.Contains("/"))).ToList();
+      myExcludedFiles = masks.Select(m => m.Replace('\\', '/')).Select(m => (SnapshotFilter.MaskRegex(m), m.Contains("/"))).ToList();
       Invalidate();
       return Task.CompletedTask;
     }

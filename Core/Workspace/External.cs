@@ -46,14 +46,10 @@ namespace JetBrains.dotCover.Workspace.Contract
 
   public sealed class ServiceDescriptor : IServiceDescriptor
   {
-    public ServiceDescriptor(Type contractType, bool timeCritical = false)
-    {
-      ContractType = contractType;
-      TimeCritical = timeCritical;
-    }
+    public ServiceDescriptor(Type contractType) => ContractType = contractType;
 
     public Type ContractType { get; }
-    public bool TimeCritical { get; }
+    public bool TimeCritical => false;
   }
 }
 

@@ -15,39 +15,18 @@ using JetBrains.Util.Logging;
 namespace JetBrains.Common.WCF
 {
   /// <summary>
-  /// The bindings of an address's scheme that work on Mono: no security, no reliable sessions (Mono
-  /// has none), buffered messages of any size (Mono's streamed net.tcp hangs), idle sessions kept a day.
+  /// The binding that works on Mono (pipe addresses are served over it too, see NamedPipes): net.tcp
+  /// with no security, no reliable sessions (Mono has none), buffered messages of any size (Mono's
+  /// streamed net.tcp hangs), idle sessions kept a day.
   /// </summary>
   internal static class WcfBindings
   {
-    public static Binding Create(Uri address)
+    public static Binding Create() => new NetTcpBinding(SecurityMode.None)
     {
-      switch (address.Scheme)
-      {
-        case "net.tcp":
-          return new NetTcpBinding(SecurityMode.None)
-          {
-            MaxReceivedMessageSize = int.MaxValue, MaxBufferSize = int.MaxValue,
-            ReaderQuotas = XmlDictionaryReaderQuotas.Max,
-            ReceiveTimeout = TimeSpan.FromDays(1), SendTimeout = TimeSpan.FromMinutes(10)
-          };
-        case "http":
-          return new BasicHttpBinding
-          {
-            MaxReceivedMessageSize = int.MaxValue, MaxBufferSize = int.MaxValue,
-            ReaderQuotas = XmlDictionaryReaderQuotas.Max, SendTimeout = TimeSpan.FromMinutes(10)
-          };
-        case "net.pipe":
-          // Mono's pipes have no duplex sessions; kept for the addresses that name them.
-          return new NetNamedPipeBinding(NetNamedPipeSecurityMode.None)
-          {
-            MaxReceivedMessageSize = int.MaxValue, MaxBufferSize = int.MaxValue,
-            ReaderQuotas = XmlDictionaryReaderQuotas.Max
-          };
-        default:
-          throw new NotSupportedException($"No binding for the address '{address}'");
-      }
-    }
+      MaxReceivedMessageSize = int.MaxValue, MaxBufferSize = int.MaxValue,
+      ReaderQuotas = XmlDictionaryReaderQuotas.Max,
+      ReceiveTimeout = TimeSpan.FromDays(1), SendTimeout = TimeSpan.FromMinutes(10)
+    };
 
     /// <summary>The address below the base one; the base is taken as a folder.</summary>
     public static Uri Combine(string baseAddress, string relativeAddress) =>
@@ -153,7 +132,7 @@ namespace JetBrains.Common.WCF.Host
       behavior.IncludeExceptionDetailInFaults = true;
       var path = entry.RelativeServiceAddress.Trim('/');
       // Clients call the public address; the host listens on the loopback port the router forwards to.
-      MonoOperations.Apply(host.AddServiceEndpoint(entry.ContractType, WcfBindings.Create(baseUri), new Uri(baseUri, path),
+      MonoOperations.Apply(host.AddServiceEndpoint(entry.ContractType, WcfBindings.Create(), new Uri(baseUri, path),
         AddRoute(baseUri.Scheme, path)));
       // Mono's mex endpoints answer with empty metadata; its WSDL pages work. An exact host name keeps
       // the page's listener on loopback.
@@ -204,15 +183,13 @@ namespace JetBrains.Common.WCF.Client
   /// <summary>Clients of the services under one base address, each made once and kept while its lifetime lives.</summary>
   public class ClientsPool
   {
-    private readonly Binding myBinding;
     private readonly Dictionary<Type, object> myServices = new Dictionary<Type, object>();
 
-    /// <summary>Without a binding, the one of the address's scheme (see WcfBindings).</summary>
+    /// <summary>The clients take the one binding that works on Mono (see WcfBindings).</summary>
     public ClientsPool(ILogger logger, string baseAddress, Binding binding,
       ICommunicationExceptionsHandler exceptionsHandler)
     {
       BaseAddress = baseAddress;
-      myBinding = binding;
     }
 
     public string BaseAddress { get; }
@@ -227,7 +204,7 @@ namespace JetBrains.Common.WCF.Client
     public object RegisterAndGetService(Lifetime lifetime, Type contractType, string relativeAddress, object callbackService)
     {
       var address = NamedPipes.Resolve(WcfBindings.Combine(BaseAddress, relativeAddress));
-      var binding = myBinding ?? WcfBindings.Create(address);
+      var binding = WcfBindings.Create();
       var endpoint = new EndpointAddress(address);
       var factory = callbackService == null
         ? (ChannelFactory) Activator.CreateInstance(typeof(ChannelFactory<>).MakeGenericType(contractType), binding, endpoint)

@@ -17,35 +17,24 @@ namespace JetBrains.Common.WCF.Host
   /// <summary>
   /// Listens on a public port and hands each connection to the loopback port of the host serving
   /// its path: a net.tcp connection by the via of its preamble, an HTTP one (WSDL pages) by its
-  /// request line. The public port listens on the addresses of the base address's host name.
+  /// request line. The public port listens on every address (as net.tcp's default host name
+  /// comparison does), or on the one address that the base address names.
   /// </summary>
   internal sealed class PortRouter
   {
     private static readonly ILogger ourLogger = Logger.GetLogger(typeof(PortRouter));
     private static readonly Dictionary<int, PortRouter> ourRouters = new Dictionary<int, PortRouter>();
     private readonly Dictionary<string, int> myRoutes = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-    private readonly List<TcpListener> myListeners = new List<TcpListener>();
+    private readonly TcpListener myListener;
     private readonly int myPort;
     private int myUsers;
 
     private PortRouter(Uri address)
     {
       myPort = address.Port;
-      try
-      {
-        foreach (var ip in Resolve(address.Host))
-        {
-          var listener = new TcpListener(ip, myPort);
-          myListeners.Add(listener);
-          listener.Start();
-          new Thread(() => Accept(listener)) { IsBackground = true, Name = "PortRouter:" + myPort }.Start();
-        }
-      }
-      catch (Exception)
-      {
-        myListeners.ForEach(listener => listener.Stop());
-        throw;
-      }
+      myListener = new TcpListener(IPAddress.TryParse(address.Host, out var ip) ? ip : IPAddress.Any, myPort);
+      myListener.Start();
+      new Thread(() => Accept(myListener)) { IsBackground = true, Name = "PortRouter:" + myPort }.Start();
     }
 
     /// <summary>The router of the address's port, opened on first use; fails when the port is taken.</summary>
@@ -67,7 +56,7 @@ namespace JetBrains.Common.WCF.Host
         if (--myUsers > 0)
           return;
         ourRouters.Remove(myPort);
-        myListeners.ForEach(listener => listener.Stop());
+        myListener.Stop();
       }
     }
 
@@ -87,23 +76,6 @@ namespace JetBrains.Common.WCF.Host
     {
       lock (myRoutes)
         myRoutes.Remove(scheme + ":" + path);
-    }
-
-    /// <summary>
-    /// The host name's addresses as the system resolves it, hosts file first (Mono's Dns answers the
-    /// machine's own name with its interfaces' addresses instead).
-    /// </summary>
-    private static IPAddress[] Resolve(string host)
-    {
-      if (IPAddress.TryParse(host, out var address))
-        return new[] { address };
-      const string hostsFile = "/etc/hosts";
-      var listed = !File.Exists(hostsFile) ? new IPAddress[0] : File.ReadAllLines(hostsFile)
-        .Select(line => line.Split('#')[0].Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries))
-        .Where(words => words.Length > 1 && words.Skip(1).Contains(host, StringComparer.OrdinalIgnoreCase))
-        .Select(words => IPAddress.TryParse(words[0], out var ip) ? ip : null)
-        .Where(ip => ip != null).Distinct().ToArray();
-      return listed.Length > 0 ? listed : Dns.GetHostAddresses(host);
     }
 
     private void Accept(TcpListener listener)

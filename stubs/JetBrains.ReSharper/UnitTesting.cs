@@ -38,10 +38,7 @@ namespace JetBrains.ReSharper.TaskRunnerFramework
 
   public interface IRemoteChannelMessageListener
   {
-    void RegisterPacketHandler(ITaskRunnerPacketHandler packetHandler);
     void OnPacket(XmlReader reader, IRemoteChannel remoteChannel);
-    void Info(string message, params object[] args);
-    void OnError(string message);
     void OnError(Exception exception);
   }
 
@@ -76,21 +73,27 @@ namespace JetBrains.ReSharper.TaskRunnerFramework
     }
   }
 
-  /// <summary>The channel over one task runner's socket; reads its packets until the socket closes.</summary>
+  /// <summary>
+  /// The channel over one task runner's socket; once started (after the protocol has set its
+  /// values), reads its packets until the socket closes.
+  /// </summary>
   public class RemoteChannel : IRemoteChannel
   {
     private readonly Dictionary<string, object> myValues = new Dictionary<string, object>();
     private readonly List<Action> myOnFinish = new List<Action>();
     private readonly Socket mySocket;
     private readonly BinaryWriter myWriter;
+    private readonly Thread myReading;
 
     public RemoteChannel(Socket socket, IRemoteChannelMessageListener listener)
     {
       mySocket = socket;
       var stream = new NetworkStream(socket, true);
       myWriter = new BinaryWriter(stream, Encoding.UTF8);
-      new Thread(() => Read(new BinaryReader(stream, Encoding.UTF8), listener)) { IsBackground = true, Name = "Task runner channel" }.Start();
+      myReading = new Thread(() => Read(new BinaryReader(stream, Encoding.UTF8), listener)) { IsBackground = true, Name = "Task runner channel" };
     }
+
+    internal void Start() => myReading.Start();
 
     public object this[string key]
     {
@@ -143,11 +146,7 @@ namespace JetBrains.ReSharper.UnitTestFramework
 
   [ZoneDefinition] public interface IUnitTestingZone : IZone { }
 
-  public interface IUnitTestServer
-  {
-    /// <summary>The loopback port that task runners connect to.</summary>
-    int PortNumber { get; }
-  }
+  public interface IUnitTestServer { }
 
   /// <summary>Accepts the task runners' connections and makes a channel of each through the protocol.</summary>
   public abstract class UnitTestServerBase : IUnitTestServer
@@ -167,22 +166,18 @@ namespace JetBrains.ReSharper.UnitTestFramework
           Socket socket;
           try { socket = myListener.AcceptSocket(); }
           catch (Exception) { return; } // stopped
-          try { protocol.CreateChannel(socket); }
+          try { ((RemoteChannel) protocol.CreateChannel(socket)).Start(); }
           catch (Exception e) { protocol.OnError(e); socket.Close(); }
         }
       }, System.Threading.Tasks.TaskCreationOptions.LongRunning);
     }
 
+    /// <summary>The loopback port that task runners connect to.</summary>
     public int PortNumber { get; }
   }
 
   public abstract class TaskRunnerBase
   {
-    protected TaskRunnerBase(IUnitTestServer unitTestServer)
-    {
-      UnitTestServer = unitTestServer;
-    }
-
-    public IUnitTestServer UnitTestServer { get; }
+    protected TaskRunnerBase(IUnitTestServer unitTestServer) { }
   }
 }

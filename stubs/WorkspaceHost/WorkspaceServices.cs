@@ -21,7 +21,6 @@ namespace JetBrains.dotCover.WorkspaceHost
   /// Its changes run one after another and write it at once, whatever the persistence mode; each
   /// change fires <see cref="SnapshotChangedSignal"/> to the registered receivers.
   /// </summary>
-  [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
   internal sealed class WorkspaceServices : IAvailabilityCheckService, IProgressService, ISignalReceiverRegistrationService,
     IWorkspaceSnapshotManager, IUnitTestSessionsManager
   {

@@ -38,7 +38,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend
       var fullMessage = "[JetBrains dotCover] " + string.Format(message, args);
       
       myLogger.Info(message, args);
-      // Under TeamCity only Info stays plain text; warnings and errors become service messages so
+      // Under TeamCity only Normal messages stay plain text; warnings and errors become service messages so
       // the build reports them.
       if (!myIsRunningUnderTeamCity || status == Status.Normal)
       {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Threading;
 using JetBrains.DataFlow;
 using JetBrains.dotCover.ClientCore.ProfilerLauncher.Model.Interface;
@@ -258,8 +257,7 @@ namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Impl
         var filters = myConfig.ProcessFilters;
         if (filters == null)
           return true;
-        bool Matches(IEnumerable<string> masks) => masks.Any(m =>
-          Regex.IsMatch(processName, "^" + Regex.Escape(m).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", RegexOptions.IgnoreCase));
+        bool Matches(IEnumerable<string> masks) => masks.Any(m => SnapshotFilter.MaskRegex(m).IsMatch(processName));
         return (filters.IncludeFilters.Count == 0 || Matches(filters.IncludeFilters)) && !Matches(filters.ExcludeFilters);
       }
     }
