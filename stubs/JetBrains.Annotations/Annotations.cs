@@ -18,6 +18,5 @@ namespace JetBrains.Annotations
   public sealed class ContractAnnotationAttribute : Attribute
   {
     public ContractAnnotationAttribute(string contract) { }
-    public ContractAnnotationAttribute(string contract, bool forceFullStates) { }
   }
 }

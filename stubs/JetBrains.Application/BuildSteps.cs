@@ -21,12 +21,10 @@ namespace JetBrains.Application.Build.Validation
     /// <summary>Tells the validation not to report a missing requirement on the zone.</summary>
     public sealed class SuppressMissingRequirementValidation
     {
-      private SuppressMissingRequirementValidation(Type zone) { Zone = zone; }
-
-      public Type Zone { get; }
+      private SuppressMissingRequirementValidation() { }
 
       public static SuppressMissingRequirementValidation Create<TZone>() where TZone : IZone =>
-        new SuppressMissingRequirementValidation(typeof(TZone));
+        new SuppressMissingRequirementValidation();
     }
   }
 }

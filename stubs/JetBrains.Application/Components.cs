@@ -19,10 +19,7 @@ namespace JetBrains.Application.Environment
   [AttributeUsage(AttributeTargets.Class)] public sealed class EnvironmentComponentAttribute : Attribute { }
   [AttributeUsage(AttributeTargets.Class)] public sealed class ZoneActivatorAttribute : Attribute { }
 
-  public interface IActivate<TZone>
-  {
-    bool ActivatorEnabled();
-  }
+  public interface IActivate<TZone> { }
 }
 
 namespace JetBrains.Application.BuildScript.Application.Zones

@@ -1,5 +1,4 @@
-// Stand-in for the vendor's threading services: the simple host runs work on the thread pool and
-// guards shared state with one lock.
+// Stand-in for the vendor's threading services: the simple host runs work on the thread pool.
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -12,13 +11,11 @@ namespace JetBrains.Application.Threading
 {
   public interface IShellLocks
   {
-    void ExecuteWithWriteLock(Action action);
     ITaskHost Tasks { get; }
   }
 
   public interface IThreading
   {
-    Task Start(Action action);
     ITaskHost Tasks { get; }
     IThreadManager ThreadManager { get; }
     IThreadDispatcher Dispatcher { get; }
@@ -44,23 +41,14 @@ namespace JetBrains.Application.Threading
 
   public class SimpleShellLocks : IShellLocks
   {
-    private readonly object myLock = new object();
-
-    public void ExecuteWithWriteLock(Action action)
-    {
-      lock (myLock) action();
-    }
-
     public ITaskHost Tasks { get; } = new TaskHost();
   }
 
   /// <summary>The thread that creates it is the dispatcher thread; work runs on the thread pool.</summary>
   public class SimpleThreading : IThreading, IThreadManager, IThreadDispatcher
   {
-    private static readonly ILogger ourLogger = Logger.GetLogger<SimpleThreading>();
+    private static readonly ILogger ourLogger = Logger.GetLogger(typeof(SimpleThreading));
     private readonly Thread myDispatcherThread = Thread.CurrentThread;
-
-    public Task Start(Action action) => Task.Run(action);
 
     public ITaskHost Tasks { get; } = new TaskHost();
 
@@ -131,7 +119,7 @@ namespace JetBrains.Application.Threading.Tasks
     /// <summary>Starts the action unless the lifetime has ended, in which case the task is canceled.</summary>
     public static Task StartNew(this ITaskHost tasks, Lifetime lifetime, Scheduling scheduling, Action action)
     {
-      if (lifetime.IsNotAlive)
+      if (lifetime.IsTerminated)
         return Task.FromCanceled(new CancellationToken(true));
       return tasks.Factory.StartNew(action, CancellationToken.None, TaskCreationOptions.None, tasks.Scheduler);
     }

@@ -100,7 +100,7 @@ namespace JetBrains.Common.WCF.Host
     {
       lock (myHosts)
       {
-        if (Lifetime.IsNotAlive)
+        if (Lifetime.IsTerminated)
           return;
         var baseUri = WcfBindings.Combine(BaseAddress, "");
         if (baseUri.Scheme != "net.tcp")

@@ -19,9 +19,4 @@ namespace JetBrains.Core
 
     public T Value => HasValue ? myValue : throw new InvalidOperationException("Maybe has no value");
   }
-
-  public struct Unit
-  {
-    public static readonly Unit Instance = default(Unit);
-  }
 }

@@ -90,7 +90,7 @@ namespace JetBrains.DataFlow
 
     private void Show(Lifetime viewerLifetime, Action<Lifetime, T> handler, T item)
     {
-      if (viewerLifetime.IsNotAlive) return;
+      if (viewerLifetime.IsTerminated) return;
       var definition = viewerLifetime.CreateNested();
       lock (myLock) myItemLifetimes.Add(new KeyValuePair<T, LifetimeDefinition>(item, definition));
       handler(definition.Lifetime, item);

@@ -8,13 +8,11 @@ namespace JetBrains.DataFlow
 {
   public class PropertyChangedEventArgs<T>
   {
-    public PropertyChangedEventArgs(T old, T @new)
+    public PropertyChangedEventArgs(T @new)
     {
-      Old = old;
       New = @new;
     }
 
-    public T Old { get; }
     public T New { get; }
   }
 
@@ -59,10 +57,7 @@ namespace JetBrains.DataFlow
     private readonly Signal<PropertyChangedEventArgs<T>> myChange = new Signal<PropertyChangedEventArgs<T>>();
     private T myValue;
 
-    public Property(string id = null, T value = default(T))
-    {
-      myValue = value;
-    }
+    public Property(string id = null) { }
 
     public T Value
     {
@@ -75,9 +70,8 @@ namespace JetBrains.DataFlow
     public void SetValue(T value)
     {
       if (EqualityComparer<T>.Default.Equals(myValue, value)) return;
-      var old = myValue;
       myValue = value;
-      myChange.Fire(new PropertyChangedEventArgs<T>(old, value));
+      myChange.Fire(new PropertyChangedEventArgs<T>(value));
     }
   }
 

@@ -21,8 +21,6 @@ namespace JetBrains.Lifetimes
 
     public Lifetime Instance => Lifetime;
 
-    public string Id { get; set; }
-
     public bool IsAlive { get; private set; } = true;
 
     internal bool Add(Action action)
@@ -70,12 +68,9 @@ namespace JetBrains.Lifetimes
 
     public bool IsAlive => myDefinition.IsAlive;
 
-    public bool IsNotAlive => !IsAlive;
-
     public bool IsTerminated => !IsAlive;
 
-    public static LifetimeDefinition Define(Lifetime parent, string id = null)
-      => new LifetimeDefinition(parent) { Id = id };
+    public static LifetimeDefinition Define(Lifetime parent) => new LifetimeDefinition(parent);
 
     public LifetimeDefinition CreateNested() => new LifetimeDefinition(this);
 

@@ -89,8 +89,6 @@ namespace JetBrains.Profiler.Windows.RemoteApi
     bool Accept(IAcceptParameters parameters);
 
     void StateChanged(CoreRemoteProfileState state, ICoreRemoteProfile core);
-
-    void Alert(AlertArgs args, ICoreRemoteProfile core);
   }
 
   public interface IRemoteProfile

@@ -9,25 +9,18 @@ using JetBrains.Lifetimes;
 
 namespace JetBrains.Collections.Viewable
 {
-  /// <summary>Runs queued actions; IsActive tells whether the calling thread is the scheduler's own.</summary>
+  /// <summary>Runs queued actions.</summary>
   public interface IScheduler
   {
-    bool IsActive { get; }
-
     void Queue(Action action);
   }
 
   public static class SchedulerEx
   {
-    /// <summary>Runs the action on the scheduler and waits for it; its exception is rethrown here.</summary>
+    /// <summary>Runs the action on the scheduler and waits for it; its exception is rethrown here. The
+    /// calling thread must not be the scheduler's own.</summary>
     public static void InvokeSync(this IScheduler scheduler, Action action)
     {
-      if (scheduler.IsActive)
-      {
-        action();
-        return;
-      }
-
       Exception error = null;
       using (var done = new ManualResetEventSlim(false))
       {
@@ -52,8 +45,6 @@ namespace JetBrains.Collections.Viewable
 
     private SynchronousScheduler() { }
 
-    public bool IsActive => true;
-
     public void Queue(Action action) => action();
 
     /// <summary>The stand-in is active on every thread already, so this only keeps the call valid.</summary>
@@ -69,7 +60,7 @@ namespace JetBrains.Collections.Viewable
 
     private SingleThreadScheduler(string name)
     {
-      myThread = new Thread(Run) { Name = name ?? "SingleThreadScheduler", IsBackground = true };
+      myThread = new Thread(Run) { Name = name, IsBackground = true };
     }
 
     public static SingleThreadScheduler RunOnSeparateThread(Lifetime lifetime, string name)
@@ -80,8 +71,6 @@ namespace JetBrains.Collections.Viewable
       lifetime.OnTermination(() => scheduler.myQueue.CompleteAdding());
       return scheduler;
     }
-
-    public bool IsActive => Thread.CurrentThread == myThread;
 
     public bool IsIdle => Volatile.Read(ref myPending) == 0;
 

@@ -24,12 +24,6 @@ namespace JetBrains.Rd.Impl
 {
   public sealed class Serializers
   {
-    private static readonly Type[] ourListTypes =
-      {
-        typeof(List<>), typeof(IList<>), typeof(ICollection<>), typeof(IEnumerable<>),
-        typeof(IReadOnlyList<>), typeof(IReadOnlyCollection<>)
-      };
-
     private readonly ITypesRegistrar myRegistrar;
 
     public Serializers(Lifetime lifetime, TaskScheduler scheduler, ITypesRegistrar registrar)
@@ -39,17 +33,10 @@ namespace JetBrains.Rd.Impl
 
     public void Write(BinaryWriter writer, Type type, object value)
     {
-      if (type.IsEnum)
-      {
-        writer.Write(Convert.ToInt64(value));
-        return;
-      }
       switch (Type.GetTypeCode(type))
       {
         case TypeCode.Boolean: writer.Write((bool) value); return;
         case TypeCode.Int32: writer.Write((int) value); return;
-        case TypeCode.Int64: writer.Write((long) value); return;
-        case TypeCode.Double: writer.Write((double) value); return;
         case TypeCode.String:
           writer.Write(value != null);
           if (value != null)
@@ -75,14 +62,10 @@ namespace JetBrains.Rd.Impl
 
     public object Read(BinaryReader reader, Type type)
     {
-      if (type.IsEnum)
-        return Enum.ToObject(type, reader.ReadInt64());
       switch (Type.GetTypeCode(type))
       {
         case TypeCode.Boolean: return reader.ReadBoolean();
         case TypeCode.Int32: return reader.ReadInt32();
-        case TypeCode.Int64: return reader.ReadInt64();
-        case TypeCode.Double: return reader.ReadDouble();
         case TypeCode.String: return reader.ReadBoolean() ? reader.ReadString() : null;
       }
       if (type == typeof(TimeSpan))
@@ -93,25 +76,16 @@ namespace JetBrains.Rd.Impl
         var count = reader.ReadInt32();
         if (count < 0)
           return null;
-        var list = (IList) Activator.CreateInstance(typeof(List<>).MakeGenericType(elementType));
+        var list = (IList) Activator.CreateInstance(type);
         for (var i = 0; i < count; i++)
           list.Add(Read(reader, elementType));
-        if (!type.IsArray)
-          return list;
-        var array = Array.CreateInstance(elementType, count);
-        list.CopyTo(array, 0);
-        return array;
+        return list;
       }
       return myRegistrar.Read(this, reader, type);
     }
 
+    /// <summary>The item type of a List&lt;T&gt;, else null.</summary>
     private static Type GetElementType(Type type)
-    {
-      if (type.IsArray)
-        return type.GetElementType();
-      if (type.IsGenericType && ourListTypes.Contains(type.GetGenericTypeDefinition()))
-        return type.GetGenericArguments()[0];
-      return null;
-    }
+      => type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
   }
 }

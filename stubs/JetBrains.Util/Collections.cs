@@ -43,8 +43,6 @@ namespace JetBrains.Util
 
     public int Count => myKeys.Count;
 
-    public bool ContainsKey(TKey key) => myMap.ContainsKey(key);
-
     public void Add(TKey key, TValue value)
     {
       if (!myMap.TryGetValue(key, out var list))
@@ -53,11 +51,6 @@ namespace JetBrains.Util
         myKeys.Add(key);
       }
       list.Add(value);
-    }
-
-    public void AddRange(TKey key, IEnumerable<TValue> values)
-    {
-      foreach (var value in values) Add(key, value);
     }
 
     public IEnumerator<KeyValuePair<TKey, IList<TValue>>> GetEnumerator() =>

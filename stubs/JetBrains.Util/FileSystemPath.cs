@@ -9,8 +9,6 @@ namespace JetBrains.Util
 {
   public interface IPath
   {
-    string FullPath { get; }
-    bool IsEmpty { get; }
     string ExtensionNoDot { get; }
   }
 
@@ -41,8 +39,6 @@ namespace JetBrains.Util
     public string ExtensionNoDot => ExtensionWithDot.TrimStart('.');
 
     public FileSystemPath Directory => Parse(Path.GetDirectoryName(FullPath) ?? string.Empty);
-
-    public FileSystemPath Parent => Directory;
 
     public bool ExistsFile => !IsEmpty && File.Exists(FullPath);
 

@@ -23,7 +23,6 @@ namespace JetBrains.Util
 {
   public interface ILogger
   {
-    string Category { get; }
     bool IsEnabled(LoggingLevel level);
     void Log(LoggingLevel level, string message, Exception exception = null);
   }
@@ -42,10 +41,8 @@ namespace JetBrains.Util
     public static void Error(this ILogger logger, string message, params object[] args) =>
       Write(logger, LoggingLevel.ERROR, message, args);
 
-    public static void Error(this ILogger logger, Exception exception, string message = null) =>
-      logger.Log(LoggingLevel.ERROR, message ?? exception.Message, exception);
-
-    public static void LogException(this ILogger logger, Exception exception) => logger.Error(exception);
+    public static void Error(this ILogger logger, Exception exception) =>
+      logger.Log(LoggingLevel.ERROR, exception.Message, exception);
 
     public static void LogExceptionSilently(this ILogger logger, Exception exception) =>
       logger.Log(LoggingLevel.WARN, exception.Message, exception);
@@ -145,8 +142,6 @@ namespace JetBrains.Util.Logging
     public static ILogger GetLogger(string category) => new NamedLogger(category);
 
     public static ILogger GetLogger(Type type) => new NamedLogger(type.Name);
-
-    public static ILogger GetLogger<T>() => GetLogger(typeof(T));
 
     public static bool IsFileLoggingEnabled => LogManager.Instance.IsFileLoggingEnabled;
 

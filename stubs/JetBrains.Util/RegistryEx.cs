@@ -7,8 +7,7 @@ namespace JetBrains.Util
 {
   public enum OnError
   {
-    Ignore,
-    Throw
+    Ignore
   }
 }
 
@@ -35,7 +34,7 @@ namespace JetBrains.Util.Interop
           using (var key = root.OpenSubKey(keyPath))
             return key?.GetValue(valueName) as string;
         }
-        catch (Exception) when (onError == OnError.Ignore)
+        catch (Exception)
         {
           return null;
         }

@@ -22,7 +22,6 @@ namespace JetBrains.Util
     public JetHashSet() { }
     public JetHashSet(IEqualityComparer<T> comparer) : base(comparer) { }
     public JetHashSet(IEnumerable<T> items) : base(items) { }
-    public JetHashSet(IEnumerable<T> items, IEqualityComparer<T> comparer) : base(items, comparer) { }
   }
 
   public static class CollectionUtil
