@@ -101,6 +101,10 @@ namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Impl
             myRecordingSince = DateTime.UtcNow.Ticks;
           info.EnvironmentVariables["MONO_ENV_OPTIONS"] = (Environment.GetEnvironmentVariable("MONO_ENV_OPTIONS") +
             $" --debug --profile=coverage:output=+{mySessionDir.Combine("coverage.xml")},covfilter-file={filters}").Trim();
+          // Mono writes coverage as a process exits; the test platform kills a test host 100 ms after its
+          // session unless told otherwise, which can cut that file short. A minute is given unless set.
+          if (Environment.GetEnvironmentVariable("VSTEST_TESTHOST_SHUTDOWN_TIMEOUT") == null)
+            info.EnvironmentVariables["VSTEST_TESTHOST_SHUTDOWN_TIMEOUT"] = "60000";
           myProcess = new Process { StartInfo = info };
           myProcess.OutputDataReceived += (_, e) => { if (e.Data != null) Console.Out.WriteLine(e.Data); };
           myProcess.ErrorDataReceived += (_, e) => { if (e.Data != null) Console.Error.WriteLine(e.Data); };
