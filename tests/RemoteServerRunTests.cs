@@ -124,7 +124,9 @@ namespace JetBrains.dotCover.Tests
         var version = server.Client<IVersionService>().GetVersion();
         Assert.Contains("Remote Coverage Server " + version, server.Output);
         var pages = new WebClient();
-        Assert.Contains("GetVersion", pages.DownloadString($"http://127.0.0.1:{server.Port}/IVersionService?wsdl"));
+        var wsdl = pages.DownloadString($"http://127.0.0.1:{server.Port}/IVersionService?wsdl");
+        Assert.Contains("GetVersion", wsdl);
+        Assert.Contains($"schemaLocation=\"http://127.0.0.1:{server.Port}/IVersionService?xsd=xsd0\"", wsdl); // where it was asked
         Assert.Contains("UploadFile", pages.DownloadString($"http://127.0.0.1:{server.Port}/IFileStorageService?wsdl"));
 
         var client = new PingedClient();

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using JetBrains.Util;
@@ -102,10 +103,14 @@ namespace JetBrains.Common.WCF.Host
           port = FindRoute(isNetTcp ? "net.tcp" : "http", path);
         var target = new TcpClient();
         target.Connect(IPAddress.Loopback, port);
+        var clientHost = Encoding.ASCII.GetString(head.ToArray()).Split(new[] { "\r\n" }, StringSplitOptions.None)
+          .Where(line => line.StartsWith("Host:", StringComparison.OrdinalIgnoreCase)).Select(line => line.Substring(5).Trim())
+          .FirstOrDefault() ?? client.Client.LocalEndPoint.ToString();
         if (!isNetTcp)
           head = new MemoryStream(RewriteHttpHead(head.ToArray(), port));
         head.WriteTo(target.GetStream());
-        Task.WhenAll(Pump(client, target), Pump(target, client)).ContinueWith(_ =>
+        var response = isNetTcp ? Pump(target, client) : PumpHttpResponse(target, client, "127.0.0.1:" + port, clientHost);
+        Task.WhenAll(Pump(client, target), response).ContinueWith(_ =>
         {
           client.Close();
           target.Close();
@@ -135,6 +140,31 @@ namespace JetBrains.Common.WCF.Host
       try
       {
         await from.GetStream().CopyToAsync(to.GetStream());
+        to.Client.Shutdown(SocketShutdown.Send);
+      }
+      catch (Exception)
+      {
+        from.Close();
+        to.Close();
+      }
+    }
+
+    /// <summary>
+    /// Passes on an HTTP response whole (one a connection), with the host's own address in its links
+    /// (a WSDL page's schema locations) replaced by the one the client asked on.
+    /// </summary>
+    private static async Task PumpHttpResponse(TcpClient from, TcpClient to, string hostAddress, string clientAddress)
+    {
+      try
+      {
+        var response = new MemoryStream();
+        await from.GetStream().CopyToAsync(response);
+        var text = Encoding.UTF8.GetString(response.ToArray());
+        var headLength = text.IndexOf("\r\n\r\n", StringComparison.Ordinal) + 4;
+        var body = Encoding.UTF8.GetBytes(text.Substring(headLength).Replace("//" + hostAddress + "/", "//" + clientAddress + "/"));
+        var head = Encoding.ASCII.GetBytes(Regex.Replace(text.Substring(0, headLength), @"(?im)^Content-Length:.*$", "Content-Length: " + body.Length + "\r"));
+        await to.GetStream().WriteAsync(head, 0, head.Length);
+        await to.GetStream().WriteAsync(body, 0, body.Length);
         to.Client.Shutdown(SocketShutdown.Send);
       }
       catch (Exception)

@@ -1,6 +1,7 @@
 // Stand-in for the vendor's unit-test task-runner process: connects to the unit-test server, runs
 // the program that the client asks for as its one "test" and reports the run in packets.
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
@@ -12,7 +13,7 @@ namespace JetBrains.ReSharper.TaskRunner
   /// <summary>
   /// Args: host, port, run id. Sends &lt;agent id&gt;, then waits for &lt;run program arguments&gt;
   /// (or &lt;exit&gt;), runs that Mono program and sends &lt;task-start&gt;, one &lt;output&gt; per line
-  /// it writes, &lt;task-finish exit-code&gt; and &lt;run-finished&gt;, then exits.
+  /// it writes (or why it could not start), &lt;task-finish exit-code&gt; and &lt;run-finished&gt;, then exits.
   /// Packets are XML elements framed as BinaryWriter writes strings.
   /// </summary>
   public static class TaskRunnerProgram
@@ -45,10 +46,20 @@ namespace JetBrains.ReSharper.TaskRunner
             { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true }
         };
         process.OutputDataReceived += (_, e) => { if (e.Data != null) Send(new XElement("output", new XAttribute("text", e.Data))); };
-        process.Start();
-        process.BeginOutputReadLine();
-        process.WaitForExit();
-        Send(new XElement("task-finish", new XAttribute("exit-code", process.ExitCode)));
+        int exitCode;
+        try
+        {
+          process.Start();
+          process.BeginOutputReadLine();
+          process.WaitForExit();
+          exitCode = process.ExitCode;
+        }
+        catch (Win32Exception e) // the program could not be started
+        {
+          Send(new XElement("output", new XAttribute("text", e.Message)));
+          exitCode = -1;
+        }
+        Send(new XElement("task-finish", new XAttribute("exit-code", exitCode)));
         Send(new XElement("run-finished"));
         return 0;
       }

@@ -3,6 +3,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.ServiceModel;
 using JetBrains.Common.WCF;
 using JetBrains.Common.WCF.Host;
@@ -25,6 +26,9 @@ namespace JetBrains.dotCover.WorkspaceHost
         Console.Error.WriteLine("Usage: JetBrains.dotCover.WorkspaceHost.exe <workspace id>");
         return 2;
       }
+      // A background process of the server, in its process group: a terminal's Ctrl-C is the server's,
+      // whose stop ends this host by closing its input.
+      signal(2 /* SIGINT */, (IntPtr) 1 /* SIG_IGN */);
       var workspaceId = new WorkspaceId(args[0]);
       using (var lifetime = new LifetimeDefinition())
       {
@@ -45,6 +49,9 @@ namespace JetBrains.dotCover.WorkspaceHost
       }
       return 0;
     }
+
+    [DllImport("libc")]
+    private static extern IntPtr signal(int signum, IntPtr handler);
 
     private static int FreePort()
     {
