@@ -41,11 +41,9 @@ namespace JetBrains.dotCover.Tests
 
       var snapshot = XDocument.Load(Path.Combine(folder, "t.snapshot")).Root;
       Assert.Equal(new[] { "Sample", "SampleTests" }, snapshot.Elements("module").Select(m => (string) m.Attribute("name")).OrderBy(n => n));
-      long[] Hits(string method) => snapshot.Descendants("method").Single(m => ((string) m.Attribute("name")).StartsWith(method + " ("))
-        .Elements("statement").Select(s => (long) s.Attribute("hits")).ToArray();
-      Assert.All(Hits("Main"), h => Assert.Equal(1, h));
-      Assert.Equal(new long[] { 2 }, Hits("get_Area")); // Main's area and the test's
-      Assert.Equal(new long[] { 0 }, Hits("Unused"));
+      Assert.All(Run.Hits(snapshot, "Main"), h => Assert.Equal(1, h));
+      Assert.Equal(new long[] { 2 }, Run.Hits(snapshot, "get_Area")); // Main's area and the test's
+      Assert.Equal(new long[] { 0 }, Run.Hits(snapshot, "Unused"));
       Assert.Empty(snapshot.Elements("test"));
     }
 

@@ -21,8 +21,7 @@ namespace JetBrains.dotCover.Tests
     public void CoverMonoRunsTheSampleOnThisMachinesMono()
     {
       var folder = Run.NewFolder();
-      File.Copy(Run.Sample, Path.Combine(folder, "Sample.exe"));
-      File.Copy(Path.ChangeExtension(Run.Sample, "pdb"), Path.Combine(folder, "Sample.pdb"));
+      Run.CopySample(folder);
       var run = Run.ConsoleRunner(folder, "cover-mono", "--Output=b.snapshot", "--", "Sample.exe", "5");
       AssertSampleCovered(run, Path.Combine(folder, "b.snapshot"));
     }
@@ -78,8 +77,7 @@ namespace JetBrains.dotCover.Tests
     private static XElement Cover(string option)
     {
       var folder = Run.NewFolder();
-      var run = Run.ConsoleRunner(folder, "cover", "--TargetExecutable=/usr/bin/mono", "--Output=s.snapshot", option, "--", Run.Sample, "5");
-      Assert.True(run.ExitCode == 0, run.Output);
+      Run.CoverSample(folder, "s.snapshot", "5", option);
       return XDocument.Load(Path.Combine(folder, "s.snapshot")).Root;
     }
 

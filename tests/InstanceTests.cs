@@ -78,8 +78,7 @@ namespace JetBrains.dotCover.Tests
     private static (string, string) NewInstance()
     {
       var folder = Run.NewFolder();
-      File.Copy(Run.Sample, Path.Combine(folder, "Sample.exe"));
-      File.Copy(Path.ChangeExtension(Run.Sample, "pdb"), Path.Combine(folder, "Sample.pdb"));
+      Run.CopySample(folder);
       return (folder, "t" + Guid.NewGuid().ToString("N"));
     }
 
@@ -104,10 +103,7 @@ namespace JetBrains.dotCover.Tests
     {
       foreach (var proc in Directory.GetDirectories("/proc"))
       {
-        string commandLine;
-        try { commandLine = File.ReadAllText(Path.Combine(proc, "cmdline")); }
-        catch (IOException) { continue; }
-        if (!commandLine.Contains("Instance:" + id) || !int.TryParse(Path.GetFileName(proc), out var pid))
+        if (!Poll.Read(Path.Combine(proc, "cmdline")).Contains("Instance:" + id) || !int.TryParse(Path.GetFileName(proc), out var pid))
           continue;
         Process.Start("pkill", "-KILL -P " + pid)?.WaitForExit(5000);
         try { Process.GetProcessById(pid).Kill(); }

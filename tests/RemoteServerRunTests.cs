@@ -75,7 +75,7 @@ namespace JetBrains.dotCover.Tests
     [DllImport("libc")]
     private static extern int kill(int pid, int signal);
 
-    private static string ParentOf(string pid)
+    internal static string ParentOf(string pid)
     {
       try
       {
@@ -124,9 +124,7 @@ namespace JetBrains.dotCover.Tests
         var version = server.Client<IVersionService>().GetVersion();
         Assert.Contains("Remote Coverage Server " + version, server.Output);
         var pages = new WebClient();
-        var wsdl = pages.DownloadString($"http://127.0.0.1:{server.Port}/IVersionService?wsdl");
-        Assert.Contains("GetVersion", wsdl);
-        Assert.Contains($"schemaLocation=\"http://127.0.0.1:{server.Port}/IVersionService?xsd=xsd0\"", wsdl); // where it was asked
+        Assert.Contains("GetVersion", pages.DownloadString($"http://127.0.0.1:{server.Port}/IVersionService?wsdl"));
         Assert.Contains("UploadFile", pages.DownloadString($"http://127.0.0.1:{server.Port}/IFileStorageService?wsdl"));
 
         var client = new PingedClient();

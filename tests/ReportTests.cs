@@ -16,8 +16,7 @@ namespace JetBrains.dotCover.Tests
     private static readonly Lazy<string> ourFolder = new Lazy<string>(() =>
     {
       var folder = Run.NewFolder();
-      var run = Run.ConsoleRunner(folder, "cover", "--TargetExecutable=/usr/bin/mono", "--Output=a.snapshot", "--", Run.Sample, "5");
-      Assert.True(run.ExitCode == 0, run.Output);
+      Run.CoverSample(folder, "a.snapshot", "5");
       return folder;
     });
 
@@ -151,11 +150,10 @@ namespace JetBrains.dotCover.Tests
       Assert.Equal(new[] { "r.xml" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f));
     }
 
-    /// <summary>Runs report on the sample's snapshot (unless a source is given) into the output; returns its path.</summary>
+    /// <summary>Runs report on the sample's snapshot into the output; returns its path.</summary>
     private static string Report(string output, params string[] args)
     {
-      var source = args.Any(a => a.StartsWith("--Source=")) ? new string[0] : new[] { "--Source=a.snapshot" };
-      var run = Run.ConsoleRunner(ourFolder.Value, new[] { "report", "--Output=" + output }.Concat(source).Concat(args).ToArray());
+      var run = Run.ConsoleRunner(ourFolder.Value, new[] { "report", "--Output=" + output, "--Source=a.snapshot" }.Concat(args).ToArray());
       Assert.True(run.ExitCode == 0, run.Output);
       return Path.Combine(ourFolder.Value, output);
     }

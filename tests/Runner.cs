@@ -43,6 +43,20 @@ namespace JetBrains.dotCover.Tests
       return folder;
     }
 
+    /// <summary>Copies the sample and its symbols into the folder.</summary>
+    public static void CopySample(string folder)
+    {
+      File.Copy(Sample, Path.Combine(folder, "Sample.exe"));
+      File.Copy(Path.ChangeExtension(Sample, "pdb"), Path.Combine(folder, "Sample.pdb"));
+    }
+
+    /// <summary>Covers the sample run with the argument into the output in the folder; it must succeed.</summary>
+    public static void CoverSample(string folder, string output, string argument, params string[] options)
+    {
+      var run = ConsoleRunner(folder, new[] { "cover", "--TargetExecutable=/usr/bin/mono", "--Output=" + output }.Concat(options).Concat(new[] { "--", Sample, argument }).ToArray());
+      Assert.True(run.ExitCode == 0, run.Output);
+    }
+
     public static Run ConsoleRunner(string folder, params string[] args) => Mono(folder, Path.Combine(Bin, "dotCover.exe"), args);
 
     public static Run Server(string folder, params string[] args) =>

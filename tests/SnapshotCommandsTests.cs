@@ -94,11 +94,8 @@ namespace JetBrains.dotCover.Tests
     private static string CoverTwice()
     {
       var folder = Run.NewFolder();
-      foreach (var (output, n) in new[] { ("a.snapshot", "5"), ("b.snapshot", "-2") })
-      {
-        var run = Run.ConsoleRunner(folder, "cover", "--TargetExecutable=/usr/bin/mono", "--Output=" + output, "--", Run.Sample, n);
-        Assert.True(run.ExitCode == 0, run.Output);
-      }
+      Run.CoverSample(folder, "a.snapshot", "5");
+      Run.CoverSample(folder, "b.snapshot", "-2");
       return folder;
     }
 

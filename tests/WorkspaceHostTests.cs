@@ -97,7 +97,7 @@ namespace JetBrains.dotCover.Tests
       foreach (var process in Directory.GetDirectories("/proc").Select(Path.GetFileName).Where(name => name.All(char.IsDigit)))
       {
         var args = Read($"/proc/{process}/cmdline").Split('\0');
-        var parent = Read($"/proc/{process}/status").Split('\n').FirstOrDefault(line => line.StartsWith("PPid:"))?.Substring(5).Trim();
+        var parent = RunningServer.ParentOf(process);
         if (args.Any(arg => arg.EndsWith("JetBrains.dotCover.WorkspaceHost.exe"))
             && Read($"/proc/{parent}/cmdline").Contains($"/PortNumber={server.Port}\0"))
           hosts[int.Parse(process)] = args[args.Length - 2];

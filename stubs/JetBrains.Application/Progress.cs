@@ -6,7 +6,6 @@ namespace JetBrains.Application.Progress
 {
   public interface IProgressIndicator
   {
-    IProperty<string> Name { get; }
     IProperty<string> StepName { get; }
   }
 

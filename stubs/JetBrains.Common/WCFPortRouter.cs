@@ -103,13 +103,11 @@ namespace JetBrains.Common.WCF.Host
           port = FindRoute(isNetTcp ? "net.tcp" : "http", path);
         var target = new TcpClient();
         target.Connect(IPAddress.Loopback, port);
-        var clientHost = Encoding.ASCII.GetString(head.ToArray()).Split(new[] { "\r\n" }, StringSplitOptions.None)
-          .Where(line => line.StartsWith("Host:", StringComparison.OrdinalIgnoreCase)).Select(line => line.Substring(5).Trim())
-          .FirstOrDefault() ?? client.Client.LocalEndPoint.ToString();
+        string clientHost = null;
         if (!isNetTcp)
-          head = new MemoryStream(RewriteHttpHead(head.ToArray(), port));
+          head = new MemoryStream(RewriteHttpHead(head.ToArray(), port, out clientHost));
         head.WriteTo(target.GetStream());
-        var response = isNetTcp ? Pump(target, client) : PumpHttpResponse(target, client, "127.0.0.1:" + port, clientHost);
+        var response = isNetTcp ? Pump(target, client) : PumpHttpResponse(target, client, "127.0.0.1:" + port, clientHost ?? client.Client.LocalEndPoint.ToString());
         Task.WhenAll(Pump(client, target), response).ContinueWith(_ =>
         {
           client.Close();
@@ -220,12 +218,13 @@ namespace JetBrains.Common.WCF.Host
 
     /// <summary>
     /// The host's HTTP listener takes requests for its own host only; one request a connection keeps
-    /// every request on its route.
+    /// every request on its route. The result's clientHost is the host the client asked for, if it named one.
     /// </summary>
-    private static byte[] RewriteHttpHead(byte[] head, int port)
+    private static byte[] RewriteHttpHead(byte[] head, int port, out string clientHost)
     {
-      var lines = Encoding.ASCII.GetString(head).Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries)
-        .Where(line => !line.StartsWith("Host:", StringComparison.OrdinalIgnoreCase) && !line.StartsWith("Connection:", StringComparison.OrdinalIgnoreCase))
+      var all = Encoding.ASCII.GetString(head).Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+      clientHost = all.Where(line => line.StartsWith("Host:", StringComparison.OrdinalIgnoreCase)).Select(line => line.Substring(5).Trim()).FirstOrDefault();
+      var lines = all.Where(line => !line.StartsWith("Host:", StringComparison.OrdinalIgnoreCase) && !line.StartsWith("Connection:", StringComparison.OrdinalIgnoreCase))
         .Concat(new[] { "Host: 127.0.0.1:" + port, "Connection: close", "", "" });
       return Encoding.ASCII.GetBytes(string.Join("\r\n", lines));
     }

@@ -18,7 +18,6 @@ namespace JetBrains.Profiler.Profile
 {
   public enum LogSource
   {
-    Host,
     EmbeddedProfiler
   }
 

@@ -47,14 +47,6 @@ namespace JetBrains.Profiler.Windows.RemoteApi
 
   public class AlertArgs : EventArgs
   {
-    public AlertArgs(DateTime dateTime, AlertSeverity severity, string message, uint hresult)
-    {
-      DateTime = dateTime;
-      Severity = severity;
-      Message = message;
-      Hresult = hresult;
-    }
-
     public DateTime DateTime { get; }
     public AlertSeverity Severity { get; }
     public string Message { get; }

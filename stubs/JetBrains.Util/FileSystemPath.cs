@@ -44,8 +44,6 @@ namespace JetBrains.Util
 
     public bool ExistsDirectory => !IsEmpty && System.IO.Directory.Exists(FullPath);
 
-    public bool Exists => ExistsFile || ExistsDirectory;
-
     public static FileSystemPath Parse(string path)
     {
       if (path == null) throw new ArgumentNullException(nameof(path));
