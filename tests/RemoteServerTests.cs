@@ -1,4 +1,3 @@
-using System.IO;
 using Xunit;
 
 namespace JetBrains.dotCover.Tests
@@ -32,8 +31,7 @@ namespace JetBrains.dotCover.Tests
     public void ServiceCommandsNeedAdministrativeRights()
     {
       var folder = Run.NewFolder();
-      var exe = Path.Combine(Run.Bin, "JetBrains.dotCover.RemoteCoverageServer.exe");
-      var run = Run.AsNobody(folder, exe, "install");
+      var run = Run.AsNobody(folder, Run.CopyServer(folder), "install");
       Assert.Contains("Administrative rights are required", run.Output);
       Assert.Equal(254, run.ExitCode);
     }

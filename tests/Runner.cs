@@ -36,6 +36,15 @@ namespace JetBrains.dotCover.Tests
 
     public static string Bin => Path.GetDirectoryName(new Uri(typeof(Run).Assembly.CodeBase).LocalPath);
 
+    /// <summary>Copies the build output into the folder, where users other than the checkout's owner can read it; returns the server there.</summary>
+    public static string CopyServer(string folder)
+    {
+      var bin = Directory.CreateDirectory(Path.Combine(folder, "bin")).FullName;
+      foreach (var file in Directory.GetFiles(Bin))
+        File.Copy(file, Path.Combine(bin, Path.GetFileName(file)));
+      return Path.Combine(bin, "JetBrains.dotCover.RemoteCoverageServer.exe");
+    }
+
     public static string NewFolder()
     {
       var folder = Path.Combine(Path.GetTempPath(), "dotCoverTests", Guid.NewGuid().ToString("N"));

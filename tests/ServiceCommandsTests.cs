@@ -28,10 +28,7 @@ namespace JetBrains.dotCover.Tests
       // Inherited by the commands and the service they start; the tests of a class run one at a time.
       myState = Path.Combine(myFolder, "state");
       Environment.SetEnvironmentVariable("SERVICE_CONTROL_STATE", myState);
-      var bin = Directory.CreateDirectory(Path.Combine(myFolder, "bin")).FullName;
-      foreach (var file in Directory.GetFiles(Run.Bin))
-        File.Copy(file, Path.Combine(bin, Path.GetFileName(file)));
-      myExe = Path.Combine(bin, "JetBrains.dotCover.RemoteCoverageServer.exe");
+      myExe = Run.CopyServer(myFolder);
       myPort = Run.FreePort();
       var config = XDocument.Load(myExe + ".config");
       config.Descendants("add").Single(e => (string) e.Attribute("key") == "PortNumber").SetAttributeValue("value", myPort);
