@@ -583,16 +583,16 @@ namespace JetBrains.dotCover.ConsoleRunner.Runner
     {
       List<string> fileNames = new List<string>();
       // A bare file name gives a null or empty directory; empty then means the current working
-      // directory.
+      // directory, which is searched as ".".
       var currentDirectory = Path.GetDirectoryName(indexFile) ?? string.Empty;
       // For an index file "a.ssm" the pattern is "a.ssm.*", matching its companion files such as
       // "a.ssm.0".
       var wildcardPattern = Path.GetFileName(indexFile) + ".*";
-      // Directory.GetFiles already returns paths that include the directory, so the Combine leaves
-      // them unchanged.
+      // Directory.GetFiles returns paths that include the searched directory, so each name is
+      // combined from the file name alone and keeps the directory as the index file gives it.
       fileNames.AddRange(
-        Directory.GetFiles(currentDirectory, wildcardPattern).
-          Select(fileName => Path.Combine(currentDirectory, fileName)));
+        Directory.GetFiles(currentDirectory.Length == 0 ? "." : currentDirectory, wildcardPattern).
+          Select(fileName => Path.Combine(currentDirectory, Path.GetFileName(fileName))));
 
       return fileNames;
     }

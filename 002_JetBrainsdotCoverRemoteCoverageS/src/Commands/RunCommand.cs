@@ -62,9 +62,10 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Commands
           // Start checker before starting server so timeout won't pass before server starts and we don't skip timeout.
           RemoteCoverageServerUpdatesChecker.StartChecking((Lifetime) mainLifetimeDefinition, hostContainer);
 
-          // The server gets its own lifetime under the eternal one so Ctrl-C can end the server
-          // alone while the host keeps running its message loop until shutdown.
-          var serverLifetimeDefinition = Lifetime.Define(EternalLifetime.Instance);
+          // The server gets its own lifetime under the main one so Ctrl-C can end the server
+          // alone while the host keeps running its message loop until shutdown; the main one ends
+          // it on any other way out.
+          var serverLifetimeDefinition = Lifetime.Define((Lifetime) mainLifetimeDefinition);
 
           RemoteCoverageServerStarter.Start(serverLifetimeDefinition.Lifetime, hostContainer, messageWriter);
 

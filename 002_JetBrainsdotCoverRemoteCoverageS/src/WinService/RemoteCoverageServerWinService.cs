@@ -83,8 +83,9 @@ namespace JetBrains.dotCover.RemoteCoverageServer.WinService
             if (startError != null)
               return;
 
-            // Blocks until RequestShutdown is called from OnStop.
-            myHost.RunMessageLoop();
+            // Blocks until RequestShutdown is called from OnStop; skipped when OnStop has already
+            // shut the host down and cleared it.
+            myHost?.RunMessageLoop();
 
             if (logger != null)
               logger.Info("Server is stopped.");

@@ -130,8 +130,9 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Instance
 
       ExecuteSimpleCommand(timeout, () => myRemoteApiController.StopSaveSnapshot());
 
-      myProfilingInstance.KillAllCores();
-      myProfilingInstance.WaitForProfilingFinished(timeout.TimeLeft(timer));
+      // Before Start there is no profiling instance; the response then reports the timeout.
+      myProfilingInstance?.KillAllCores();
+      myProfilingInstance?.WaitForProfilingFinished(timeout.TimeLeft(timer));
 
       // Any wait that is cut short shows up as timed out, because elapsed time exceeds the
       // timeout.
@@ -204,16 +205,25 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Instance
           // try to access it
           channel.GetProcessId();
 
-          // The factory is closed only on success and remains tied to the caller's lifetime.
+          // On success the factory stays open, tied to the caller's lifetime; on failure it is
+          // aborted.
           lifetime.AddAction(cf.Close);
           return channel;
         }
         catch (EndpointNotFoundException)
         {
         }
+        catch
+        {
+          cf.Abort();
+          throw;
+        }
 
         if (timer.Elapsed >= timeout)
+        {
+          cf.Abort();
           throw new TimeoutException();
+        }
 
         Thread.Sleep(100);
       }

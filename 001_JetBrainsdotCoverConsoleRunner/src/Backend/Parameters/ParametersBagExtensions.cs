@@ -17,7 +17,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Parameters
         return FileSystemPath.Empty;
       // Skips conversion when no converter is given.
       if (pathConverter != null)
-        fileName = pathConverter.ConvertPath(fileName, ParameterOrigin.CommandLine);
+        return pathConverter.ConvertPath(fileName, ParameterOrigin.CommandLine);
       return FileSystemPath.Parse(fileName, FileSystemPathInternStrategy.INTERN);
     }
   }

@@ -74,9 +74,9 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Parameters
         {
           var coverageSnapshotManager = workspace.GetComponent<ICoverageSnapshotManager>();
           var snashotChangeHandler = workspace.GetComponent<ISnapshotChangeHandler>();
-          // The snapshot lifetime is derived from the eternal lifetime and is not ended in this
-          // method.
-          var snapshotLifetime = Lifetimes.Define(EternalLifetime.Instance);
+          // The snapshot lifetime is derived from the eternal lifetime and ends with the workspace
+          // block, and the opened snapshot with it.
+          using var snapshotLifetime = Lifetimes.Define(EternalLifetime.Instance);
 
           var coverageSnapshot =
             coverageSnapshotManager.Open(new FileSystemStorageDescriptor(source), snapshotLifetime.Lifetime);

@@ -63,17 +63,19 @@ namespace JetBrains.dotCover.ConsoleRunner.Impl.Commands
     {
       Logger.LogMessage("Obtaining list of snapshot files for index file '{0}'", indexFile);
 
-      // A bare file name has no directory part, and the empty string keeps Path.Combine working.
+      // A bare file name has no directory part, and the empty string keeps Path.Combine working;
+      // it is searched as the current directory.
       var dir = Path.GetDirectoryName(indexFile) ?? string.Empty;
+      var searchDir = dir.Length == 0 ? "." : dir;
       var indexFileName = Path.GetFileName(indexFile) + ".*";
       // A missing directory gives an empty list, not an exception.
-      if (!Directory.Exists(dir))
+      if (!Directory.Exists(searchDir))
       {
         Logger.LogMessage("Directory '{0}' doesn't exist. Considering list of snapshot files as empty.", dir);
         return Enumerable.Empty<string>();
       }
 
-      var fileNames = Directory.GetFiles(dir, indexFileName).Select(fileName => Path.Combine(dir, Path.GetFileName(fileName))).ToArray();
+      var fileNames = Directory.GetFiles(searchDir, indexFileName).Select(fileName => Path.Combine(dir, Path.GetFileName(fileName))).ToArray();
       Logger.LogMessage("Resulting file list: {0}", string.Join(", ", fileNames));
       return fileNames;
     }

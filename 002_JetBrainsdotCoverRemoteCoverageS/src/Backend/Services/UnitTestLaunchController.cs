@@ -136,12 +136,12 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend.Services
 
           var profilingInstance = myProfilerLauncher.StartProfiling(configuration, resultsHandler);
 
-          // AbortRun may arrive while StartProfiling is still running. It then finds no instance
-          // to kill, so the check is repeated here and the new instance is killed instead of being
-          // registered.
+          // AbortRun, or the end of the controller's lifetime, may arrive while StartProfiling is
+          // still running. It then finds no instance to kill, so the check is repeated here and
+          // the new instance is killed instead of being registered.
           lock (mySyncObject)
           {
-            if (myAbortedRunIds.Contains(runId))
+            if (myAbortedRunIds.Contains(runId) || !myLifetime.IsAlive)
             {
               profilingInstance.KillAllCores();
               return;

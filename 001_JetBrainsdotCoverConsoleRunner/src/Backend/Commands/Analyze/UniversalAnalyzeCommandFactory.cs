@@ -19,11 +19,11 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Analyze
     /// so one analyze factory can be registered under several command names.
     /// </summary>
     public UniversalAnalyzeCommandFactory(IAnalyzeCommandFactory baseFactory, string name, string shortName, params string[] aliases)
-      :base(name, shortName, baseFactory.Help, aliases)
+      :base(name, shortName, baseFactory.Help, true, SupportedPlatforms.All, aliases)
     {
       myBaseFactory = baseFactory;
     }
 
-    public override IConsoleCommand Create(CommandExecutionContext context, IParametersBag bag) => myBaseFactory.CreateAnalyze(context, bag);
+    public override IConsoleCommand CreateCommand(string commandName, CommandExecutionContext context, IParametersBag bag) => myBaseFactory.CreateAnalyze(context, bag);
   }
 }

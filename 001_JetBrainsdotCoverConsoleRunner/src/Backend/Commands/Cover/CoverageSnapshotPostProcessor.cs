@@ -98,6 +98,13 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover
         {
           step.Invoke(input, output);
         }
+        catch
+        {
+          // A failed intermediate step's own temp output is deleted too.
+          if (!isLast)
+            TryDelete(output);
+          throw;
+        }
         finally
         {
           // The input is deleted even when the step throws, so intermediate files never pile up

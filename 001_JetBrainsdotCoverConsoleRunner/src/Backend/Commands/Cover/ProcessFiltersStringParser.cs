@@ -32,7 +32,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover
       {
         // Needs a two-character prefix and at least one more character.
         if (str.Length < 3)
-          throw new ParsingException("Process filter is too short: " + str);
+          throw new ParsingException("Process filter is too short: {0}", str);
 
         string regex = str.Substring(2);
 
@@ -41,7 +41,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover
         else if (str.StartsWith(ExcludePrefix))
           exclude.Add(regex);
         else
-          throw new ParsingException("Invalid process filter prefix: " + str);
+          throw new ParsingException("Invalid process filter prefix: {0}", str);
       }
 
       return new ProcessFilterSet(include, exclude);

@@ -144,8 +144,8 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Report
         {
           var snapshotManager = workspace.GetComponent<ICoverageSnapshotManager>();
           var snapshotChangeHandler = workspace.GetComponent<ISnapshotChangeHandler>();
-          // The lifetime is defined here and is not terminated within this method.
-          var changedLifetime = Lifetime.Define(Lifetime.Eternal);
+          // The lifetime ends with the workspace block, and the opened snapshot with it.
+          using var changedLifetime = Lifetime.Define(Lifetime.Eternal);
           var snapshot = snapshotManager.Open(new FileSystemStorageDescriptor(source), changedLifetime.Lifetime);
 
           bool hideAutoProperties = myHideAutoProperties.GetValueSafe();
@@ -179,7 +179,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Report
           {
             // The None value used as the option's default is treated as OnCheckPoint, so
             // requesting per-test info always yields some kind of it.
-            reportFeatures.WithPerTestInfo(myIncludeCoveragePerTest.Value == PerTestInfoKind.None
+            reportFeatures = reportFeatures.WithPerTestInfo(myIncludeCoveragePerTest.Value == PerTestInfoKind.None
                   ? PerTestInfoKind.OnCheckPoint
                   : myIncludeCoveragePerTest.Value);
           }

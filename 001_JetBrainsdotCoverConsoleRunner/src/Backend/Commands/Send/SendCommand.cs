@@ -65,12 +65,14 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Send
 
       var toBeKilledProcess = default(Process);
       // The process handle is taken before the command is sent, because once the instance hands
-      // over its snapshot it exits and its PID could no longer be looked up.
+      // over its snapshot it exits and its PID could no longer be looked up. The handle is released
+      // when the console runner's lifetime ends.
       if (myCommand.Value == Command.GetSnapshotAndKillChildren)
       {
         var getProcessIdTask = dotCoverInstance.GetProcessId();
         WaitForServerTask(getProcessIdTask, elapsedTimeout, "get dotCover instance PID");
         toBeKilledProcess = Process.GetProcessById(getProcessIdTask.Result);
+        myContext.ConsoleRunnerLifetime.OnTermination(toBeKilledProcess);
       }
 
       elapsedTimeout = timeout.SubtractElapsedTime(overallExecutionTimeoutStopwatch);

@@ -74,9 +74,8 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Parameters.Report
         {
           ICoverageSnapshotManager snapshotManager = workspace.GetComponent<ICoverageSnapshotManager>();
           ISnapshotChangeHandler snapshotChangeHandler = workspace.GetComponent<ISnapshotChangeHandler>();
-          // The lifetime is never terminated here, so the snapshot stays open until the process or
-          // workspace ends.
-          LifetimeDefinition lifetimeDefintion = Lifetimes.Define(EternalLifetime.Instance);
+          // The lifetime ends with the workspace block, and the opened snapshot with it.
+          using LifetimeDefinition lifetimeDefintion = Lifetimes.Define(EternalLifetime.Instance);
           var snapshot = snapshotManager.Open(new FileSystemStorageDescriptor(source), lifetimeDefintion.Lifetime);
           // The snapshot container must be populated before filter components are requested from
           // it, so this waits without a timeout.

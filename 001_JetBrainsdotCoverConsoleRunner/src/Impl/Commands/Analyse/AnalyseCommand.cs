@@ -25,14 +25,21 @@ namespace JetBrains.dotCover.ConsoleRunner.Impl.Commands.Analyse
     }
 
     /// <summary>
-    /// The steps run in sequence with no try/finally. If cover or report throws, the delete step
-    /// never runs and the intermediate file stays on disk.
+    /// The steps run in sequence. Once cover has written the coverage data, the delete step runs
+    /// even if report throws, so that data does not stay on disk; a cover step that throws has
+    /// written none.
     /// </summary>
     public void Execute()
     {
       myCoverCommand.Execute();
-      myReportCommand.Execute();
-      myDeleteCommand.Execute();
+      try
+      {
+        myReportCommand.Execute();
+      }
+      finally
+      {
+        myDeleteCommand.Execute();
+      }
     }
   }
 }

@@ -85,13 +85,20 @@ namespace JetBrains.dotCover.ConsoleRunner.Impl.Commands.Analyse
       xmlBag.SetValue("DeleteSource", intermediateDataFile);
 
       // All three commands are prepared from the same context, so each one parses the bag filled
-      // above. The prepare steps run one after another, so a failure here leaves the temp file
-      // behind.
-      IValidatedCommand coverCommand = CoverCommandDescriptor.Instance.PrepareCommand(context);
-      IValidatedCommand reportCommand = ReportCommandDescriptor.Instance.PrepareCommand(context);
-      IValidatedCommand deleteCommand = DeleteCommandDescriptor.Instance.PrepareCommand(context);
+      // above. The prepare steps run one after another; a failure here deletes the temp file.
+      try
+      {
+        IValidatedCommand coverCommand = CoverCommandDescriptor.Instance.PrepareCommand(context);
+        IValidatedCommand reportCommand = ReportCommandDescriptor.Instance.PrepareCommand(context);
+        IValidatedCommand deleteCommand = DeleteCommandDescriptor.Instance.PrepareCommand(context);
 
-      return new AnalyseCommand(coverCommand, reportCommand, deleteCommand);
+        return new AnalyseCommand(coverCommand, reportCommand, deleteCommand);
+      }
+      catch
+      {
+        System.IO.File.Delete(intermediateDataFile);
+        throw;
+      }
     }
 
     protected override bool AnalyseTargetArguments(AnalyseParams parameters)

@@ -20,8 +20,18 @@ namespace JetBrains.dotCover.ConsoleRunner.Impl.Commands.Cover
     public CoverageParams([NotNull] string workingDirectory)
     {
       // The working directory is pre-seeded with the current directory, or with the directory
-      // passed to the constructor.
+      // passed to the constructor; the symbol search path starts as an empty list, every other
+      // setting empty, and InheritConsole and AnalyseTargetArguments true.
+      TargetExecutable = new StringParameterValue(null, string.Empty);
+      TargetArguments = new StringParameterValue(null, string.Empty);
       TargetWorkingDir = new StringParameterValue(workingDirectory, string.Empty);
+      Output = new StringParameterValue(null, string.Empty);
+      Filters = new ParameterValue<CoverageFilters>(null, string.Empty);
+      AnalyseTargetArguments = new ParameterValue<bool>(true, string.Empty);
+      CoreLogMask = new StringParameterValue(null, string.Empty);
+      TempDir = new StringParameterValue(null, string.Empty);
+      InheritConsole = new ParameterValue<bool>(true, string.Empty);
+      SymbolSearchPath = new ParameterValue<IEnumerable<string>>(new string[0], string.Empty);
     }
 
     public CoverageParams() : this(Path.GetFullPath("."))

@@ -361,14 +361,14 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover.Standalone
           switch (state)
           {
             case CoreRemoteProfileState.Profiling: // A core has the Profiling state when we call SetStartImmediately() in advance in Accept().
-              // Registered only on Profiling, so a core counts as known only once it is actually
-              // running.
               myCoresByProcessId[core.ConnectionInfo.ProcessId] = measureCoreRemoteProfile;
               break;
 
             case CoreRemoteProfileState.Paused:
-              // A core that pauses during an open session is restarted in the default group so its
+              // A paused core is known too, so that session_start and the test commands can start it.
+              // One that pauses during an open session is restarted in the default group so its
               // coverage keeps being collected.
+              myCoresByProcessId[core.ConnectionInfo.ProcessId] = measureCoreRemoteProfile;
               if (myActiveDataCollectorProcessIds.Count > 0)
                 TryStartProfiling(measureCoreRemoteProfile, GetDefaultGroup());
 
@@ -391,15 +391,17 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover.Standalone
                                                 $"  pid={core.ConnectionInfo.ProcessId}\n" +
                                                 $"  alert=[{args.DateTime}] {args.Severity}: {args.Message} (HRESULT=0x{args.Hresult:x8})");
 
+      // The loops run over a copy: a core that is started or stopped reports its new state, which
+      // registers it again.
       private void TryStartProfilingInAllCores(string groupName = null)
       {
-        foreach (var core in myCoresByProcessId.Values)
+        foreach (var core in myCoresByProcessId.Values.ToArray())
           TryStartProfiling(core, groupName);
       }
 
       private void TrySaveSnapshotsInAllCores()
       {
-        foreach (var core in myCoresByProcessId.Values)
+        foreach (var core in myCoresByProcessId.Values.ToArray())
           TrySaveSnapshot(core);
       }
 
