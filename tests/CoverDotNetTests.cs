@@ -90,8 +90,8 @@ namespace JetBrains.dotCover.Tests
       }
       Assert.Matches(@"Patched target arguments: test none.csproj -s /\S+", log);
       // the patched file lives as long as the run: its text is in the log
-      var file = XDocument.Parse(Regex.Match(log, @"Patched RunSettings:\n(.*?</RunSettings>)", RegexOptions.Singleline).Groups[1].Value).Root;
-      var collector = file.Element("InProcDataCollectionRunSettings").Element("InProcDataCollectors").Element("InProcDataCollector");
+      var runSettings = XDocument.Parse(Regex.Match(log, @"Patched RunSettings:\n(.*?</RunSettings>)", RegexOptions.Singleline).Groups[1].Value).Root;
+      var collector = runSettings.Element("InProcDataCollectionRunSettings").Element("InProcDataCollectors").Element("InProcDataCollector");
       Assert.EndsWith("/JetBrains.dotCover.ConsoleRunner.VsTestDataCollectors.dll", (string) collector.Attribute("codebase"));
       Assert.Equal(new[] { "127.0.0.1", "False" }, new[] { "Hostname", "CollectPerTest" }.Select(n => (string) collector.Element("Configuration").Element(n)));
     }

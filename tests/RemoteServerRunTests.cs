@@ -62,11 +62,11 @@ namespace JetBrains.dotCover.Tests
     /// <summary>Ctrl-C (SIGINT) to the server; the result is the terminal's exit code, the server's.</summary>
     public int Stop()
     {
-      var server = Directory.GetDirectories("/proc").Select(Path.GetFileName).Single(pid => ParentOf(pid) == myTerminal.Id.ToString());
-      Assert.Equal(0, kill(int.Parse(server), 2)); // SIGINT
+      var serverPid = Directory.GetDirectories("/proc").Select(Path.GetFileName).Single(pid => ParentOf(pid) == myTerminal.Id.ToString());
+      Assert.Equal(0, kill(int.Parse(serverPid), 2)); // SIGINT
       var stopped = myTerminal.WaitForExit(60000);
       if (!stopped)
-        kill(int.Parse(server), 9);
+        kill(int.Parse(serverPid), 9);
       Assert.True(stopped, Output);
       myTerminal.WaitForExit(); // the last output lines
       return myTerminal.ExitCode;

@@ -160,7 +160,7 @@ namespace JetBrains.dotCover.Tests
 
     private static XElement Method(XElement root, string name) => root.Descendants("Method").Single(m => (string) m.Attribute("Name") == name);
 
-    private static XElement TypeNode(XElement root, string name) => root.Descendants("Type").SingleOrDefault(m => (string) m.Attribute("Name") == name);
+    private static XElement TypeNode(XElement root, string name) => root.Descendants("Type").SingleOrDefault(t => (string) t.Attribute("Name") == name);
 
     private static void AssertCounts(XElement node, int covered, int total, int percent) =>
       Assert.Equal(new[] { covered, total, percent },

@@ -49,7 +49,7 @@ namespace JetBrains.dotCover.Tests
       Expect(0, $"Service '{Name}' has been successfully started.", "start");
       Expect(0, "Service status: Running", "status");
       var versions = new ChannelFactory<IVersionService>(RunningServer.Binding, $"net.tcp://127.0.0.1:{myPort}/IVersionService");
-      Assert.Equal("1.0.0", versions.CreateChannel().GetVersion());
+      Assert.Equal(Shared.BuildScript.DotCoverBuildConstants.ProductVersion.ToString(), versions.CreateChannel().GetVersion());
       Expect(0, $"Service '{Name}' has been successfully stopped.", "stop");
       Expect(0, $"Service '{Name}' has been successfully uninstalled.", "uninstall");
       Expect(254, $"Service '{Name}' is not installed.", "status");
@@ -75,13 +75,13 @@ namespace JetBrains.dotCover.Tests
 
     public void Dispose()
     {
-      var pid = Path.Combine(myState, "dotCoverRCS.pid");
-      var key = File.Exists(pid) ? File.ReadAllText(pid) : "";
+      var pidFile = Path.Combine(myState, "dotCoverRCS.pid");
+      var key = File.Exists(pidFile) ? File.ReadAllText(pidFile) : "";
       if (File.Exists(Path.Combine(myState, "dotCoverRCS.service")))
         Run.Mono(myFolder, myExe, "uninstall"); // stops a running service
       try
       {
-        if (key != "" && File.Exists(pid)) // not stopped in time
+        if (key != "" && File.Exists(pidFile)) // not stopped in time
           Process.GetProcessById(int.Parse(key.Split(' ')[0])).Kill();
       }
       catch (ArgumentException)

@@ -37,7 +37,7 @@ namespace JetBrains.dotCover.Tests
       public void WriteToLaunchOutput(string launchId, string output, LaunchOutputSeverity severity) { lock (myOutput) myOutput.Add(output); }
       public Dictionary<string, string[]> GetGroupNamesToElementIdsMap(string runId) => new Dictionary<string, string[]>();
       public bool HasPacket(string text) { lock (myPackets) return myPackets.Any(p => p.Contains(text)); }
-      public bool HasOutput(string text) { lock (myOutput) return myOutput.Any(p => p.Contains(text)); }
+      public bool HasOutput(string text) { lock (myOutput) return myOutput.Any(o => o.Contains(text)); }
     }
 
     /// <summary>A registered client with a workspace host, its cumulative snapshot and a launch controller.</summary>

@@ -94,13 +94,13 @@ namespace JetBrains.dotCover.Tests
     private static Dictionary<int, string> Hosts(RunningServer server)
     {
       var hosts = new Dictionary<int, string>();
-      foreach (var process in Directory.GetDirectories("/proc").Select(Path.GetFileName).Where(name => name.All(char.IsDigit)))
+      foreach (var pid in Directory.GetDirectories("/proc").Select(Path.GetFileName).Where(name => name.All(char.IsDigit)))
       {
-        var args = Read($"/proc/{process}/cmdline").Split('\0');
-        var parent = RunningServer.ParentOf(process);
+        var args = Read($"/proc/{pid}/cmdline").Split('\0');
+        var parent = RunningServer.ParentOf(pid);
         if (args.Any(arg => arg.EndsWith("JetBrains.dotCover.WorkspaceHost.exe"))
             && Read($"/proc/{parent}/cmdline").Contains($"/PortNumber={server.Port}\0"))
-          hosts[int.Parse(process)] = args[args.Length - 2];
+          hosts[int.Parse(pid)] = args[args.Length - 2];
       }
       return hosts;
     }
