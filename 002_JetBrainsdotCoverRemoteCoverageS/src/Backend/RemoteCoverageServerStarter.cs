@@ -44,7 +44,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend
     {
       var contractType = typeof(TContract);
 
-      var serviceEntry = new ServiceEntry
+      return new ServiceEntry
       {
         Service = shellContainer.GetComponent<TContract>(),
         ContractType = contractType,
@@ -53,8 +53,6 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend
         TransferMode = transferMode,
         UseReliableSession = transferMode == TransferMode.Buffered
       };
-
-      return serviceEntry;
     }
   }
 }

@@ -159,12 +159,12 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend
             continue;
           }
 
-          var serviceContractAttribute =
+          var operationContractAttribute =
             (OperationContractAttribute) method.GetCustomAttributes(typeof (OperationContractAttribute), false).FirstOrDefault();
 
           // Methods that are not operations, or that already use the async pattern, are copied
           // unchanged.
-          if (serviceContractAttribute == null || serviceContractAttribute.AsyncPattern)
+          if (operationContractAttribute == null || operationContractAttribute.AsyncPattern)
           {
             CloneMethod(typeBuilder, method);
             continue;
@@ -217,9 +217,9 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend
 
       // Named arguments are split into properties and fields, and each pair of name and value
       // arrays has to keep the same order to line up.
-      var namedParameters = attributeData.NamedArguments.SelectNotNull(na => na.MemberInfo as PropertyInfo).
+      var namedProperties = attributeData.NamedArguments.SelectNotNull(na => na.MemberInfo as PropertyInfo).
         ToArray();
-      var namedParameterValues = attributeData.NamedArguments
+      var namedPropertyValues = attributeData.NamedArguments
         .Where(na => na.MemberInfo is PropertyInfo).
         Select(na => na.TypedValue.Value).
         ToArray();
@@ -230,19 +230,19 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend
           Select(na => na.TypedValue.Value).
           ToArray();
 
-      return new CustomAttributeBuilder(attributeData.Constructor, constructorArgs, namedParameters,
-        namedParameterValues, namedFields, namedFieldValues);
+      return new CustomAttributeBuilder(attributeData.Constructor, constructorArgs, namedProperties,
+        namedPropertyValues, namedFields, namedFieldValues);
     }
 
     private static void CloneMethod(TypeBuilder typeBuilder, MethodInfo method)
     {
-      var defaultParameters = method.GetParameters();
+      var parameters = method.GetParameters();
       var methodBuilder = typeBuilder.DefineMethod(
         method.Name, method.Attributes, method.CallingConvention, method.ReturnType,
-        defaultParameters.Select(pi => pi.ParameterType).ToArray());
-      foreach (var defaultParameter in defaultParameters)
+        parameters.Select(pi => pi.ParameterType).ToArray());
+      foreach (var parameter in parameters)
         methodBuilder.DefineParameter(
-          defaultParameter.Position + 1, defaultParameter.Attributes, defaultParameter.Name);
+          parameter.Position + 1, parameter.Attributes, parameter.Name);
 
       foreach (var customAttributeData in CustomAttributeData.GetCustomAttributes(method))
         methodBuilder.SetCustomAttribute(CreateAttributeCopyBuilder(customAttributeData));

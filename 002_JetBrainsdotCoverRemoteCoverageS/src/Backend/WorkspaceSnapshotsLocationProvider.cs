@@ -26,8 +26,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend
     public FileSystemPath GetSnapshotDirectory(WorkspaceId workspaceId)
     {
       // One subfolder per workspace id, so workspaces never share a snapshot directory.
-      var folder = HostFolderLocations.GetHostFolder(myHostInfo) / WorkspaceSnapshotsFolder / workspaceId.ToString();
-      return folder;
+      return HostFolderLocations.GetHostFolder(myHostInfo) / WorkspaceSnapshotsFolder / workspaceId.ToString();
     }
 
     #endregion

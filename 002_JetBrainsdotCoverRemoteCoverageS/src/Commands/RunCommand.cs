@@ -53,19 +53,19 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Commands
         {
           messageWriter.WriteInteractiveUserMessage("Initializing components...");
 
-          IDotCoverHost host = DotCoverHostsFactory.CreateSimpleHost((Lifetime) mainLifetimeDefinition, commandLine);
+          IDotCoverHost host = DotCoverHostsFactory.CreateSimpleHost(mainLifetimeDefinition, commandLine);
           ILightContainer hostContainer = host.GetContainer();
 
 
           messageWriter.WriteInternalMessage("Remote Coverage Server is going to start in console mode.");
           
           // Start checker before starting server so timeout won't pass before server starts and we don't skip timeout.
-          RemoteCoverageServerUpdatesChecker.StartChecking((Lifetime) mainLifetimeDefinition, hostContainer);
+          RemoteCoverageServerUpdatesChecker.StartChecking(mainLifetimeDefinition, hostContainer);
 
           // The server gets its own lifetime under the main one so Ctrl-C can end the server
           // alone while the host keeps running its message loop until shutdown; the main one ends
           // it on any other way out.
-          var serverLifetimeDefinition = Lifetime.Define((Lifetime) mainLifetimeDefinition);
+          var serverLifetimeDefinition = Lifetime.Define(mainLifetimeDefinition);
 
           RemoteCoverageServerStarter.Start(serverLifetimeDefinition.Lifetime, hostContainer, messageWriter);
 
@@ -92,7 +92,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Commands
           host.RunMessageLoop();
 
           messageWriter.WriteMessage("Server is stopped.");
-          return 0;
+          return ErrorCode.NORMAL_RUN.AsInt32();
         }
       }
       catch (Exception e)
@@ -106,7 +106,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Commands
         }
 
         // Same failure code the service commands return.
-        return -2;
+        return ErrorCode.CANT_EXEC_COMMAND.AsInt32();
       }
     }
 

@@ -46,13 +46,13 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Commands
 
         // Only this switch is forwarded; other run-time settings are read by the service itself
         // from its configuration.
-        if (commandLine.IsKeyDefined("NoCheckForUpdates"))
+        if (commandLine.IsKeyDefined(RemoteCoverageServerUpdatesChecker.NoCheckForUpdatesParameter))
         {
-          serviceArguments.Add(String.Format("/{0}", "NoCheckForUpdates"));
+          serviceArguments.Add(String.Format("/{0}", RemoteCoverageServerUpdatesChecker.NoCheckForUpdatesParameter));
         }
 
         // A false result from the controller maps to the same -2 code as an exception.
-        return RemoteCoverageServerWinServiceController.StartService(messageWriter, serviceArguments.ToArray()) ? 0 : -2;
+        return RemoteCoverageServerWinServiceController.StartService(messageWriter, serviceArguments.ToArray()) ? ErrorCode.NORMAL_RUN.AsInt32() : ErrorCode.CANT_EXEC_COMMAND.AsInt32();
       }
       catch (Exception e)
       {
@@ -60,7 +60,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Commands
         messageWriter.WriteInteractiveUserMessage("Failed to start service: {0}.", e.Message);
         // Service startup failures are reported to the application event log, not to this console.
         messageWriter.WriteInteractiveUserMessage("Please try to see the application event log for more details.");
-        return -2;
+        return ErrorCode.CANT_EXEC_COMMAND.AsInt32();
       }
     }
 

@@ -39,7 +39,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Commands
 
     public int Execute(IHostCommandLine commandLine, IMessageWriter messageWriter)
     {
-      return RemoteCoverageServerWinServiceController.StopService(messageWriter) ? 0 : -2;
+      return RemoteCoverageServerWinServiceController.StopService(messageWriter) ? ErrorCode.NORMAL_RUN.AsInt32() : ErrorCode.CANT_EXEC_COMMAND.AsInt32();
     }
 
     #endregion

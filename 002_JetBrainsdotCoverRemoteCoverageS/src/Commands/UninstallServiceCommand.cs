@@ -38,7 +38,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Commands
 
     public int Execute(IHostCommandLine commandLine, IMessageWriter messageWriter)
     {
-      return RemoteCoverageServerWinServiceController.UninstallService(messageWriter) ? 0 : -2;
+      return RemoteCoverageServerWinServiceController.UninstallService(messageWriter) ? ErrorCode.NORMAL_RUN.AsInt32() : ErrorCode.CANT_EXEC_COMMAND.AsInt32();
     }
 
     #endregion

@@ -45,7 +45,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Config
     private const string DefaultFileStoragesRootFolder = @"./RemoteStorages";
 
     private readonly ICommandLine myCommandLine;
-    private readonly FileSystemPath myExecutingAssemblyPath;
+    private readonly FileSystemPath myExecutingAssemblyDirectory;
 
 
     public RemoteCoverageServerConfigurationProvider([NotNull] ICommandLine commandLine)
@@ -56,7 +56,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Config
       }
 
       myCommandLine = commandLine;
-      myExecutingAssemblyPath = FileSystemPath.Parse(Assembly.GetExecutingAssembly().Location).Directory;
+      myExecutingAssemblyDirectory = FileSystemPath.Parse(Assembly.GetExecutingAssembly().Location).Directory;
       InitializeConfiguration();
     }
 
@@ -73,8 +73,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Config
       AllowedFileStorageInactivityPeriod = TimeSpan.FromHours(GetIntParameterValue(AllowedFileStorageInactivityPeriodParameterName, DefaultAllowedFileStorageInactivityPeriod));
 
       // A relative path given in settings is resolved against the executable's directory too.
-      var rootFolderConfigurationValue = GetPathParameterValue(PathToFileStoragesParameterName, FileSystemPath.ParseRelativelyTo(DefaultFileStoragesRootFolder, myExecutingAssemblyPath));
-      PathToFileStorages = rootFolderConfigurationValue;
+      PathToFileStorages = GetPathParameterValue(PathToFileStoragesParameterName, FileSystemPath.ParseRelativelyTo(DefaultFileStoragesRootFolder, myExecutingAssemblyDirectory));
     }
 
 
@@ -100,7 +99,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Config
         return defaultValue;
       }
 
-      return FileSystemPath.ParseRelativelyTo(parameterValue, myExecutingAssemblyPath);
+      return FileSystemPath.ParseRelativelyTo(parameterValue, myExecutingAssemblyDirectory);
     }
 
 

@@ -64,10 +64,10 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Registry
 
       var bridgeFactory = new WorkspaceBridgeFactory(configProvider, serviceDescriptors, loggerProvider);
       // The same tracker is passed to both the pool and WorkspaceHostsService.
-      var monitor = new WorkspaceHostsAvailabilityTracker(lifetime, loggerProvider);
+      var availabilityTracker = new WorkspaceHostsAvailabilityTracker(lifetime, loggerProvider);
       var scheduler = new WorkspaceHostStartAttemptsScheduler(configProvider);
       var locationProvider = new WorkspaceSnapshotsLocationProvider();
-      var pool = new WorkspaceHostsPool(configProvider, monitor, scheduler, threading, loggerProvider);
+      var pool = new WorkspaceHostsPool(configProvider, availabilityTracker, scheduler, threading, loggerProvider);
       
       container.AddComponent(pool);
       
@@ -76,7 +76,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Registry
       var clientService = new ClientRegistrationService(lifetime, loggerProvider);
       container.AddComponent(clientService);
       var workspaceService = new WorkspaceHostsService(
-        lifetime, pool, monitor, bridgeFactory, locationProvider, threading, loggerProvider);
+        lifetime, pool, availabilityTracker, bridgeFactory, locationProvider, threading, loggerProvider);
       container.AddComponent(workspaceService);
       container.AddComponent(
         new UnitTestLaunchControllersService(

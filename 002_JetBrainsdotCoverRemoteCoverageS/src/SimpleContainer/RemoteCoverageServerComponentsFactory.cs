@@ -57,8 +57,8 @@ namespace JetBrains.dotCover.RemoteCoverageServer.SimpleContainer
       var taskRunnerEventsListener = new TaskRunnerEventsListener(
         taskRunnerPacketsBridge,
         taskRunnerPacketHandlers, loggerProvider);
-      var unitTestKindProvider = new TaskRunnerRemoteChannelProtocol(taskRunnerEventsListener);
-      var unitTestServer = new UnitTestServer(mainLifetime, unitTestKindProvider, shellLocks, loggerProvider);
+      var taskRunnerRemoteChannelProtocol = new TaskRunnerRemoteChannelProtocol(taskRunnerEventsListener);
+      var unitTestServer = new UnitTestServer(mainLifetime, taskRunnerRemoteChannelProtocol, shellLocks, loggerProvider);
 
       var workspaceBridgeFactory = new WorkspaceBridgeFactory(serverConfigurationProvider, workspaceDescriptors, loggerProvider);
       // The same tracker is passed to the pool and to the hosts service so both see one
@@ -76,8 +76,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.SimpleContainer
           loggerProvider);
       container.AddComponent(workspaceHostsPool);
 
-      var versionService = new VersionService();
-      container.AddComponent(versionService);
+      container.AddComponent(new VersionService());
 
       // Shared by the launch controllers and the file storage service, so both see the same set of
       // registered clients.
@@ -94,7 +93,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.SimpleContainer
           loggerProvider);
       container.AddComponent(workspaceHostsService);
 
-      var unitTestLaunchControllersService = new UnitTestLaunchControllersService(
+      container.AddComponent(new UnitTestLaunchControllersService(
           mainLifetime,
           profilerLauncher,
           taskRunnerPacketsBridge,
@@ -105,21 +104,18 @@ namespace JetBrains.dotCover.RemoteCoverageServer.SimpleContainer
           filtersProvider,
           snapshotManager,
           loggerProvider,
-          threading);
-      container.AddComponent(unitTestLaunchControllersService);
+          threading));
 
-      var fileStorageServiceProvider = new FileStorageServiceSettingsProvider(loggerProvider);
-      var fileStorageService = new FileStorageService(
+      var fileStorageServiceSettingsProvider = new FileStorageServiceSettingsProvider(loggerProvider);
+      container.AddComponent(new FileStorageService(
           mainLifetime,
           serverConfigurationProvider,
-          fileStorageServiceProvider,
+          fileStorageServiceSettingsProvider,
           clientRegistrationService,
           threading,
-          loggerProvider);
-      container.AddComponent(fileStorageService);
+          loggerProvider));
 
-      var taskRunnersService = new TaskRunnersService(taskRunnerPacketsBridge);
-      container.AddComponent(taskRunnersService);
+      container.AddComponent(new TaskRunnersService(taskRunnerPacketsBridge));
     }
   }
 }

@@ -41,8 +41,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Startup
       // Mono never reports one; there mono-service runs Main in an app domain of its own.
       if (!Environment.UserInteractive && (!PlatformUtil.IsRunningOnMono || !AppDomain.CurrentDomain.IsDefaultAppDomain()))
       {
-        var winService = new RemoteCoverageServerWinService();
-        ServiceBase.Run(winService);
+        ServiceBase.Run(new RemoteCoverageServerWinService());
         return ErrorCode.NORMAL_RUN.AsInt32();
       }
 

@@ -56,18 +56,18 @@ namespace JetBrains.dotCover.RemoteCoverageServer.WinService
             {
               var commandLine = new HostCommandLine(FileSystemUtil.GetCurrentDirectory(), args);
               myHost = DotCoverHostsFactory.CreateSimpleHost(lifetime, commandLine);
-              var rcsContainer = myHost.GetContainer();
+              var hostContainer = myHost.GetContainer();
 
-              var loggerProvider = rcsContainer.GetComponent<ILoggerProvider>();
+              var loggerProvider = hostContainer.GetComponent<ILoggerProvider>();
               logger = loggerProvider.GetLogger(GetType());
 
               logger.Info("Remote Coverage Server is going to start as Windows service.");
 
-              RemoteCoverageServerUpdatesChecker.StartChecking(lifetime, rcsContainer);
+              RemoteCoverageServerUpdatesChecker.StartChecking(lifetime, hostContainer);
 
               // The server is bound to the service lifetime rather than the thread's lifetime, so
               // OnStop can end it by terminating that definition.
-              RemoteCoverageServerStarter.Start(myServerLifetimeDefinition.Lifetime, rcsContainer, new ServiceMessageWriter(logger));
+              RemoteCoverageServerStarter.Start(myServerLifetimeDefinition.Lifetime, hostContainer, new ServiceMessageWriter(logger));
 
               myServerLifetimeDefinition.Lifetime.AddAction(() => logger.Info("Waiting for server to stop..."));
             }

@@ -57,8 +57,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend.Services
         // channel stays in place.
         if (myClients.ContainsKey(clientId))
           throw new ApplicationException(string.Format("Client with id '{0}' already exists", clientId));
-        var callbackContract = OperationContext.Current.GetCallbackChannel<IClientRegistrationServiceCallbackContract>();
-        myClients[clientId] = callbackContract;
+        myClients[clientId] = OperationContext.Current.GetCallbackChannel<IClientRegistrationServiceCallbackContract>();
         myLogger.Trace("Client '{0}' registered", clientId);
       }
     }

@@ -139,7 +139,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend.Services
 
       var config = myConfigurationFactory.CreateConfiguration(ConfigurationContext.Project);
       config.SetStandaloneArgument(
-        TaskRunnerHelpers.GetTaskRunnerExecutableName(taskRunnerName), TaskRunnerHelpers.GetTaskRunnerArguments(myUnitTestServer.PortNumber, runId), string.Empty, true);
+        TaskRunnerHelpers.GetTaskRunnerExecutablePath(taskRunnerName), TaskRunnerHelpers.GetTaskRunnerArguments(myUnitTestServer.PortNumber, runId), string.Empty, true);
       var preDefinedFilters = myFiltersProvider.GetCoverageFilters();
       var filters = new CoverageFilterSet(coverageFilters.IncludeFilters, coverageFilters.ExcludeFilters.Concat(preDefinedFilters.ExcludeFilters).Distinct());
       var attributesFilter = myFiltersProvider.GetAttributeFilters();

@@ -17,7 +17,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend.Services
     [NotNull] private readonly ILogger myLogger;
     [NotNull] private readonly object myLock = new object();
     [NotNull] private readonly ICollection<string> myUnusedFolders = new HashSet<string>();
-    [NotNull] private readonly IDictionary<string, StorageFolderData> myDictionary = new Dictionary<string, StorageFolderData>();
+    [NotNull] private readonly IDictionary<string, StorageFolderData> myStorageFolders = new Dictionary<string, StorageFolderData>();
 
     public FileStorageServiceSettingsProvider([NotNull] ILoggerProvider loggerProvider)
     {
@@ -62,7 +62,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend.Services
       lock (myLock)
       {
         var storageFolderData =
-          myDictionary.GetOrCreateValue(storageId, () => new StorageFolderData(string.Empty, DateTime.MinValue));
+          myStorageFolders.GetOrCreateValue(storageId, () => new StorageFolderData(string.Empty, DateTime.MinValue));
         storageFolderData.StorageFolder = folder;
         Save();
       }
@@ -73,7 +73,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend.Services
       lock (myLock)
       {
         var storageFolderData =
-          myDictionary.GetOrCreateValue(storageId, () => new StorageFolderData(string.Empty, DateTime.MinValue));
+          myStorageFolders.GetOrCreateValue(storageId, () => new StorageFolderData(string.Empty, DateTime.MinValue));
         storageFolderData.LastAccessTimeUtc = time;
         Save();
       }
@@ -84,7 +84,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend.Services
     {
       lock (myLock)
       {
-        if (!myDictionary.TryGetValue(storageId, out var storageFolderData))
+        if (!myStorageFolders.TryGetValue(storageId, out var storageFolderData))
           return string.Empty;
         
         return storageFolderData.StorageFolder;
@@ -95,7 +95,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend.Services
     {
       lock (myLock)
       {
-        if (!myDictionary.TryGetValue(storageId, out var storageFolderData))
+        if (!myStorageFolders.TryGetValue(storageId, out var storageFolderData))
           return DateTime.MinValue;
         
         return storageFolderData.LastAccessTimeUtc;
@@ -106,14 +106,14 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend.Services
     public IEnumerable<string> GetStorageIds()
     {
       lock (myLock)
-        return myDictionary.Keys.ToArray();
+        return myStorageFolders.Keys.ToArray();
     }
 
     public void RemoveStorageFolderData([NotNull] string storageId)
     {
       lock (myLock)
       {
-        myDictionary.Remove(storageId);
+        myStorageFolders.Remove(storageId);
         Save();
       }
     }
@@ -128,8 +128,8 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend.Services
           foreach (var unusedFolder in myUnusedFolders)
             StringIO<UTF8Encoding>.Write(binaryWriter, unusedFolder);
 
-          binaryWriter.Write(myDictionary.Count);
-          foreach (var keyValuePair in myDictionary)
+          binaryWriter.Write(myStorageFolders.Count);
+          foreach (var keyValuePair in myStorageFolders)
           {
             StringIO<UTF8Encoding>.Write(binaryWriter, keyValuePair.Key);
             StringIO<UTF8Encoding>.Write(binaryWriter, keyValuePair.Value.StorageFolder);
@@ -161,7 +161,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend.Services
               var storageId = StringIO<UTF8Encoding>.ReadString(binaryReader);
               var folder = StringIO<UTF8Encoding>.ReadString(binaryReader);
               var lastAccessTimeUtc = new DateTime(binaryReader.ReadInt64());
-              myDictionary.Add(storageId, new StorageFolderData(folder, lastAccessTimeUtc));
+              myStorageFolders.Add(storageId, new StorageFolderData(folder, lastAccessTimeUtc));
             }
           }
         }

@@ -226,15 +226,13 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend.Services
       [NotNull] string runId,
       [NotNull] string runnerPath)
     {
-      var program = runnerPath;
-
       var arguments = TaskRunnerCommandLineBuilder.BuildCommandLine(runId, myUnitTestServerPort, runId);
 
       // The working directory is the task runners directory, the same one the runner executable
       // was checked against.
       var configuration = myConfigurationFactory.CreateConfiguration(ConfigurationContext.OpenPort);
       configuration.SetStandaloneArgument(
-        program,
+        runnerPath,
         arguments,
         ourTaskRunnersDirectory.FullPath,
         skipCoverage: true,

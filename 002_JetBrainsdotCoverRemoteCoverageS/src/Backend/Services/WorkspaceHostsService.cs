@@ -81,12 +81,12 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend.Services
                         myWorkspaceHosts[workspaceHost.WorkspaceId] = workspaceHost;
 
                     var snapshotManager = workspaceHost.GetService<IWorkspaceSnapshotManager>();
-                    var administrativeSnapshotPath = myWorkspaceSnapshotsLocationProvider.GetSnapshotDirectory(workspaceHost.WorkspaceId) / CumulativeSnapshotName;
+                    var cumulativeSnapshotPath = myWorkspaceSnapshotsLocationProvider.GetSnapshotDirectory(workspaceHost.WorkspaceId) / CumulativeSnapshotName;
 
                     // Persistence is set before the cumulative snapshot is opened so the open
                     // already runs in on-request mode.
                     snapshotManager.SetSnapshotPersistenceMode(SnapshotPersistenceMode.OnRequest);
-                    var task = snapshotManager.OpenOrCreateCumulativeSnapshotAsync(administrativeSnapshotPath.FullPath, NullProgressId.Instance);
+                    var task = snapshotManager.OpenOrCreateCumulativeSnapshotAsync(cumulativeSnapshotPath.FullPath, NullProgressId.Instance);
 
                     // The open is not awaited, so the client gets the id at once; a later failure
                     // is only logged and does not fail this call.
@@ -116,10 +116,10 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend.Services
         /// </summary>
         private void ShutdownWorkspaceHost(WorkspaceId workspaceId)
         {
-            IWorkspaceHost workspace;
+            IWorkspaceHost workspaceHost;
             lock (myWorkspaceHostsAccess)
             {
-                if (!myWorkspaceHosts.TryGetValue(workspaceId, out workspace))
+                if (!myWorkspaceHosts.TryGetValue(workspaceId, out workspaceHost))
                     return;
 
                 // Removed under the lock so exactly one caller wins and terminates the host once.
@@ -127,7 +127,7 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend.Services
             }
 
             // Termination runs on the scheduler, so the caller does not wait for teardown.
-            myThreading.Tasks.Factory.StartNew(workspace.LifetimeDefinition.Terminate, CancellationToken.None, TaskCreationOptions.None, myThreading.Tasks.Scheduler);
+            myThreading.Tasks.Factory.StartNew(workspaceHost.LifetimeDefinition.Terminate, CancellationToken.None, TaskCreationOptions.None, myThreading.Tasks.Scheduler);
         }
 
         /// <summary>

@@ -8,11 +8,11 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend.UnitTesting
 {
   internal static class TaskRunnerHelpers
   {
-    public static string GetTaskRunnerExecutableName(string taskRunnerName)
+    public static string GetTaskRunnerExecutablePath(string taskRunnerName)
     {
-      var codeBase = FileSystemPath.Parse(Assembly.GetExecutingAssembly().Location);
-      var path = (codeBase.Directory / taskRunnerName).FullPath;
-      var baseDirectory = Path.GetFullPath(codeBase.Directory.FullPath);
+      var assemblyPath = FileSystemPath.Parse(Assembly.GetExecutingAssembly().Location);
+      var path = (assemblyPath.Directory / taskRunnerName).FullPath;
+      var baseDirectory = Path.GetFullPath(assemblyPath.Directory.FullPath);
       if (!baseDirectory.EndsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.Ordinal))
         baseDirectory += Path.DirectorySeparatorChar;
       if (!Path.GetFullPath(path).StartsWith(baseDirectory, StringComparison.OrdinalIgnoreCase))

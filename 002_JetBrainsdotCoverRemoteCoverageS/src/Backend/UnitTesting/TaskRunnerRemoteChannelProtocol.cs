@@ -17,11 +17,10 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend.UnitTesting
 
     public IRemoteChannel CreateChannel(Socket clientSocket)
     {
-      var remoteChannel = new RemoteChannel(clientSocket, myRemoteChannelMessageListener)
+      return new RemoteChannel(clientSocket, myRemoteChannelMessageListener)
       {
         ["packetReader"] = new PacketReader()
       };
-      return remoteChannel;
     }
 
     public void OnError(Exception exception)

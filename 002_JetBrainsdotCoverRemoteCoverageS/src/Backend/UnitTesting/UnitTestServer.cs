@@ -10,8 +10,8 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend.UnitTesting
   [ShellComponent]
   internal class UnitTestServer : UnitTestServerBase
   {
-    public UnitTestServer(Lifetime lifetime, IRemoteChannelProtocol remoteChannelProtocol, IShellLocks taskHost, ILoggerProvider loggerProvider) 
-      : base(lifetime, loggerProvider.GetLogger(typeof(UnitTestServer)), taskHost.Tasks, remoteChannelProtocol)
+    public UnitTestServer(Lifetime lifetime, IRemoteChannelProtocol remoteChannelProtocol, IShellLocks shellLocks, ILoggerProvider loggerProvider) 
+      : base(lifetime, loggerProvider.GetLogger(typeof(UnitTestServer)), shellLocks.Tasks, remoteChannelProtocol)
     {
     }
   }
