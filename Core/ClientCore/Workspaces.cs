@@ -129,8 +129,7 @@ namespace JetBrains.dotCover.ClientCore.Workspaces.Model.Embedded
 
     public IWorkspace CreateWorkspace(Lifetime lifetime)
     {
-      var container = myContainersFactory.CreateWorkspaceContainer(myShellContainer, lifetime);
-      var workspace = new EmbeddedWorkspace(container, myContainersFactory);
+      var workspace = new EmbeddedWorkspace(myContainersFactory.CreateWorkspaceContainer(myShellContainer, lifetime), myContainersFactory);
       myWorkspacesRegistry.Register(lifetime, workspace);
       return workspace;
     }

@@ -222,9 +222,9 @@ namespace JetBrains.Common.WCF
 
     private ChannelForwarder(object channel) => myChannel = channel;
 
-    public static object WrapClient(Type contractType, object channel, bool hostDuplex)
+    public static object WrapClient(Type contractType, object channel, bool duplexOverPipe)
     {
-      if (hostDuplex)
+      if (duplexOverPipe)
         ((IContextChannel) channel).OperationTimeout = ourDuplexCallTimeout;
       return Wrap(contractType, channel);
     }

@@ -60,19 +60,3 @@ namespace JetBrains.Util
     }
   }
 }
-
-namespace System
-{
-  /// <summary>The index type C# uses for '^n'; the .NET Framework does not have it.</summary>
-  public readonly struct Index
-  {
-    private readonly int myValue;
-
-    public Index(int value, bool fromEnd = false)
-    {
-      myValue = fromEnd ? ~value : value;
-    }
-
-    public int GetOffset(int length) => myValue < 0 ? length + myValue + 1 : myValue;
-  }
-}

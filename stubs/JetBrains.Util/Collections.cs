@@ -37,7 +37,7 @@ namespace JetBrains.Util
     }
 
     public IList<TValue> this[TKey key] =>
-      myMap.TryGetValue(key, out var list) ? list : (IList<TValue>) new TValue[0];
+      myMap.TryGetValue(key, out var list) ? list : new TValue[0];
 
     public IEnumerable<TKey> Keys => myKeys;
 

@@ -1,53 +1,89 @@
 using System;
 using System.Collections.Generic;
+using JetBrains.dotCover.ClientCore.ProfilerLauncher.Model.Interface;
 using JetBrains.dotCover.Workspace.Contract.Filtering;
 using JetBrains.Profiler;
 using JetBrains.Profiler.Configuration.Options;
 using JetBrains.Profiler.Windows.Argument;
 using JetBrains.Profiler.Windows.Options;
 
-namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Model.Interface
+namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Impl
 {
   /// <summary>
-  /// The settings of one coverage session. Exactly one Set...Argument call names what is profiled;
-  /// the other setters may be called in any order.
+  /// The settings of one coverage session as the launcher reads them. Core options (symbols, NGen,
+  /// core logs) concern the native core and are not kept.
   /// </summary>
-  public interface ICoverageConfiguration
+  public class CoverageConfiguration : ICoverageConfiguration
   {
-    void SetStandaloneArgument(string executable, string arguments, string workingDirectory,
-      bool interceptConsoleOutput, ProcessFilterSet processFilters, ClrEngine clrEngine);
+    public string Executable { get; private set; }
+    public string Arguments { get; private set; }
+    public string WorkingDirectory { get; private set; }
+    public bool InterceptConsoleOutput { get; private set; }
+    public ProcessFilterSet ProcessFilters { get; private set; }
+    public CoverageFilterSet Filters { get; private set; } = new CoverageFilterSet(null, null);
+    public AttributeFilterSet AttributeFilters { get; private set; } = new AttributeFilterSet(null);
+    public string TempPath { get; private set; }
+    public ControlKind? ControlKind { get; private set; }
 
-    void SetMonoArgument(string executable, string arguments, string workingDirectory,
-      bool interceptConsoleOutput, ProcessFilterSet processFilters);
+    /// <summary>The control kind's settings: for InProc, the endpoint of the remote profile that drives the cores.</summary>
+    public string ControlSettings { get; private set; }
 
-    void SetUnityArgument(string executable, string arguments, ProcessFilterSet processFilters);
+    /// <summary>Set only for a session that an instance controls: whether coverage is recorded from the start.</summary>
+    public bool? StartImmediately { get; private set; }
 
-    void SetWindowsServiceArgument(string serviceName, string arguments, bool startDependentServices);
+    /// <summary>What was asked for that no launcher here can run, or null.</summary>
+    public string UnsupportedTarget { get; private set; }
 
-    void SetIisArgument();
+    public void SetStandaloneArgument(string executable, string arguments, string workingDirectory,
+      bool interceptConsoleOutput, ProcessFilterSet processFilters, ClrEngine clrEngine) =>
+      SetTarget(executable, arguments, workingDirectory, interceptConsoleOutput, processFilters);
 
-    void SetEverythingArgument(ProcessFilterSet processFilters);
+    public void SetMonoArgument(string executable, string arguments, string workingDirectory,
+      bool interceptConsoleOutput, ProcessFilterSet processFilters) =>
+      SetTarget(executable, arguments, workingDirectory, interceptConsoleOutput, processFilters);
 
-    void SetFilters(CoverageFilterSet coverageFilters);
+    public void SetUnityArgument(string executable, string arguments, ProcessFilterSet processFilters) =>
+      SetTarget(executable, arguments, null, false, processFilters);
 
-    void SetAttributeFilters(AttributeFilterSet attributeFilters);
+    public void SetWindowsServiceArgument(string serviceName, string arguments, bool startDependentServices) =>
+      UnsupportedTarget = "Windows service " + serviceName;
 
-    void SetTempPath(string tempPath);
+    public void SetIisArgument() => UnsupportedTarget = "IIS";
 
-    /// <summary>Settings are the endpoint for the remote kinds and null otherwise.</summary>
-    void SetControlKindSettings(ControlKind controlKind, string settings);
+    public void SetEverythingArgument(ProcessFilterSet processFilters) => UnsupportedTarget = "all processes";
 
-    void SetStartImmediately(bool startImmediately);
+    public void SetFilters(CoverageFilterSet coverageFilters) => Filters = coverageFilters;
 
-    /// <summary>A null timeout means profiling is never finished automatically.</summary>
-    void SetCoreOptions(bool allowSymbolServerAccess, IEnumerable<string> symbolSearchPaths,
+    public void SetAttributeFilters(AttributeFilterSet attributeFilters) => AttributeFilters = attributeFilters;
+
+    public void SetTempPath(string tempPath) => TempPath = tempPath;
+
+    public void SetControlKindSettings(ControlKind controlKind, string settings)
+    {
+      ControlKind = controlKind;
+      ControlSettings = settings;
+    }
+
+    public void SetStartImmediately(bool startImmediately) => StartImmediately = startImmediately;
+
+    public void SetCoreOptions(bool allowSymbolServerAccess, IEnumerable<string> symbolSearchPaths,
       CoreConfiguration coreConfiguration, CoreDebug coreDebug, InstructionSet coreInstructionSet,
       TimeSpan? finishProfilingAutomaticallyTimeout, bool disableNgen, CoreLogMask coreLogMask,
-      PdbServerLogMask pdbServerLogMask);
+      PdbServerLogMask pdbServerLogMask) { }
+
+    private void SetTarget(string executable, string arguments, string workingDirectory, bool interceptConsoleOutput,
+      ProcessFilterSet processFilters)
+    {
+      Executable = executable;
+      Arguments = arguments;
+      WorkingDirectory = workingDirectory;
+      InterceptConsoleOutput = interceptConsoleOutput;
+      ProcessFilters = processFilters;
+    }
   }
 
-  public interface IConfigurationFactory
+  public class ConfigurationFactory : IConfigurationFactory
   {
-    ICoverageConfiguration CreateConfiguration();
+    public ICoverageConfiguration CreateConfiguration() => new CoverageConfiguration();
   }
 }

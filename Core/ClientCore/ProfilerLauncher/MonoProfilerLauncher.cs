@@ -167,7 +167,7 @@ namespace JetBrains.dotCover.ClientCore.ProfilerLauncher.Impl
         }
         finally
         {
-          int? exitCode = myProcess.HasExited ? myProcess.ExitCode : (int?) null;
+          int? exitCode = myProcess.HasExited ? myProcess.ExitCode : null;
           try { myHandler.OnProfilingFinished(_ => exitCode); }
           catch (Exception) { } // likewise
           mySessionDir.DeleteDirectory();

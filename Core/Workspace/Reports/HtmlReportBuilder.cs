@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using JetBrains.dotCover.Workspace.Contract.Infrastructure;
 using JetBrains.dotCover.Workspace.Impl.CoverageTree.Model;
 using JetBrains.dotCover.Workspace.Impl.Reporting.Model.Interface.Html;
-using static JetBrains.dotCover.Workspace.Impl.Reporting.Model.ReportTree;
+using static JetBrains.dotCover.Workspace.Impl.Reporting.Model.ReportHelpers;
 
 namespace JetBrains.dotCover.Workspace.Impl.Reporting.Model.Html
 {

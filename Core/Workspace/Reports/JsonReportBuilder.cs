@@ -6,7 +6,7 @@ using JetBrains.dotCover.Workspace.Impl.CoverageTree.Model;
 using JetBrains.dotCover.Workspace.Impl.Reporting.Model.Interface.Json;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using static JetBrains.dotCover.Workspace.Impl.Reporting.Model.ReportTree;
+using static JetBrains.dotCover.Workspace.Impl.Reporting.Model.ReportHelpers;
 
 namespace JetBrains.dotCover.Workspace.Impl.Reporting.Model.Json
 {
@@ -18,7 +18,7 @@ namespace JetBrains.dotCover.Workspace.Impl.Reporting.Model.Json
   ///  "Children": [{"Kind": "Assembly", "Name": "Sample", ..., "Children": [...]}],
   ///  "Tests": {"CoverageByTest": "NotRecorded", "Note": ..., "Names": ["SampleTests.ProgramTests.Square"]}}
   /// </code>
-  /// Tests comes only with per-test info (see ReportTree.TestsElement).
+  /// Tests comes only with per-test info (see ReportHelpers.TestsElement).
   /// </summary>
   public class JsonReportBuilder : IJsonReportBuilder
   {

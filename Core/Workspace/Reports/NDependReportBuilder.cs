@@ -5,7 +5,7 @@ using JetBrains.dotCover.Workspace.Contract.Infrastructure;
 using JetBrains.dotCover.Workspace.Contract.Reporting;
 using JetBrains.dotCover.Workspace.Impl.CoverageTree.Model;
 using JetBrains.dotCover.Workspace.Impl.Reporting.Model.Interface.Xml;
-using static JetBrains.dotCover.Workspace.Impl.Reporting.Model.ReportTree;
+using static JetBrains.dotCover.Workspace.Impl.Reporting.Model.ReportHelpers;
 
 namespace JetBrains.dotCover.Workspace.Impl.Reporting.Model.Xml
 {
@@ -17,7 +17,7 @@ namespace JetBrains.dotCover.Workspace.Impl.Reporting.Model.Xml
   ///     &lt;method name="Describe(int)" class="Sample.Program" CoveredStatements="4" TotalStatements="5" CoveragePercent="80"&gt;
   ///       &lt;seqpnt visitcount="1" line="22" column="5" document="/abs/Program.cs"/&gt;
   /// </code>
-  /// With per-test info, &lt;Tests&gt; ends the report (see ReportTree.TestsElement).
+  /// With per-test info, &lt;Tests&gt; ends the report (see ReportHelpers.TestsElement).
   /// </summary>
   public class NDependReportBuilder : INDependReportBuilder
   {

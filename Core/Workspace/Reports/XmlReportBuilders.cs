@@ -5,7 +5,7 @@ using JetBrains.dotCover.Workspace.Contract.Infrastructure;
 using JetBrains.dotCover.Workspace.Contract.Reporting;
 using JetBrains.dotCover.Workspace.Impl.CoverageTree.Model;
 using JetBrains.dotCover.Workspace.Impl.Reporting.Model.Interface.Xml;
-using static JetBrains.dotCover.Workspace.Impl.Reporting.Model.ReportTree;
+using static JetBrains.dotCover.Workspace.Impl.Reporting.Model.ReportHelpers;
 
 namespace JetBrains.dotCover.Workspace.Impl.Reporting.Model.Xml
 {
@@ -23,7 +23,7 @@ namespace JetBrains.dotCover.Workspace.Impl.Reporting.Model.Xml
   /// CodeCoverageAbs{C,M,S}Covered, CodeCoverageAbs{C,M,S}Total and the percentages CodeCoverage{C,M,S},
   /// for classes, methods and statements (a class or method is covered when one of its statements is).
   /// Generated and MachineName are the machine-specific info. With per-test info, &lt;Tests&gt; ends the
-  /// report (see ReportTree.TestsElement).
+  /// report (see ReportHelpers.TestsElement).
   /// </summary>
   public abstract class XmlTreeReportBuilderBase
   {

@@ -1,3 +1,4 @@
+// Stand-in for the profiler core's JetBrains.Profiler.Snapshot.Interface.Storage: where a snapshot is kept.
 using JetBrains.Util;
 
 namespace JetBrains.Profiler.Snapshot.Interface.Storage

@@ -13,7 +13,7 @@ namespace JetBrains.dotCover.Workspace.Impl.Reporting.Model
   /// What the reports share: a node's counts, the machine-specific info, the per-test info, the
   /// writing of files.
   /// </summary>
-  internal static class ReportTree
+  internal static class ReportHelpers
   {
     /// <summary>What the per-test info can tell: snapshots list the tests that ran, not their own coverage.</summary>
     public const string PerTestNote =
