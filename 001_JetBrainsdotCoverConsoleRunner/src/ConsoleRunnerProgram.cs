@@ -28,8 +28,8 @@ namespace JetBrains.dotCover.ConsoleRunner
       // Read once and shared by the message writer and the execution context, so both format
       // output the same way for TeamCity.
       var teamCitySession = TeamCityDetector.IsUnderTeamCity();
-      var specificLogger = Logger.GetLogger("Main");
-      var messageWriter = new MessageWriter(specificLogger, teamCitySession);
+      var mainLogger = Logger.GetLogger("Main");
+      var messageWriter = new MessageWriter(mainLogger, teamCitySession);
 
       int exitCode;
       using (var mainThreadLifetimeDefinition = new TransientLifetime("Main"))
@@ -51,18 +51,18 @@ namespace JetBrains.dotCover.ConsoleRunner
             .ParseCommandLine(args);
           // This bag holds only command-line values; the XML config is merged later, once the
           // command is known to support it.
-          var staticParametersBag = CommandLineParametersBag.FromCommandLine(parsedCommandLine);
+          var commandLineParametersBag = CommandLineParametersBag.FromCommandLine(parsedCommandLine);
 
-          var pathConverterEnvStringsParameter = new BoolParameter(staticParametersBag, "UseEnvVarsInPaths");
+          var useEnvVarsInPathsParameter = new BoolParameter(commandLineParametersBag, "UseEnvVarsInPaths");
           // Environment variables in paths are expanded unless UseEnvVarsInPaths is given as
           // false.
-          var pathConverter = new PathConverter(startupDirectory, pathConverterEnvStringsParameter.GetValueSafe(true));
+          var pathConverter = new PathConverter(startupDirectory, useEnvVarsInPathsParameter.GetValueSafe(true));
 
           // Logging is set up before anything else is logged, so the command-line message below
           // reaches the configured log.
           ConsoleRunnerLoggerInitializer.Initialize(
             EntryPointName,
-            staticParametersBag,
+            commandLineParametersBag,
             startupDirectory,
             pathConverter);
 
@@ -78,7 +78,7 @@ namespace JetBrains.dotCover.ConsoleRunner
             messageWriter,
             teamCitySession);
 
-          var commandNameParameter = new CommandNameParameter(staticParametersBag);
+          var commandNameParameter = new CommandNameParameter(commandLineParametersBag);
           // Throws when no command name is given, so the lookup below never sees a missing name.
           commandNameParameter.ValidateHasValue();
 
@@ -89,17 +89,17 @@ namespace JetBrains.dotCover.ConsoleRunner
           if (!commandFactory.IsSupportedForPlatform(PlatformUtil.RuntimePlatform))
             throw new PlatformUnsupportedCommandException(commandNameParameter.Value);
 
-          IParametersBag combinedParametersBag = staticParametersBag;
+          IParametersBag combinedParametersBag = commandLineParametersBag;
 
           if (commandFactory.SupportsXmlConfiguration)
           {
-            var xmlConfigFileParameter = new XmlConfigurationFileParameter(staticParametersBag, context.PathConverter);
+            var xmlConfigFileParameter = new XmlConfigurationFileParameter(commandLineParametersBag, context.PathConverter);
             if (xmlConfigFileParameter.HasValue)
             {
               // Command-line values are combined with the XML file's values; how conflicts are
               // resolved is decided by the combined bag.
               combinedParametersBag = new XmlAndCommandLineParametersBag(
-                staticParametersBag,
+                commandLineParametersBag,
                 xmlConfigFileParameter.Value,
                 context);
 
@@ -130,7 +130,7 @@ namespace JetBrains.dotCover.ConsoleRunner
         }
       }
 
-      specificLogger.Info($"Console Runner exit code: {exitCode}");
+      mainLogger.Info($"Console Runner exit code: {exitCode}");
       return exitCode;
     }
   }

@@ -27,7 +27,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend
         container,
         pathConverter,
         isRunningUnderTeamCity,
-        0, // defaultExitCode
+        ExitCodes.Ok,
         lifetime);
     }
   }

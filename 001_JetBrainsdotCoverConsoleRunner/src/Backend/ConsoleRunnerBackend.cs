@@ -103,7 +103,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend
       pathConverter.SetCommandLineDirectory(startupDirectory);
 
       return new CommandExecutionContext(ourMessageWriter, lazyContainer, pathConverter,
-        TeamCityDetector.IsUnderTeamCity(), 0, lifetime);
+        TeamCityDetector.IsUnderTeamCity(), ExitCodes.Ok, lifetime);
     }
   }
 }

@@ -17,16 +17,16 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend
     public static IParametersBag ReadXml(IParametersBag bag, PathConverter pathConverter, IMessageWriter messageWriter)
     {
       // A null converter means the raw argument is used as the path.
-      var consumeNextNonKeyed = bag.TryConsumeNextNonKeyedPath(null);
-      if (consumeNextNonKeyed.IsEmpty)
+      var xmlFile = bag.TryConsumeNextNonKeyedPath(null);
+      if (xmlFile.IsEmpty)
         return bag;
       // A relative path is resolved against the process current directory, not the startup
       // directory.
-      if (!consumeNextNonKeyed.IsAbsolute)
-        consumeNextNonKeyed = consumeNextNonKeyed.MakeAbsoluteBasedOn(FileSystemUtil.GetCurrentDirectory());
+      if (!xmlFile.IsAbsolute)
+        xmlFile = xmlFile.MakeAbsoluteBasedOn(FileSystemUtil.GetCurrentDirectory());
       try
       {
-        return new XmlParametersBag(bag, consumeNextNonKeyed, messageWriter, pathConverter);
+        return new XmlParametersBag(bag, xmlFile, messageWriter, pathConverter);
       }
       catch (Exception e)
       {

@@ -13,8 +13,8 @@ namespace JetBrains.dotCover.ConsoleRunner.Impl
     public static ICommandLine Create(IEnumerable<string> args)
     {
       /* Extracting special parameters and putting them to the beginning of the array */
-      var unprocessedArguments = new List<string>();
-      var processedArguments = new List<string>();
+      var otherArguments = new List<string>();
+      var slashArguments = new List<string>();
       foreach (string arg in args)
       {
         // Null and empty arguments are dropped, which also protects the arg[0] check below.
@@ -23,15 +23,15 @@ namespace JetBrains.dotCover.ConsoleRunner.Impl
 
         if (arg[0] == SpecialArgumentIdentifier)
         {
-          processedArguments.Add(arg);
+          slashArguments.Add(arg);
         }
-        else unprocessedArguments.Add(arg);
+        else otherArguments.Add(arg);
       }
 
       // After this, the first non-slash argument becomes the first positional parameter, which is
       // read as the command name even if options came before it on the original command line.
-      processedArguments.AddRange(unprocessedArguments);
-      return new CommandLine(processedArguments.ToArray());
+      slashArguments.AddRange(otherArguments);
+      return new CommandLine(slashArguments.ToArray());
     }
   }
 }

@@ -123,7 +123,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Runner
       }
 
       IEnumerable<IStorageDescriptor> sourceDescriptors = indexFileNames.Select(
-        x => (IStorageDescriptor) new FileSystemStorageDescriptor(x));
+        x => new FileSystemStorageDescriptor(x));
 
       IStorageDescriptor resultingDescriptor;
       if (!DoMerge(sourceDescriptors, parameters.TempDir, logger, out resultingDescriptor))
@@ -176,8 +176,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Runner
         return false;
       }
 
-      FileSystemStorageDescriptor sourceDescriptor = new FileSystemStorageDescriptor(indexFileNames.First());
-      return DoReport(sourceDescriptor, parameters.Output, parameters.IncludeStatementInfo, logger);
+      return DoReport(new FileSystemStorageDescriptor(indexFileNames.First()), parameters.Output, parameters.IncludeStatementInfo, logger);
     }
 
     /// <summary>
@@ -506,11 +505,9 @@ namespace JetBrains.dotCover.ConsoleRunner.Runner
       {
         // The merged snapshot always gets a new unique temp file name, so merging never overwrites
         // an input.
-        string resultingFileName = string.IsNullOrEmpty(tempDir)
+        resultingDescriptor = new FileSystemStorageDescriptor(string.IsNullOrEmpty(tempDir)
           ? TempUtil.CreateUniqueTempFile("ssm")
-          : TempUtil.CreateSpecificUniqueTempFile(tempDir, "ssm");
-
-        resultingDescriptor = new FileSystemStorageDescriptor(resultingFileName);
+          : TempUtil.CreateSpecificUniqueTempFile(tempDir, "ssm"));
         logger.LogMessage(string.Format("Snapshot merging started [{0}]", DateTime.Now));
         // Counting enumerates the descriptors; Merge enumerates them again.
         logger.LogMessage(string.Format("Source snapshots number: {0}", sourceDescriptors.Count()));
@@ -584,15 +581,15 @@ namespace JetBrains.dotCover.ConsoleRunner.Runner
       List<string> fileNames = new List<string>();
       // A bare file name gives a null or empty directory; empty then means the current working
       // directory, which is searched as ".".
-      var currentDirectory = Path.GetDirectoryName(indexFile) ?? string.Empty;
+      var indexFileDirectory = Path.GetDirectoryName(indexFile) ?? string.Empty;
       // For an index file "a.ssm" the pattern is "a.ssm.*", matching its companion files such as
       // "a.ssm.0".
       var wildcardPattern = Path.GetFileName(indexFile) + ".*";
       // Directory.GetFiles returns paths that include the searched directory, so each name is
       // combined from the file name alone and keeps the directory as the index file gives it.
       fileNames.AddRange(
-        Directory.GetFiles(currentDirectory.Length == 0 ? "." : currentDirectory, wildcardPattern).
-          Select(fileName => Path.Combine(currentDirectory, Path.GetFileName(fileName))));
+        Directory.GetFiles(indexFileDirectory.Length == 0 ? "." : indexFileDirectory, wildcardPattern).
+          Select(fileName => Path.Combine(indexFileDirectory, Path.GetFileName(fileName))));
 
       return fileNames;
     }

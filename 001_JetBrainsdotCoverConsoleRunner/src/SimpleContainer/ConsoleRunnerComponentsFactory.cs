@@ -31,20 +31,18 @@ namespace JetBrains.dotCover.ConsoleRunner.SimpleContainer
       var embeddedWorkspaceProductContextProvider = new EmbeddedWorkspaceProductContextProvider();
       container.AddComponent(embeddedWorkspaceProductContextProvider);
 
-      var embeddedWorkspaceFactory = new EmbeddedWorkspaceFactory(
+      container.AddComponent(new EmbeddedWorkspaceFactory(
         lifetime,
         container,
         embeddedWorkspaceProductContextProvider,
         embeddedWorkspaceContainersFactory,
         workspacesRegistry,
-        threading);
-
-      container.AddComponent(embeddedWorkspaceFactory);
+        threading));
 
       // Requires both providers to be registered already by earlier factories.
-      var systemModuleFiltersProvider = container.GetComponent<ISystemModuleFiltersProvider>();
-      var generatedCodeFiltersProvider = container.GetComponent<IGeneratedCodeFiltersProvider>();
-      container.AddComponent(new DefaultFiltersProvider(systemModuleFiltersProvider, generatedCodeFiltersProvider));
+      container.AddComponent(new DefaultFiltersProvider(
+        container.GetComponent<ISystemModuleFiltersProvider>(),
+        container.GetComponent<IGeneratedCodeFiltersProvider>()));
       
       // mocking frameworks provides
       container.AddComponent(new NUnitFiltersProvider());

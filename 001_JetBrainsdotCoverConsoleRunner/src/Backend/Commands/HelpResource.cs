@@ -83,8 +83,8 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands
 		[NotNull]
 		private string GetStringFromResource(string resourceName, bool platformDependent = false)
 		{
-			var platmormString = platformDependent ? PlatformUtil.IsRunningUnderWindows ? "Windows." : "Unix." : string.Empty;
-			var result = GetStringFromResource(GetType().Assembly, "JetBrains.dotCover.ConsoleRunner.Resources.ConsoleRunnerHelp." + platmormString + resourceName);
+			var platformString = platformDependent ? PlatformUtil.IsRunningUnderWindows ? "Windows." : "Unix." : string.Empty;
+			var result = GetStringFromResource(GetType().Assembly, "JetBrains.dotCover.ConsoleRunner.Resources.ConsoleRunnerHelp." + platformString + resourceName);
 			// Platform-specific parts are optional, so a missing one is not logged as an error.
 			if (string.IsNullOrEmpty(result) && !platformDependent)
 				Logger.LogError("Failed to obtain resource {0}", resourceName);

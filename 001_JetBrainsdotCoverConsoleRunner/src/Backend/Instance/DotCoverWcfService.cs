@@ -193,21 +193,20 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Instance
     {
       var timer = new Stopwatch();
       timer.Start();
-      var binding = new NetNamedPipeBinding();
-      var cf = new ChannelFactory<IDotCoverWcfInterface>(binding, MakeAddress(instanceId));
+      var channelFactory = new ChannelFactory<IDotCoverWcfInterface>(new NetNamedPipeBinding(), MakeAddress(instanceId));
 
       while (true)
       {
         try
         {
-          var channel = cf.CreateChannel();
+          var channel = channelFactory.CreateChannel();
 
           // try to access it
           channel.GetProcessId();
 
           // On success the factory stays open, tied to the caller's lifetime; on failure it is
           // aborted.
-          lifetime.AddAction(cf.Close);
+          lifetime.AddAction(channelFactory.Close);
           return channel;
         }
         catch (EndpointNotFoundException)
@@ -215,13 +214,13 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Instance
         }
         catch
         {
-          cf.Abort();
+          channelFactory.Abort();
           throw;
         }
 
         if (timer.Elapsed >= timeout)
         {
-          cf.Abort();
+          channelFactory.Abort();
           throw new TimeoutException();
         }
 

@@ -42,7 +42,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Instance
       var executable = firstArgumentResult.FirstArgument;
       var arguments = StartInstanceCommandLineProcessor.PrepareArguments(firstArgumentResult.AnotherArguments, Value);
 
-      var result = new Process
+      return new Process
       {
         StartInfo = new ProcessStartInfo(executable)
         {
@@ -50,8 +50,6 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Instance
           WorkingDirectory = Directory.GetCurrentDirectory()
         }
       };
-
-      return result;
     }
 
     public bool TryStartInstance()

@@ -20,13 +20,12 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Parameters
     [NotNull]
     public static AttributeFilters Parse([NotNull] XmlNode node)
     {
-      var filters = node.ChildNodes
+      return new AttributeFilters {Filters = node.ChildNodes
         .Cast<XmlNode>()
         .Where(child => child.Name == AttributeFilterElementName)
         .Select(ParseEntry)
         .Where(entry => entry != null)
-        .ToList();
-      return new AttributeFilters {Filters = filters.ToArray()};
+        .ToArray()};
     }
 
     [CanBeNull]

@@ -147,13 +147,12 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Parameters
           // excludes module Tests with class and function set to "*".
           if (!StringEx.Contains(data, ValueSeparator))
           {
-            var entry = new CoverageFilterEntry
+            result[isIncludeEntry].Add(new CoverageFilterEntry
             {
               ModuleMask = data,
               ClassMask = IncludeAllMask,
               FunctionMask = IncludeAllMask
-            };
-            result[isIncludeEntry].Add(entry);
+            });
             continue;
           }
           

@@ -74,8 +74,8 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Parameters
       }
       catch
       {
-        var supportedValue = (from TEnum x in Enum.GetValues(typeof(TEnum)) where !forbiddenValues.Contains(x) select $"'{x}'").Join(", ");
-        throw new ValidationException($"Can't parse '{key}' value: '{value}'. Supported values: {supportedValue}");
+        var supportedValues = (from TEnum x in Enum.GetValues(typeof(TEnum)) where !forbiddenValues.Contains(x) select $"'{x}'").Join(", ");
+        throw new ValidationException($"Can't parse '{key}' value: '{value}'. Supported values: {supportedValues}");
       }
     }
   }

@@ -13,7 +13,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Parameters
   {
     protected KeyedParameterBase(IParametersBag bag, Func<IParametersBagEntry, Maybe<TValue>> tryGetValueFromBagEntry,
       params string[] parameterNames) :
-        base(parameterNames.First(), bag, parameterNamesBag => TryGetValue(parameterNamesBag, tryGetValueFromBagEntry, parameterNames))
+        base(parameterNames.First(), bag, parametersBag => TryGetValue(parametersBag, tryGetValueFromBagEntry, parameterNames))
     {
     }
 

@@ -11,59 +11,59 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Parameters
   /// </summary>
   public static class ParameterProcessorEx
   {
-    public static void ValidateExistsFile(this IParameter<FileSystemPath> processor)
+    public static void ValidateExistsFile(this IParameter<FileSystemPath> parameter)
     {
-      if (!processor.Value.ExistsFile)
-        throw new CommandExecutionException(string.Format("{0}: file does not exist: {1}", processor.Name, processor.Value.FullPath));
+      if (!parameter.Value.ExistsFile)
+        throw new CommandExecutionException(string.Format("{0}: file does not exist: {1}", parameter.Name, parameter.Value.FullPath));
     }
 
-    public static void ValidateExistsDirectory(this IParameter<FileSystemPath> processor)
+    public static void ValidateExistsDirectory(this IParameter<FileSystemPath> parameter)
     {
-      if (!processor.Value.ExistsDirectory)
-        throw new CommandExecutionException(string.Format("{0}: directory does not exist: {1}", processor.Name, processor.Value.FullPath));
+      if (!parameter.Value.ExistsDirectory)
+        throw new CommandExecutionException(string.Format("{0}: directory does not exist: {1}", parameter.Name, parameter.Value.FullPath));
     }
 
-    public static void ValidateHasValue<T>(this IParameter<T> processor)
+    public static void ValidateHasValue<T>(this IParameter<T> parameter)
     {
-      if (!processor.HasValue)
-        throw new ValidationException(string.Format("'{0}' parameter is not specified", processor.Name));
+      if (!parameter.HasValue)
+        throw new ValidationException(string.Format("'{0}' parameter is not specified", parameter.Name));
     }
 
-    public static void EnsureDirectoryExistsForFile(this IParameter<FileSystemPath> processor)
+    public static void EnsureDirectoryExistsForFile(this IParameter<FileSystemPath> parameter)
     {
-      processor.ValidateHasValue();
-      var file = processor.Value;
+      parameter.ValidateHasValue();
+      var file = parameter.Value;
 
       // An existing directory at a file path is rejected before any parent directories are
       // created.
       if (file.ExistsDirectory)
-        throw new CommandExecutionException(string.Format("Specified {0} \"{1}\" is a directory. File name expected.", processor.Name, file.FullPath));
+        throw new CommandExecutionException(string.Format("Specified {0} \"{1}\" is a directory. File name expected.", parameter.Name, file.FullPath));
 
-      FileNameUtil.EnsureDirectoryExists(file, processor.Name);
+      FileNameUtil.EnsureDirectoryExists(file, parameter.Name);
     }
 
-    public static T GetValueSafe<T>(this IParameter<T> processor, T defaultValue)
+    public static T GetValueSafe<T>(this IParameter<T> parameter, T defaultValue)
     {
-      return processor.HasValue ? processor.Value : defaultValue;
+      return parameter.HasValue ? parameter.Value : defaultValue;
     }
 
     /// <summary>
     /// Fails on the first missing file. An empty list passes.
     /// </summary>
-    public static void ValidateAllFilesExist(this IParameter<IEnumerable<FileSystemPath>> processor)
+    public static void ValidateAllFilesExist(this IParameter<IEnumerable<FileSystemPath>> parameter)
     {
-      processor.ValidateHasValue();
-      foreach (var file in processor.Value)
+      parameter.ValidateHasValue();
+      foreach (var file in parameter.Value)
       {
         if (!file.ExistsFile)
-          throw new CommandExecutionException(string.Format("{0}: file does not exist: {1}", processor.Name, file.FullPath));
+          throw new CommandExecutionException(string.Format("{0}: file does not exist: {1}", parameter.Name, file.FullPath));
       }
     }
 
-    public static void IfHasValue<T>(this IParameter<T> processor, Action<T> callback)
+    public static void IfHasValue<T>(this IParameter<T> parameter, Action<T> callback)
     {
-      if (processor.HasValue)
-        Apply(processor.Name, () => callback(processor.Value));
+      if (parameter.HasValue)
+        Apply(parameter.Name, () => callback(parameter.Value));
     }
 
     /// <summary>

@@ -85,9 +85,9 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Parameters
           var patternWildcard = expandedPath.Substring(indexOfPathDivider + 1);
           // A placeholder file name is added so the real folder part can be resolved and then
           // taken back through Directory. This handles cases like "..\".
-          var correctPath = expandedPath.Substring(0, indexOfPathDivider + 1) + "FakeFileName";
+          var pathWithFakeFileName = expandedPath.Substring(0, indexOfPathDivider + 1) + "FakeFileName";
 
-          result = MakeAbsolutePath(FileSystemPath.Parse(correctPath, FileSystemPathInternStrategy.INTERN), parameterOrigin)
+          result = MakeAbsolutePath(FileSystemPath.Parse(pathWithFakeFileName, FileSystemPathInternStrategy.INTERN), parameterOrigin)
                      .Directory.FullPathWithTrailingPathSeparator() + patternWildcard;
         }
       }

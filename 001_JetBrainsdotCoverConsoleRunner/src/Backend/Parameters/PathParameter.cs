@@ -17,12 +17,12 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Parameters
     {
       // Empty entries are dropped before the count, so "" means no value, but two non-empty values
       // raise an error.
-      var stringValue = bagEntry.StringValues().Where(s => !StringUtil.IsNullOrEmpty(s)).ToArray();
-      if (stringValue.Length == 0)
+      var stringValues = bagEntry.StringValues().Where(s => !StringUtil.IsNullOrEmpty(s)).ToArray();
+      if (stringValues.Length == 0)
         return Maybe<FileSystemPath>.None;
-      if (stringValue.Length > 1)
+      if (stringValues.Length > 1)
         throw bagEntry.SingleValueExpected();
-      return new Maybe<FileSystemPath>(pathConverter.ConvertPath(stringValue[0], bagEntry.Origin));
+      return new Maybe<FileSystemPath>(pathConverter.ConvertPath(stringValues[0], bagEntry.Origin));
     }
   }
 }

@@ -18,9 +18,9 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Parameters
     {
       // Splits each value on the platform separators, e.g. "a;b" becomes two paths; an entry with
       // only empty parts gives no value.
-      var stringValue = bagEntry.StringValues(OSDependentConstants.PathsSeparators).Where(s => !StringUtil.IsNullOrEmpty(s)).ToArray();
-      return stringValue.Length != 0
-        ? new Maybe<IReadOnlyList<FileSystemPath>>(stringValue.Select(p => pathConverter.ConvertPath(p, bagEntry.Origin)).ToArray())
+      var stringValues = bagEntry.StringValues(OSDependentConstants.PathsSeparators).Where(s => !StringUtil.IsNullOrEmpty(s)).ToArray();
+      return stringValues.Length != 0
+        ? new Maybe<IReadOnlyList<FileSystemPath>>(stringValues.Select(p => pathConverter.ConvertPath(p, bagEntry.Origin)).ToArray())
         : Maybe<IReadOnlyList<FileSystemPath>>.None;
     }
   }

@@ -73,14 +73,14 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Parameters
         using (var workspace = new TransientWorkspace(localWorkspaceFactory))
         {
           var coverageSnapshotManager = workspace.GetComponent<ICoverageSnapshotManager>();
-          var snashotChangeHandler = workspace.GetComponent<ISnapshotChangeHandler>();
+          var snapshotChangeHandler = workspace.GetComponent<ISnapshotChangeHandler>();
           // The snapshot lifetime is derived from the eternal lifetime and ends with the workspace
           // block, and the opened snapshot with it.
           using var snapshotLifetime = Lifetimes.Define(EternalLifetime.Instance);
 
           var coverageSnapshot =
             coverageSnapshotManager.Open(new FileSystemStorageDescriptor(source), snapshotLifetime.Lifetime);
-          snashotChangeHandler.HandleSnapshotChanged(coverageSnapshot, snapshotLifetime,
+          snapshotChangeHandler.HandleSnapshotChanged(coverageSnapshot, snapshotLifetime,
             NullProgressIndicator.Create());
 
           var lifetimedContainer = workspace.SnapshotContainer.Value;

@@ -26,19 +26,19 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Parameters
     {
       // Empty strings count here, unlike in the path parameters, so that an explicit empty value
       // can be told apart from an absent one.
-      var stringValue = bagEntry.StringValues().AsArray();
-      if (stringValue.Length == 0)
+      var stringValues = bagEntry.StringValues().AsArray();
+      if (stringValues.Length == 0)
         return Maybe<TEnum>.None;
-      if (stringValue.Length > 1)
+      if (stringValues.Length > 1)
         throw bagEntry.SingleValueExpected();
-      if (StringUtil.IsNullOrEmpty(stringValue[0]))
+      if (StringUtil.IsNullOrEmpty(stringValues[0]))
       {
         // With emptyValueAllowed, an empty value maps to the enum's default (zero) member;
         // otherwise it counts as unspecified.
         return emptyValueAllowed ? new Maybe<TEnum>(default(TEnum)) : Maybe<TEnum>.None;
       }
       return new Maybe<TEnum>(
-        EnumValuesParser.ParseEnumValue(bagEntry.Keys.First(), stringValue[0], forbiddenValues));
+        EnumValuesParser.ParseEnumValue(bagEntry.Keys.First(), stringValues[0], forbiddenValues));
     }
   }
 }

@@ -14,14 +14,14 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Parameters
 
     private static Maybe<string> TryGetValue([NotNull] IParametersBagEntry bagEntry, [CanBeNull] IStringValueValidator validator)
     {
-      var stringValue = bagEntry.StringValues().ToArray();
-      if (stringValue.Length == 0)
+      var stringValues = bagEntry.StringValues().ToArray();
+      if (stringValues.Length == 0)
         return Maybe<string>.None;
-      if (stringValue.Length > 1)
+      if (stringValues.Length > 1)
         throw bagEntry.SingleValueExpected();
       // With no validator, an empty string is accepted as a real value.
-      validator?.Validate(stringValue[0]);
-      return new Maybe<string>(stringValue[0]);
+      validator?.Validate(stringValues[0]);
+      return new Maybe<string>(stringValues[0]);
     }
   }
 }

@@ -7,13 +7,13 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Parameters
 {
 	internal class TargetArgumentsParameter : KeyedParameterBase<string>
 	{
-		public TargetArgumentsParameter(IParametersBag bag, bool analyzeArgumentsParameter, PathConverter pathConverter, params string[] parameterNames)
-			: base(bag, entry => TryGetProcessedValue(entry, analyzeArgumentsParameter, pathConverter), parameterNames)
+		public TargetArgumentsParameter(IParametersBag bag, bool analyzeArguments, PathConverter pathConverter, params string[] parameterNames)
+			: base(bag, entry => TryGetProcessedValue(entry, analyzeArguments, pathConverter), parameterNames)
 		{
 		}
 
 		private static Maybe<string> TryGetProcessedValue(IParametersBagEntry bagEntry,
-			bool analyzeArgumentsParameter, PathConverter pathConverter)
+			bool analyzeArguments, PathConverter pathConverter)
 		{
 			// Command-line values are not split here, so a whole argument string stays one value.
 			var values = bagEntry.StringValues().ToArray();
@@ -30,7 +30,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Parameters
 			if (values[0].IsEmpty())
 				return Maybe<string>.None;
 
-			return new Maybe<string>(analyzeArgumentsParameter 
+			return new Maybe<string>(analyzeArguments 
 				? pathConverter.ConvertPathsInTargetArguments(values[0], bagEntry.Origin) 
 				: values[0]);
 		}

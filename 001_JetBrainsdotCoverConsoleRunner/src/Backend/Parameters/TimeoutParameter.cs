@@ -15,14 +15,14 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Parameters
 
     private static Maybe<TimeSpan> TryParseValue(IParametersBagEntry bagEntry)
     {
-      var stringValue = bagEntry.StringValues().ToArray();
-      if (stringValue.Length == 0)
+      var stringValues = bagEntry.StringValues().ToArray();
+      if (stringValues.Length == 0)
         return Maybe<TimeSpan>.None;
-      if (stringValue.Length > 1)
+      if (stringValues.Length > 1)
         throw bagEntry.SingleValueExpected();
       // Whole seconds only; a non-numeric value throws a format error, which the base class wraps
       // as an invalid-value error. For example, "30" gives 30 seconds.
-      var result = int.Parse(stringValue[0]);
+      var result = int.Parse(stringValues[0]);
       if (result < 0)
         throw new ValidationException("Value can't be less than zero");
 

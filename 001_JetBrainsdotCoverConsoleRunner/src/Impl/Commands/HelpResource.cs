@@ -28,29 +28,29 @@ namespace JetBrains.dotCover.ConsoleRunner.Impl.Commands
 
     public HelpResource(string resourceName)
     {
-      string str = GetStringFromHelpResource(resourceName);
+      string text = GetStringFromHelpResource(resourceName);
       // The split is limited to three parts, so any later "===" lines stay inside the XML part.
-      string[] lines = str.Split(Separator, 3, StringSplitOptions.None);
+      string[] sections = text.Split(Separator, 3, StringSplitOptions.None);
 
-      if (lines.Length < 2)
+      if (sections.Length < 2)
       {
         ShortText = string.Empty;
-        FullText = str;
+        FullText = text;
         SampleXml = string.Empty;
         return;
       }
-      if (lines.Length == 2)
+      if (sections.Length == 2)
       {
-        ShortText = lines[0].Trim();
-        FullText = lines[1];
+        ShortText = sections[0].Trim();
+        FullText = sections[1];
         SampleXml = string.Empty;
         return;
       }
-      ShortText = lines[0].Trim();
+      ShortText = sections[0].Trim();
       // The sample XML is appended to the full text with each line indented. SampleXml itself gets
       // the XML declaration prepended.
-      FullText = lines[1] + Spacer + lines[2].Replace(NewLine, NewLine + Spacer);
-      SampleXml = XmlHeader + lines[2];
+      FullText = sections[1] + Spacer + sections[2].Replace(NewLine, NewLine + Spacer);
+      SampleXml = XmlHeader + sections[2];
     }
 
     [NotNull]

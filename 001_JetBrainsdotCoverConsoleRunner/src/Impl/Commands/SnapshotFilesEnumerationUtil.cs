@@ -23,10 +23,10 @@ namespace JetBrains.dotCover.ConsoleRunner.Impl.Commands
       if (IsSupportedSnapshotType(sourceFile))
         return new[] { sourceFile };
 
-      CoverageResult res;
+      CoverageResult coverageResult;
       try
       {
-        res = ConsoleRunnerXmlUtil.ReadEntity<CoverageResult>(sourceFile);
+        coverageResult = ConsoleRunnerXmlUtil.ReadEntity<CoverageResult>(sourceFile);
       }
       catch (IOException e)
       {
@@ -37,9 +37,8 @@ namespace JetBrains.dotCover.ConsoleRunner.Impl.Commands
         throw new ApplicationException(string.Format("File '{0}' is nor a snapshot in supported format, nor a coverage results descriptor", sourceFile), e);
       }
 
-      var indexFiles = res.IndexFiles;
       // A descriptor with no IndexFiles gives an empty sequence instead of null.
-      return indexFiles ?? Enumerable.Empty<string>();
+      return coverageResult.IndexFiles ?? Enumerable.Empty<string>();
     }
 
     private static bool IsSupportedSnapshotType(string sourceFile)
@@ -67,7 +66,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Impl.Commands
       // it is searched as the current directory.
       var dir = Path.GetDirectoryName(indexFile) ?? string.Empty;
       var searchDir = dir.Length == 0 ? "." : dir;
-      var indexFileName = Path.GetFileName(indexFile) + ".*";
+      var searchPattern = Path.GetFileName(indexFile) + ".*";
       // A missing directory gives an empty list, not an exception.
       if (!Directory.Exists(searchDir))
       {
@@ -75,7 +74,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Impl.Commands
         return Enumerable.Empty<string>();
       }
 
-      var fileNames = Directory.GetFiles(searchDir, indexFileName).Select(fileName => Path.Combine(dir, Path.GetFileName(fileName))).ToArray();
+      var fileNames = Directory.GetFiles(searchDir, searchPattern).Select(fileName => Path.Combine(dir, Path.GetFileName(fileName))).ToArray();
       Logger.LogMessage("Resulting file list: {0}", string.Join(", ", fileNames));
       return fileNames;
     }

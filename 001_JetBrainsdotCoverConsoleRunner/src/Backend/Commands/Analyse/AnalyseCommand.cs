@@ -20,26 +20,26 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Analyse
 
     public override void Validate(CommandExecutionContext context)
     {
-      string tmp;
+      string intermediateFile;
       try
       {
         // GetTempFileName creates an empty file; it is deleted at once so only a unique path is
         // kept and the cover stage writes the file itself.
-        tmp = Path.GetTempFileName();
-        File.Delete(tmp);
+        intermediateFile = Path.GetTempFileName();
+        File.Delete(intermediateFile);
       }
       catch (Exception ex)
       {
         throw new CommandExecutionException("Failed to create intermediate file name", ex);
       }
 
-      context.MessageWriter.WriteInternalMessage("Intermediate file for the 'analyse' command: {0}", tmp);
+      context.MessageWriter.WriteInternalMessage("Intermediate file for the 'analyse' command: {0}", intermediateFile);
 
       // One path feeds all three stages: cover writes it, report reads it, delete removes it. The
       // three values must stay equal.
-      context.ParametersBag.SetValue("CoverOutput", tmp, ParameterOrigin.CommandLine);
-      context.ParametersBag.SetValue("ReportSource", tmp, ParameterOrigin.CommandLine);
-      context.ParametersBag.SetValue("DeleteSource", tmp, ParameterOrigin.CommandLine);
+      context.ParametersBag.SetValue("CoverOutput", intermediateFile, ParameterOrigin.CommandLine);
+      context.ParametersBag.SetValue("ReportSource", intermediateFile, ParameterOrigin.CommandLine);
+      context.ParametersBag.SetValue("DeleteSource", intermediateFile, ParameterOrigin.CommandLine);
 
       // Sub-commands validate only after the shared path is in the bag, since each reads its own
       // parameter.

@@ -18,8 +18,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover
 
     public string Convert(XmlNode node)
     {
-      var attributeFilters = AttributeFiltersXmlParser.Parse(node);
-      return AttributeFiltersStringParser.Serialize(attributeFilters);
+      return AttributeFiltersStringParser.Serialize(AttributeFiltersXmlParser.Parse(node));
     }
 
     #endregion

@@ -111,10 +111,9 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover
       CoverageFilterEntry entry = null;
       // The first entry always sets this from its prefix, because a component without a prefix
       // throws when no entry is open.
-      bool currentPart = false; // true - include, false - exclude 
-      String[] splittedSource = source.Split(MasksSeparator);
+      bool isInclude = false; // true - include, false - exclude 
 
-      foreach (String component in splittedSource)
+      foreach (String component in source.Split(MasksSeparator))
       {
         // Empty components assert filter's inconsistency
         if (String.IsNullOrEmpty(component))
@@ -136,11 +135,11 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover
           // that entry's own prefix.
           if (entry != null)
           {
-            currentFilterEntries[currentPart].Add(entry);
+            currentFilterEntries[isInclude].Add(entry);
             entry = null;
           }
 
-          currentPart = (component[0] == IncludePrefix);
+          isInclude = (component[0] == IncludePrefix);
           mask = component.Substring(2);
 
           // This is simple module mask - add it to filter set
@@ -153,7 +152,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover
               FunctionMask = IncludeAllMask
             };
 
-            currentFilterEntries[currentPart].Add(newEntry);
+            currentFilterEntries[isInclude].Add(newEntry);
             continue;
           }
 
@@ -216,7 +215,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover
       // The last open entry has no following prefix to close it.
       if (entry != null)
       {
-        currentFilterEntries[currentPart].Add(entry);
+        currentFilterEntries[isInclude].Add(entry);
       }
 
       return new CoverageFilters

@@ -27,8 +27,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover
     /// <param name="node">Node to convert.</param>
     public string Convert(XmlNode node)
     {
-      var coverageFilters = CoverageFiltersXmlParser.Parse(node);
-      return CoverageFiltersStringParser.Serialize(coverageFilters);
+      return CoverageFiltersStringParser.Serialize(CoverageFiltersXmlParser.Parse(node));
     }
 
     #endregion

@@ -125,8 +125,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover
       if (input == null || myKeepIntermediate)
         return;
 
-      var storageDescriptor = new FileSystemStorageDescriptor(input);
-      mySnapshotManager.TryDelete(storageDescriptor);
+      mySnapshotManager.TryDelete(new FileSystemStorageDescriptor(input));
     }
   }
 }

@@ -22,24 +22,24 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover
       if (processFiltersStrings == null)
         throw new ArgumentNullException(nameof(processFiltersStrings));
 
-      IEnumerable<string> splitedStrings = processFiltersStrings
+      IEnumerable<string> splitStrings = processFiltersStrings
         .SelectMany(str => str.Split(new[] {FiltersSeparator}, StringSplitOptions.RemoveEmptyEntries));
 
       var include = new List<string>();
       var exclude = new List<string>();
 
-      foreach (string str in splitedStrings)
+      foreach (string str in splitStrings)
       {
         // Needs a two-character prefix and at least one more character.
         if (str.Length < 3)
           throw new ParsingException("Process filter is too short: {0}", str);
 
-        string regex = str.Substring(2);
+        string mask = str.Substring(2);
 
         if (str.StartsWith(IncludePrefix))
-          include.Add(regex);
+          include.Add(mask);
         else if (str.StartsWith(ExcludePrefix))
-          exclude.Add(regex);
+          exclude.Add(mask);
         else
           throw new ParsingException("Invalid process filter prefix: {0}", str);
       }

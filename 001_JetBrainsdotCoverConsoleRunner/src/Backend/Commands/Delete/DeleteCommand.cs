@@ -31,10 +31,9 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Delete
             var coverageSnapshotManager = myContext.ComponentContainer.GetComponent<ICoverageSnapshotManager>();
             var filesToDelete = new List<string>();
 
-            var matchingFiles = mySources.GetMatchingFiles();
             // All snapshots are checked before anything is deleted, so a non-snapshot source
             // aborts with no file removed.
-            foreach (var file in matchingFiles)
+            foreach (var file in mySources.GetMatchingFiles())
             {
                 if (file.ExistsFile)
                 {

@@ -44,9 +44,9 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Report
       out TypeMembersProcessingMode? requiredTypeMembersProcessingMode,
       out MetadataNodesPresentationSettings requiredNodesPresentationSettings)
     {
-      var component = workspace.GetComponent<IHtmlReportBuilderSettings>();
+      var reportBuilderSettings = workspace.GetComponent<IHtmlReportBuilderSettings>();
       requiredTypeMembersProcessingMode = TypeMembersProcessingMode.TypeAndNamespaceNodesWithTypeMembersOnly;
-      requiredNodesPresentationSettings = component.MetadataNodesPresentationSettings;
+      requiredNodesPresentationSettings = reportBuilderSettings.MetadataNodesPresentationSettings;
       return true;
     }
 

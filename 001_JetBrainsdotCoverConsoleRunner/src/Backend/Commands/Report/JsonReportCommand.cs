@@ -25,9 +25,9 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Report
       out TypeMembersProcessingMode? requiredTypeMembersProcessingMode,
       out MetadataNodesPresentationSettings requiredNodesPresentationSettings)
     {
-      var component = workspace.GetComponent<IJsonReportBuilderSettings>();
+      var reportBuilderSettings = workspace.GetComponent<IJsonReportBuilderSettings>();
       requiredTypeMembersProcessingMode = TypeMembersProcessingMode.TypeAndNamespaceNodesWithTypeMembersOnly;
-      requiredNodesPresentationSettings = component.MetadataNodesPresentationSettings;
+      requiredNodesPresentationSettings = reportBuilderSettings.MetadataNodesPresentationSettings;
       return true;
     }
 

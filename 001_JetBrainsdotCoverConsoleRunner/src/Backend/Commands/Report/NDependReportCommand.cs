@@ -21,12 +21,12 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Report
       out TypeMembersProcessingMode? requiredTypeMembersProcessingMode,
       out MetadataNodesPresentationSettings requiredNodesPresentationSettings)
     {
-      var component = workspace.GetComponent<INDependReportBuilderSettings>();
+      var reportBuilderSettings = workspace.GetComponent<INDependReportBuilderSettings>();
       // Unlike the HTML and JSON reports, the type-members mode depends on the hideAutoProperties
       // and filterTypeMembers flags.
       requiredTypeMembersProcessingMode =
-        component.GetRequiredTypeMembersProcessingMode(hideAutoProperties, filterTypeMembers);
-      requiredNodesPresentationSettings = component.MetadataNodesPresentationSettings;
+        reportBuilderSettings.GetRequiredTypeMembersProcessingMode(hideAutoProperties, filterTypeMembers);
+      requiredNodesPresentationSettings = reportBuilderSettings.MetadataNodesPresentationSettings;
       return true;
     }
 

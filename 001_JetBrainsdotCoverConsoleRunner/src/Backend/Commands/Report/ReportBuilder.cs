@@ -265,8 +265,8 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Report
     /// </summary>
     private void ConfigureHotSpotsBuild(IWorkspace workspace)
     {
-      var coverageTreeBuildConfigurator = workspace.GetComponent<IHotSpotsBuildConfigurator>();
-      coverageTreeBuildConfigurator.SuppressBuild = !myCommands.Any(c => c.RequiresHotSpots());
+      var hotSpotsBuildConfigurator = workspace.GetComponent<IHotSpotsBuildConfigurator>();
+      hotSpotsBuildConfigurator.SuppressBuild = !myCommands.Any(c => c.RequiresHotSpots());
     }
   }
 }

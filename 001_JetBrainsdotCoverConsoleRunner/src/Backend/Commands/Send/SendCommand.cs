@@ -4,6 +4,7 @@ using System.Net;
 using System.Threading.Tasks;
 using JetBrains.Annotations;
 using JetBrains.dotCover.Cli;
+using JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover.Instance;
 using JetBrains.dotCover.ConsoleRunner.Backend.Parameters;
 using JetBrains.dotCover.ConsoleRunner.Backend.Parameters.Bag;
 using JetBrains.dotCover.Shared.Utils;
@@ -37,7 +38,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Send
       myContext = context;
       myTimeout = new TimeoutParameter(bag, "Timeout");
       myCommand = new SingleValueEnumParameter<Command>(bag, "Command");
-      myInstance = new InstanceIdParameter(bag, "Instance");
+      myInstance = new InstanceIdParameter(bag, InstanceConstants.InstanceParameterName);
 
       myCommand.ValidateHasValue();
       myInstance.ValidateHasValue();
@@ -61,7 +62,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Send
 
       // Each later wait gets only what is left of the budget; with a 10 s timeout and 3 s spent
       // connecting, 7 s remain.
-      var elapsedTimeout = timeout.SubtractElapsedTime(overallExecutionTimeoutStopwatch);
+      var remainingTimeout = timeout.SubtractElapsedTime(overallExecutionTimeoutStopwatch);
 
       var toBeKilledProcess = default(Process);
       // The process handle is taken before the command is sent, because once the instance hands
@@ -70,32 +71,32 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Send
       if (myCommand.Value == Command.GetSnapshotAndKillChildren)
       {
         var getProcessIdTask = dotCoverInstance.GetProcessId();
-        WaitForServerTask(getProcessIdTask, elapsedTimeout, "get dotCover instance PID");
+        WaitForServerTask(getProcessIdTask, remainingTimeout, "get dotCover instance PID");
         toBeKilledProcess = Process.GetProcessById(getProcessIdTask.Result);
         myContext.ConsoleRunnerLifetime.OnTermination(toBeKilledProcess);
       }
 
-      elapsedTimeout = timeout.SubtractElapsedTime(overallExecutionTimeoutStopwatch);
+      remainingTimeout = timeout.SubtractElapsedTime(overallExecutionTimeoutStopwatch);
 
       var instanceResponseTask = myCommand.Value switch
       {
         Command.Cover => dotCoverInstance.Cover(),
         Command.Pause => dotCoverInstance.Pause(),
-        Command.GetSnapshotAndKillChildren => dotCoverInstance.GetSnapshotAndKillChildren(elapsedTimeout),
+        Command.GetSnapshotAndKillChildren => dotCoverInstance.GetSnapshotAndKillChildren(remainingTimeout),
         _ => throw new CommandExecutionException($"Unsupported command: {myCommand.Value}")
       };
 
-      WaitForServerTask(instanceResponseTask, elapsedTimeout, "get dotCover instance response");
-      ProcessInstanceResponse(instanceResponseTask.Result, elapsedTimeout);
+      WaitForServerTask(instanceResponseTask, remainingTimeout, "get dotCover instance response");
+      ProcessInstanceResponse(instanceResponseTask.Result, remainingTimeout);
 
-      elapsedTimeout = timeout.SubtractElapsedTime(overallExecutionTimeoutStopwatch);
+      remainingTimeout = timeout.SubtractElapsedTime(overallExecutionTimeoutStopwatch);
       // Only the snapshot command waits for the instance process to exit; Cover and Pause leave it
       // running.
       // HasExited is polled: Mono's WaitForExit gives false at once for a process not its own child.
-      if (toBeKilledProcess != null && !JetDispatcher.RunOrSleep(() => !toBeKilledProcess.HasExited, elapsedTimeout, OnWaitTimeout.ReturnFalse))
+      if (toBeKilledProcess != null && !JetDispatcher.RunOrSleep(() => !toBeKilledProcess.HasExited, remainingTimeout, OnWaitTimeout.ReturnFalse))
       {
         myContext.MessageWriter.WriteStatusMessage(Status.Error, 
-          $"dotCover instance process failed to exit within timeout: {elapsedTimeout.TotalSeconds} sec");
+          $"dotCover instance process failed to exit within timeout: {remainingTimeout.TotalSeconds} sec");
         throw new TimeoutException();
       }
 

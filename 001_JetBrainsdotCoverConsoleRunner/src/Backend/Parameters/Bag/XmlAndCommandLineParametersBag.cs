@@ -60,12 +60,12 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Parameters.Bag
 		public IParametersBagEntry TryConsumeKeyed(params string[] keyAliases)
 		{
 			// Ensure command line parameters always replacing XML ones
-			var cmdLineValue = myCommandLineParametersBag.TryConsumeKeyed(keyAliases);
+			var commandLineEntry = myCommandLineParametersBag.TryConsumeKeyed(keyAliases);
 			// The XML side is consumed even when the command line wins, so an overridden XML
 			// setting is not reported as unused.
 			var values = myEntries.TryConsume(keyAliases);
-			if (cmdLineValue != null)
-				return cmdLineValue;
+			if (commandLineEntry != null)
+				return commandLineEntry;
 
 			return values.Count > 0 ? new XmlParametersBagEntry(values) : null;
 		}

@@ -41,9 +41,9 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Parameters.Report
             if (childNode.NodeType != XmlNodeType.Element ||
                 !string.Equals(childNode.Name, EntryName, StringComparison.InvariantCultureIgnoreCase))
               continue;
-            string entryVallue = childNode.InnerText.Trim();
-            if (!string.IsNullOrEmpty(entryVallue))
-              values.Add(entryVallue);
+            string entryValue = childNode.InnerText.Trim();
+            if (!string.IsNullOrEmpty(entryValue))
+              values.Add(entryValue);
           }
           // An entry with no non-blank masks yields Nothing, so the filter is not applied at all.
           return values.Count == 0 ? Maybe<IEnumerable<string>>.Nothing : new Maybe<IEnumerable<string>>(values);

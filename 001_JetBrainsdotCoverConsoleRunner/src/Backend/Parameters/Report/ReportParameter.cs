@@ -36,14 +36,14 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Parameters.Report
       if (!reportType.HasValue && !isModeAnalyze)
         return;
 
-      BoolParameter teamCityServiceMesssage = new BoolParameter(bag, false, "IncludeStatementInfo");
+      BoolParameter includeStatementInfo = new BoolParameter(bag, false, "IncludeStatementInfo");
       myHideAutoProperties = new BoolParameter(bag, false, "HideAutoProperties");
       myIncludeEnvInfo = new BoolParameter(bag, true, "IncludeEnvironmentSpecificInfo");
       myExcludeFileMasks = new ExcludeFileMasksParameter(bag);
       var reportBuilderCommands = ConsoleRunnerCommandsRegistry.ReportBuilderCommands.AsCollection();
       // IncludeStatementInfo wins over ReportType; with no report type in analyze mode the XML
       // builder is the default.
-      if (teamCityServiceMesssage.Value)
+      if (includeStatementInfo.Value)
         myCommand = reportBuilderCommands.OfType<TeamCityReportBuilderCommand>().First();
       else if (!reportType.HasValue)
         myCommand = reportBuilderCommands.OfType<XmlReportBuilderCommand>().First();
@@ -75,11 +75,11 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Parameters.Report
           ICoverageSnapshotManager snapshotManager = workspace.GetComponent<ICoverageSnapshotManager>();
           ISnapshotChangeHandler snapshotChangeHandler = workspace.GetComponent<ISnapshotChangeHandler>();
           // The lifetime ends with the workspace block, and the opened snapshot with it.
-          using LifetimeDefinition lifetimeDefintion = Lifetimes.Define(EternalLifetime.Instance);
-          var snapshot = snapshotManager.Open(new FileSystemStorageDescriptor(source), lifetimeDefintion.Lifetime);
+          using LifetimeDefinition lifetimeDefinition = Lifetimes.Define(EternalLifetime.Instance);
+          var snapshot = snapshotManager.Open(new FileSystemStorageDescriptor(source), lifetimeDefinition.Lifetime);
           // The snapshot container must be populated before filter components are requested from
           // it, so this waits without a timeout.
-          snapshotChangeHandler.HandleSnapshotChanged(snapshot, lifetimeDefintion, true, NullProgressIndicator.Create())
+          snapshotChangeHandler.HandleSnapshotChanged(snapshot, lifetimeDefinition, true, NullProgressIndicator.Create())
             .RunOrSleep(TimeSpan.MaxValue);          
           IAutoPropertiesFilterConfigurator autoPropertiesFilterConfigurator =
             workspace.SnapshotContainer.Value.GetComponent<IAutoPropertiesFilterConfigurator>();

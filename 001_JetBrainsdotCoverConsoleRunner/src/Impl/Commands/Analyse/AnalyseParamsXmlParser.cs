@@ -47,7 +47,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Impl.Commands.Analyse
         {
           XmlParamsParserUtil.SetCoverageFiltersValue(parameters.Filters, childNode);
         }
-        else if (CoverageParamsXmlParser.SymbolSerachPathElementNames.Contains(childNode.Name))
+        else if (CoverageParamsXmlParser.SymbolSearchPathElementNames.Contains(childNode.Name))
         {
           XmlParamsParserUtil.SetStringValue(parameters.SymbolSearchPath, childNode);
         }
@@ -63,7 +63,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Impl.Commands.Analyse
         {
           XmlParamsParserUtil.SetStringValue(parameters.Output, childNode);
         }
-        else if (ReportParamsXmlParser.ReportTypeArgumentNames.Contains(childNode.Name))
+        else if (ReportParamsXmlParser.ReportTypeElementNames.Contains(childNode.Name))
         {
           XmlParamsParserUtil.SetStringValue(parameters.ReportType, childNode);
         }
@@ -77,9 +77,9 @@ namespace JetBrains.dotCover.ConsoleRunner.Impl.Commands.Analyse
           // "TeamCityXML" with origin "xml", and when it is false nothing changes. Because
           // elements are read in document order, this overrides a ReportType element that comes
           // before it but is overridden by one that comes after it.
-          var tmpParameterValue = new ParameterValue<bool>(false, "default");
-          XmlParamsParserUtil.SetBoolValue(tmpParameterValue, childNode);
-          if (tmpParameterValue.Value)
+          var includeStatementInfo = new ParameterValue<bool>(false, "default");
+          XmlParamsParserUtil.SetBoolValue(includeStatementInfo, childNode);
+          if (includeStatementInfo.Value)
           {
             parameters.ReportType.SetValue("TeamCityXML", "xml");
           }

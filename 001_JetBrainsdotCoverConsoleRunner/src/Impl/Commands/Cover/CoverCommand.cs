@@ -92,10 +92,10 @@ namespace JetBrains.dotCover.ConsoleRunner.Impl.Commands.Cover
 
       // The core log names come from the log descriptors' IndexFile property. Only file-system
       // descriptors are used, and any other descriptor type is skipped silently.
-      string[] indexFileNames =
+      string[] logFileNames =
         coverageSessionResult.LogFileDescriptors.OfType<FileSystemStorageDescriptor>().Select(
           descriptor => descriptor.IndexFile).ToArray();
-      EmbedCoreLogsIntoMainLog(indexFileNames);
+      EmbedCoreLogsIntoMainLog(logFileNames);
 
       // A null exit code means none was reported and is not treated as failure. A nonzero code
       // sets the tool's exit code to -3 but does not stop the run, so the snapshots are still
@@ -106,7 +106,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Impl.Commands.Cover
                                        coverageSessionResult.ExitCode.Value);
         Logger.LogMessage(message);
         Console.WriteLine(message);
-        myContext.ExitCode = -3;
+        myContext.ExitCode = ExitCodes.NonZeroExitCodeInApplicationBeingAnalysed;
       }
 
       // An empty index list is fatal even after a clean exit, because the merge would have no

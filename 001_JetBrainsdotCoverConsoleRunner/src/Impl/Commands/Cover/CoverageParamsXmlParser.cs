@@ -22,7 +22,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Impl.Commands.Cover
     public static readonly IEnumerable<string> TargetWorkingDirElementNames = new[] { "TargetWorkingDir", "WorkingDir" };
     public static readonly IEnumerable<string> TempDirElementNames = new[] { "TempDir" };
     public static readonly IEnumerable<string> FiltersElementNames = new[] { "Filters" };
-    public static readonly IEnumerable<string> SymbolSerachPathElementNames = new[] { "SymbolSearchPath" };
+    public static readonly IEnumerable<string> SymbolSearchPathElementNames = new[] { "SymbolSearchPath" };
     public static readonly IEnumerable<string> InheritConsoleElementNames = new[] { "InheritConsole" };
     public static readonly IEnumerable<string> AnalyseTargetArgumentsElementNames = new[] { "AnalyseTargetArguments" };
     private static readonly IEnumerable<string> OutputElementNames=new []{"Output", "OutputSnapshot", "OutputDescriptor"};
@@ -49,7 +49,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Impl.Commands.Cover
           XmlParamsParserUtil.SetStringValue(parameters.TempDir, node);
         else if (FiltersElementNames.Contains(node.Name))
           XmlParamsParserUtil.SetCoverageFiltersValue(parameters.Filters, node);
-        else if (SymbolSerachPathElementNames.Contains(node.Name))
+        else if (SymbolSearchPathElementNames.Contains(node.Name))
           XmlParamsParserUtil.SetStringValue(parameters.SymbolSearchPath, node);
         else if (InheritConsoleElementNames.Contains(node.Name))
           XmlParamsParserUtil.SetBoolValue(parameters.InheritConsole, node);

@@ -80,20 +80,20 @@ namespace JetBrains.dotCover.ConsoleRunner.Impl.Commands.Cover
       return sb.ToString();
     }
 
-    private static void ProcessValue(string sourceString, int startIndex, int nextIndex,
+    private static void ProcessValue(string sourceString, int startIndex, int endIndex,
                                      Func<string, string> processor, StringBuilder result)
     {
       // A token that is wrapped in quotes has them removed before processing and added back
       // afterwards.
-      if (nextIndex - startIndex >= 2 && sourceString[startIndex] == '"' && sourceString[nextIndex - 1] == '"')
+      if (endIndex - startIndex >= 2 && sourceString[startIndex] == '"' && sourceString[endIndex - 1] == '"')
       {
         result.Append('"');
-        result.Append(processor.Invoke(sourceString.Substring(startIndex + 1, nextIndex - startIndex - 2)));
+        result.Append(processor.Invoke(sourceString.Substring(startIndex + 1, endIndex - startIndex - 2)));
         result.Append('"');
         return;
       }
 
-      result.Append(processor.Invoke(sourceString.Substring(startIndex, nextIndex - startIndex)));
+      result.Append(processor.Invoke(sourceString.Substring(startIndex, endIndex - startIndex)));
     }
 
     static private string PerformConversion(string pathString, string baseFolder, bool inArguments)

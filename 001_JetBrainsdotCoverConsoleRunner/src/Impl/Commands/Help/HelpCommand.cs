@@ -14,7 +14,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Impl.Commands.Help
   /// </summary>
   internal class HelpCommand : IValidatedCommand
   {
-    private const int CamelCaseShortNameMinLength = 4;
+    private const int MinNameLengthWithoutPadding = 4;
 
     private readonly string myCommandName;
     private readonly ICommandExecutionContext myContext;
@@ -41,7 +41,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Impl.Commands.Help
         {
           // Short names get an extra space so that the tab-separated descriptions line up more
           // evenly.
-          string space = availableCommand.Name.Length < CamelCaseShortNameMinLength ? " " : string.Empty;
+          string space = availableCommand.Name.Length < MinNameLengthWithoutPadding ? " " : string.Empty;
           sb.AppendFormat("\t{0} ({1}){2}\t{3}\n",
                                      availableCommand.Name,
                                      availableCommand.ShortName,

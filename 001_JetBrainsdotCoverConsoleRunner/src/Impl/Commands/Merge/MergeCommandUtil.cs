@@ -33,11 +33,11 @@ namespace JetBrains.dotCover.ConsoleRunner.Impl.Commands.Merge
       if (componentContainer == null)
         throw new ArgumentNullException("componentContainer");
 
-      var descriptorsWithSizesOrdered = sourceDescriptors
+      var descriptorsWithSizes = sourceDescriptors
         .Select(descriptor => new Pair<IStorageDescriptor, long>(descriptor, GetSnapshotSize(descriptor)))
         .ToArray();
 
-      var descriptors = descriptorsWithSizesOrdered
+      var descriptors = descriptorsWithSizes
         .OrderBy(pair => pair.Second)
         .Select(pair => pair.First)
         .ToArray();
@@ -52,11 +52,11 @@ namespace JetBrains.dotCover.ConsoleRunner.Impl.Commands.Merge
       {
         // Smallest snapshots go first, so the growing intermediate result is merged with the large
         // ones as few times as possible.
-        ConvolutionUtil.Convolve(descriptors, MaxNumberOfSnapshotsToMergeSimultaneously, (descriptors1, firstIndex, lastIndex, lastStep) =>
+        ConvolutionUtil.Convolve(descriptors, MaxNumberOfSnapshotsToMergeSimultaneously, (batch, firstIndex, lastIndex, lastStep) =>
         {
           // Only the final batch writes to the real target; earlier batches write to temporary
           // files that the next batch reads.
-          var targetDescriptor1 = lastStep
+          var batchTargetDescriptor = lastStep
             ? targetDescriptor
             : new FileSystemStorageDescriptor(string.IsNullOrEmpty(tempDir)
               ? TempUtil.CreateUniqueTempFile("ssm")
@@ -68,13 +68,13 @@ namespace JetBrains.dotCover.ConsoleRunner.Impl.Commands.Merge
           if (writeInfoToConsole)
             Console.WriteLine(infoMessage);
 
-          snapshotManager.Merge(mergeType, descriptors1, targetDescriptor1, null, null, NullProgressIndicator.Instance);
+          snapshotManager.Merge(mergeType, batch, batchTargetDescriptor, null, null, NullProgressIndicator.Instance);
 
           // The target is never added here, so the cleanup below deletes only temporary results.
           if (!lastStep)
-            intermediateDescriptors.Add(targetDescriptor1);
+            intermediateDescriptors.Add(batchTargetDescriptor);
 
-          return targetDescriptor1;
+          return batchTargetDescriptor;
         });
       }
       finally
@@ -99,16 +99,16 @@ namespace JetBrains.dotCover.ConsoleRunner.Impl.Commands.Merge
 
     private static long GetSnapshotSize(IStorageDescriptor descriptor)
     {
-      var ffbsd = descriptor as FileNameBasedStorageDescriptor;
+      var fileNameBasedDescriptor = descriptor as FileNameBasedStorageDescriptor;
 
       // Descriptors not backed by files count as size 0 and are merged first.
-      if (ffbsd == null)
+      if (fileNameBasedDescriptor == null)
         return 0;
 
-      var ssmFile = ffbsd.IndexFile;
+      var indexFile = fileNameBasedDescriptor.IndexFile;
 
       var result = 0L;
-      foreach (var path in SnapshotFilesEnumerationUtil.GetFileNames(ssmFile))
+      foreach (var path in SnapshotFilesEnumerationUtil.GetFileNames(indexFile))
       {
         try
         {

@@ -15,7 +15,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Impl.Commands.Report
     private static readonly string[] SourceElementNames = {"Source", "SourceDescriptor"};
     public static readonly IEnumerable<string> OutputElementNames = new[] { "Output", "OutputFile" };
     public const string ReportXmlArgumentName = "ReportXml";
-    public static readonly IEnumerable<string> ReportTypeArgumentNames = new[] { "ReportType" };
+    public static readonly IEnumerable<string> ReportTypeElementNames = new[] { "ReportType" };
     public const string IncludeEnvironmentSpecificInfoArgumentName = "IncludeEnvironmentSpecificInfo";
     public const string IncludeStatementInfoArgumentName = "IncludeStatementInfo";
 
@@ -34,7 +34,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Impl.Commands.Report
             XmlParamsParserUtil.SetStringValue(parameters.Source, node);
           else if (OutputElementNames.Contains(node.Name))
             XmlParamsParserUtil.SetStringValue(parameters.Output, node);
-          else if (ReportTypeArgumentNames.Contains(node.Name))
+          else if (ReportTypeElementNames.Contains(node.Name))
             XmlParamsParserUtil.SetStringValue(parameters.ReportType, node);
           else if (node.Name == IncludeEnvironmentSpecificInfoArgumentName)
             XmlParamsParserUtil.SetBoolValue(parameters.IncludeEnvironmentSpecificInfo, node);

@@ -23,14 +23,14 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover.Filtering
       var attributeFilters = new AttributeFiltersParameter(bag).GetValueSafe();
       var disableDefaultFilters = new BoolParameter(bag, "DisableDefaultFilters").GetValueSafe(false);
 
-      var coverageFilters = filters?.IncludeFilters?.ToList() ?? new List<CoverageFilter>();
+      var includeCoverageFilters = filters?.IncludeFilters?.ToList() ?? new List<CoverageFilter>();
       var excludeCoverageFilters = filters?.ExcludeFilters?.ToList() ?? new List<CoverageFilter>();
       var excludeAttributeFilters = attributeFilters?.ExcludeFilters.ToList() ?? new List<AttributeFilter>();
 
       // Having no include filter means "include everything", shown by a single default-constructed
       // filter.
-      if (coverageFilters.Count == 0)
-        coverageFilters.Add(new CoverageFilter());
+      if (includeCoverageFilters.Count == 0)
+        includeCoverageFilters.Add(new CoverageFilter());
 
       // Defaults are only ever added to the exclude lists, so user include filters are never
       // widened by them.
@@ -44,7 +44,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover.Filtering
         excludeAttributeFilters.AddRange(profilerArgumentProcessor.GetDefaultAttributeFilters());
       }
 
-      CoverageFilters = new CoverageFilterSet(coverageFilters, excludeCoverageFilters);
+      CoverageFilters = new CoverageFilterSet(includeCoverageFilters, excludeCoverageFilters);
       AttributeFilters = new AttributeFilterSet(excludeAttributeFilters);
     }
 

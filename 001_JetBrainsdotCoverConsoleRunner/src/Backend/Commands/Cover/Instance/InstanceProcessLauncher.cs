@@ -122,9 +122,8 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover.Instance
         myMessageWriter.WriteInternalMessage("Instance output: " + output);
         myMessageWriter.WriteDirectMessage("  " + output);
 
-        // This exact text is the ready signal; any change on the instance side has to be matched
-        // here.
-        if (!output.Contains("Instance started and ready to accept commands"))
+        // The instance side writes this text when it is ready: the ready signal.
+        if (!output.Contains(InstanceConstants.InstanceStartedMessagePrefix))
           return;
 
         myFinished = true;

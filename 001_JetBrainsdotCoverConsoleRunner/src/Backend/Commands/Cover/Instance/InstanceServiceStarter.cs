@@ -72,8 +72,8 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover.Instance
       var instanceService = new InstanceService(profilingInstance, myStatusMessagesListener, myContext.MessageWriter);
       // The nested lifetime owns the scheduler, the Rd server and the port mapping together, so
       // all three end with the outer lifetime.
-      var lf = lifetime.CreateNested();
-      var scheduler = SingleThreadScheduler.RunOnSeparateThread(lf.Lifetime, "InstanceServiceScheduler");
+      var nestedLifetimeDefinition = lifetime.CreateNested();
+      var scheduler = SingleThreadScheduler.RunOnSeparateThread(nestedLifetimeDefinition.Lifetime, "InstanceServiceScheduler");
       // The termination handler stops the service before waiting, so no new work gets queued while
       // the scheduler drains. The wait is capped at 5 seconds and a timeout only writes a message.
       lifetime.OnTermination(() =>
@@ -87,9 +87,9 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover.Instance
 
       // The port is assigned by the server and is known only after this call, so the mapping has
       // to be saved after it.
-      InstanceServiceRdProtocolBootstrapper.RunServer(lf.Lifetime, instanceService, scheduler, out var instancePort);
+      InstanceServiceRdProtocolBootstrapper.RunServer(nestedLifetimeDefinition.Lifetime, instanceService, scheduler, out var instancePort);
 
-      InstanceIdToPortMapper.SaveInstancePort(lf.Lifetime, myInstance.Value, instancePort);
+      InstanceIdToPortMapper.SaveInstancePort(nestedLifetimeDefinition.Lifetime, myInstance.Value, instancePort);
 
       // The prefix is a fixed constant, so a caller that starts this instance can recognise the
       // ready line in its output.

@@ -26,12 +26,12 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover.Standalone
       {
         // Arguments are trimmed first so leading spaces don't give an empty command; e.g. "  test
         // -c Release" gives "test".
-        var svtCommand = TryGetDotNetCommand(targetArguments.Trim());
+        var dotNetCommand = TryGetDotNetCommand(targetArguments.Trim());
         // Never null here: TryGetDotNetCommand returns the whole string when there is no space.
-        if (svtCommand == null)
+        if (dotNetCommand == null)
           return KnownTargetExecutable.DotNetUnknown;
 
-        switch (svtCommand.ToLower())
+        switch (dotNetCommand.ToLower())
         {
           case KnownDotNetCommands.Test:
             return KnownTargetExecutable.DotNetTest;

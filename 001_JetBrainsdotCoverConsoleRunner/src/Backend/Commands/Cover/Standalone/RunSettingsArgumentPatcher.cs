@@ -27,7 +27,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover.Standalone
       // are read.
       if (IsLegacyTestSettingsArgumentSpecified(parsedTargetArguments.AdditionalArguments))
       {
-        throw new ApplicationException("dotCover does not support legacy MSTest run settings");
+        throw new ApplicationException(RunSettingsXmlPatcher.MsTestSettingsError);
       }
 
       // Keys compare case-insensitively, so "--Settings" matches as well.

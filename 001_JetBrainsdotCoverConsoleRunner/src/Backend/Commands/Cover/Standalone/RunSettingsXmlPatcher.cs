@@ -27,8 +27,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover.Standalone
       IReadOnlyDictionary<string, string> dataCollectorParameters = null)
     {
       // Settings that enable legacy TestSettings are refused before the document is changed.
-      var isLegacyTestSettingsEnabled = InferRunSettingsHelper.IsTestSettingsEnabled(runSettingsXml.OuterXml);
-      if (isLegacyTestSettingsEnabled)
+      if (InferRunSettingsHelper.IsTestSettingsEnabled(runSettingsXml.OuterXml))
       {
         throw new ApplicationException(MsTestSettingsError);
       }

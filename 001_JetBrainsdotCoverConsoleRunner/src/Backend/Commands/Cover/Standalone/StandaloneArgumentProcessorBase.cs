@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using JetBrains.dotCover.ClientCore.ProfilerLauncher.Model.Interface;
 using JetBrains.dotCover.ConsoleRunner.Backend.Parameters;
 using JetBrains.dotCover.ConsoleRunner.Backend.Parameters.Bag;
@@ -107,7 +108,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover.Standalone
         // runner can end up with no controller.
         var coverageControllerFactory = context.ComponentContainer
           .GetComponents<ITargetExecutableSpecificCoverageControllerFactory>()
-          .FirstOrDefault(processor => processor.IsApplicable(
+          .FirstOrDefault(factory => factory.IsApplicable(
             myTargetExecutableValue, myKnownTargetExecutable, context.MessageWriter));
         myCoverageController = coverageControllerFactory?.TryCreate(
           context.ConsoleRunnerLifetime,
@@ -185,7 +186,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover.Standalone
     {
       // A -1 ms timeout is passed to the getter; a null result or zero exit code leaves the
       // runner's exit code as it is.
-      var exitCode = exitCodeGetter(TimeSpan.FromMilliseconds(-1));
+      var exitCode = exitCodeGetter(Timeout.InfiniteTimeSpan);
       if (!exitCode.HasValue || exitCode.Value == 0)
       {
         return;

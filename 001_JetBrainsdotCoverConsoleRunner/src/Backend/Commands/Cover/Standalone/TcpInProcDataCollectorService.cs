@@ -34,8 +34,8 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover.Standalone
 
       // Everything this service owns hangs off a nested lifetime so a failure in the constructor
       // can tear down only what was already created.
-      var ld = lifetime.CreateNested();
-      var nestedLifetime = ld.Lifetime;
+      var nestedLifetimeDefinition = lifetime.CreateNested();
+      var nestedLifetime = nestedLifetimeDefinition.Lifetime;
       // Port 0 lets the OS pick a free port; the real port is read back after Start and passed to
       // the collector via run settings.
       var tcpListener = new TcpListener(IPAddress.Loopback, 0);
@@ -66,7 +66,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover.Standalone
       {
         // Terminating the nested lifetime runs any termination handlers already registered, such
         // as stopping the listener, before the exception propagates.
-        ld.Terminate();
+        nestedLifetimeDefinition.Terminate();
         throw;
       }
     }

@@ -22,7 +22,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Impl.Commands.Cover
     private const string FiltersElementName = "Filters";
     private const string IncludeFiltersElementName = "IncludeFilters";
     private const string FilterElementName = "Filter";
-    private const string ExcludeFilterElementName = "ExcludeFilters";
+    private const string ExcludeFiltersElementName = "ExcludeFilters";
     private const string CoreLogMaskElementName = "CoreLogMask";
     private const string TempDirElementName = "TempDir";
     private const string InheritConsoleElementName = "InheritConsole";
@@ -35,15 +35,15 @@ namespace JetBrains.dotCover.ConsoleRunner.Impl.Commands.Cover
       {
         return;
       }
-      string pathStr = bag.GetValue(CoverageXmlArgumentName);
-      FileInfo pathInfo = new FileInfo(pathStr);
+      string configFilePath = bag.GetValue(CoverageXmlArgumentName);
+      FileInfo configFile = new FileInfo(configFilePath);
       // A missing file is reported as a validation error that names the argument to fill.
-      if (!pathInfo.Exists)
+      if (!configFile.Exists)
       {
         throw new ValidationException(String.Format( "Specified configuration file does not exist. Fill full path to configuration xml-file in {0} parameter.", CoverageXmlArgumentName));
       }
 
-      XmlNode node = XmlParamsParserUtil.LoadXml(pathStr);              
+      XmlNode node = XmlParamsParserUtil.LoadXml(configFilePath);              
       // Only direct children of the loaded node are read. Unknown element names are ignored, and a
       // repeated element is applied again in document order.
       foreach (XmlNode childNode in node.ChildNodes)
@@ -105,7 +105,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Impl.Commands.Cover
       var includeFilters =
         filtersNode.ChildNodes.OfType<XmlNode>().Where(node => node.Name.Equals(IncludeFiltersElementName)).SelectMany(node => node.ChildNodes.OfType<XmlNode>()).Where(node => node.Name.Equals(FilterElementName)).Select(ParseFilter).ToArray();
 
-      var excludeFilters = filtersNode.ChildNodes.OfType<XmlNode>().Where(node => node.Name.Equals(ExcludeFilterElementName)).SelectMany(node => node.ChildNodes.OfType<XmlNode>()).Where(node => node.Name.Equals(FilterElementName)).Select(ParseFilter).ToArray();
+      var excludeFilters = filtersNode.ChildNodes.OfType<XmlNode>().Where(node => node.Name.Equals(ExcludeFiltersElementName)).SelectMany(node => node.ChildNodes.OfType<XmlNode>()).Where(node => node.Name.Equals(FilterElementName)).Select(ParseFilter).ToArray();
       var coverageFilters = new CoverageFilters {IncludeFilters = includeFilters, ExcludeFilters = excludeFilters};
       parameterValue.SetValue(coverageFilters);
     }
