@@ -135,14 +135,13 @@ namespace JetBrains.dotCover.RemoteCoverageServer.Backend
       var contractsModuleBuilder = CreateAsyncContractsModuleBuilder();
       var operationContractAttributeBuilder = CreateOperationContractAttributeBuilder();
 
-      var descriptors = myServiceDescriptors.Where(descriptor => !descriptor.TimeCritical);
-      foreach (var serviceDescriptor in descriptors)
+      foreach (var serviceDescriptor in myServiceDescriptors.Where(descriptor => !descriptor.TimeCritical))
       {
         // The emitted type keeps the contract's simple name; the dynamic module is a separate
         // scope, so the two names do not clash.
         var typeBuilder = contractsModuleBuilder.DefineType(
           serviceDescriptor.ContractType.Name,
-          TypeAttributes.Public | TypeAttributes.ClassSemanticsMask | TypeAttributes.Abstract);
+          TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract);
 
         // Copying the contract's own attributes keeps its WCF service contract settings on the
         // emitted type.
