@@ -27,9 +27,9 @@ namespace JetBrains.dotCover.ConsoleRunner
 
       // Read once and shared by the message writer and the execution context, so both format
       // output the same way for TeamCity.
-      var teamCitySession = TeamCityDetector.IsUnderTeamCity();
+      var isRunningUnderTeamCity = TeamCityDetector.IsUnderTeamCity();
       var mainLogger = Logger.GetLogger("Main");
-      var messageWriter = new MessageWriter(mainLogger, teamCitySession);
+      var messageWriter = new MessageWriter(mainLogger, isRunningUnderTeamCity);
 
       int exitCode;
       using (var mainThreadLifetimeDefinition = new TransientLifetime("Main"))
@@ -76,7 +76,7 @@ namespace JetBrains.dotCover.ConsoleRunner
             parsedCommandLine,
             pathConverter,
             messageWriter,
-            teamCitySession);
+            isRunningUnderTeamCity);
 
           var commandNameParameter = new CommandNameParameter(commandLineParametersBag);
           // Throws when no command name is given, so the lookup below never sees a missing name.

@@ -21,34 +21,34 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands
 
 		public HelpResource(string resourceName)
 		{
-			var str = GetStringFromResource(resourceName);
-			str = ourPlatformDependentStringRegex.Replace(str, match =>
+			var text = GetStringFromResource(resourceName);
+			text = ourPlatformDependentStringRegex.Replace(text, match =>
 				{
 					var key = match.Groups[1].Value;
 					return GetStringFromResource(key, true);
 				});
 			// The text splits on "===" lines into at most three parts: short text, full text and
 			// sample XML. Any further separators stay inside the XML part.
-			var result = str.Split(ourSeparator, 3, StringSplitOptions.None);
+			var sections = text.Split(ourSeparator, 3, StringSplitOptions.None);
 			// With no separator, the whole text is the full help.
-			if (result.Length < 2)
+			if (sections.Length < 2)
 			{
 				ShortText = string.Empty;
-				FullText = str.Trim();
+				FullText = text.Trim();
 				SampleXml = string.Empty;
 			}
-			else if (result.Length == 2)
+			else if (sections.Length == 2)
 			{
-				ShortText = result[0].Trim();
-				FullText = result[1].Trim();
+				ShortText = sections[0].Trim();
+				FullText = sections[1].Trim();
 				SampleXml = string.Empty;
 			}
 			else
 			{
-				ShortText = result[0].Trim();
-				FullText = result[1].Trim();
+				ShortText = sections[0].Trim();
+				FullText = sections[1].Trim();
 				// The header is prepended so the sample reads as a complete XML document.
-				SampleXml = XmlHeader + result[2].Trim();
+				SampleXml = XmlHeader + sections[2].Trim();
 			}
 		}
 

@@ -72,31 +72,31 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Parameters
         throw new System.FormatException($"Syntax error in the attribute filter {filterIndex} at position {filter.Length}: closing bracket is not found");
       }
 
-      var namespaceNamePattern = "*";
-      var modulePattern = "*";
+      var classMask = "*";
+      var moduleMask = "*";
 
       // Without brackets the whole string is the mask; "[M]" alone keeps "*".
       if (filter.Length - (moduleClosingBracket + 1) > 0)
       {
-        namespaceNamePattern = filter.Substring(moduleClosingBracket + 1);
+        classMask = filter.Substring(moduleClosingBracket + 1);
       }
 
       // ">1" skips empty brackets "[]", leaving the module as "*".
       if (moduleOpeningBracket != -1 && moduleClosingBracket > 1)
       {
-        modulePattern = filter.Substring(1, moduleClosingBracket - 1);
+        moduleMask = filter.Substring(1, moduleClosingBracket - 1);
       }
 
-      if (modulePattern.Any(c => c != '*'))
+      if (moduleMask.Any(c => c != '*'))
       {
-        Logger.GetLogger(typeof(AttributeFiltersStringParser)).Info("Attribute filter's 'module' parameter is obsolete and will be ignored ({0})", modulePattern);
+        Logger.GetLogger(typeof(AttributeFiltersStringParser)).Info("Attribute filter's 'module' parameter is obsolete and will be ignored ({0})", moduleMask);
         // A module-only filter such as "[M]*" would otherwise exclude every class, so it is
         // dropped instead.
-        if (namespaceNamePattern.All(c => c == '*'))
+        if (classMask.All(c => c == '*'))
           return null;
       }
 
-      return new AttributeFilterEntry { ClassMask = namespaceNamePattern };
+      return new AttributeFilterEntry { ClassMask = classMask };
     }
 
     /// <summary>

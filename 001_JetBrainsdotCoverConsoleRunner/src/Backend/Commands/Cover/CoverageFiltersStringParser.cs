@@ -145,14 +145,12 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover
           // This is simple module mask - add it to filter set
           if (!mask.Contains(ValueSeparator))
           {
-            CoverageFilterEntry newEntry = new CoverageFilterEntry
+            currentFilterEntries[isInclude].Add(new CoverageFilterEntry
             {
               ModuleMask = mask,
               ClassMask = IncludeAllMask,
               FunctionMask = IncludeAllMask
-            };
-
-            currentFilterEntries[isInclude].Add(newEntry);
+            });
             continue;
           }
 

@@ -28,20 +28,20 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover
       var include = new List<string>();
       var exclude = new List<string>();
 
-      foreach (string str in splitStrings)
+      foreach (string filter in splitStrings)
       {
         // Needs a two-character prefix and at least one more character.
-        if (str.Length < 3)
-          throw new ParsingException("Process filter is too short: {0}", str);
+        if (filter.Length < 3)
+          throw new ParsingException("Process filter is too short: {0}", filter);
 
-        string mask = str.Substring(2);
+        string mask = filter.Substring(2);
 
-        if (str.StartsWith(IncludePrefix))
+        if (filter.StartsWith(IncludePrefix))
           include.Add(mask);
-        else if (str.StartsWith(ExcludePrefix))
+        else if (filter.StartsWith(ExcludePrefix))
           exclude.Add(mask);
         else
-          throw new ParsingException("Invalid process filter prefix: {0}", str);
+          throw new ParsingException("Invalid process filter prefix: {0}", filter);
       }
 
       return new ProcessFilterSet(include, exclude);

@@ -47,9 +47,8 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover
       {
         var scopeInfoProvider = new SimpleSnapshotScopeInfoProvider(scopeAssemblies);
         var manager = myContext.ComponentContainer.GetComponent<ICoverageSnapshotManager>();
-        var descriptor = new FileSystemStorageDescriptor(source);
         manager.Complement(
-          descriptor,
+          new FileSystemStorageDescriptor(source),
           scopeInfoProvider,
           coverageFilters.ToProfilerFilters(),
           attributeFilters.ToProfilerFilters(),

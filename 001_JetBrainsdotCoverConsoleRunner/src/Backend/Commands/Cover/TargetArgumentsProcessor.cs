@@ -123,10 +123,10 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover
       return targetStringBuilder.ToString();
     }
 
-    private static void ProcessValue(string sourceString, int startIndex, int nextIndex,
+    private static void ProcessValue(string sourceString, int startIndex, int endIndex,
       Func<string, string> processor, StringBuilder result)
     {
-      var withoutAdditionalSeparators = sourceString.Substring(startIndex, nextIndex - startIndex);
+      var withoutAdditionalSeparators = sourceString.Substring(startIndex, endIndex - startIndex);
       var withQuotes = IsQuoted(withoutAdditionalSeparators);
 
       withoutAdditionalSeparators = withoutAdditionalSeparators.Trim(UnsplittableBlockSeparator);

@@ -102,7 +102,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Send
 
       // ProcessInstanceResponse may have set a nonzero exit code for reported errors, in which
       // case no success message is written.
-      if (myContext.ExitCode == 0)
+      if (myContext.ExitCode == ExitCodes.Ok)
         myContext.MessageWriter.WriteStatusMessage(Status.Normal, "Send command successfully completed");
     }
 

@@ -71,7 +71,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover.Instance
       // process's exit code, while code 0 counts as a premature exit and throws.
       if (exitCode.HasValue)
       {
-        if (exitCode.Value != 0)
+        if (exitCode.Value != ExitCodes.Ok)
         {
           myContext.ExitCode = exitCode.Value; //report exit code of instance process
           myContext.MessageWriter.WriteDirectMessage(string.Empty);

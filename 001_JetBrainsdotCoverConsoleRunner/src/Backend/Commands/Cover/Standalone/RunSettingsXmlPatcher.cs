@@ -170,8 +170,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover.Standalone
     {
       // Empty segments are dropped, so "a//b" and "/a/b" resolve like "a/b"; each segment is an
       // XPath step from the current node.
-      var parts = path.Split(new[] {'/'}, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim());
-      foreach (var part in parts)
+      foreach (var part in path.Split(new[] {'/'}, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()))
       {
         var child = node.SelectSingleNode(part);
         if (child == null)
@@ -190,8 +189,7 @@ namespace JetBrains.dotCover.ConsoleRunner.Backend.Commands.Cover.Standalone
     /// </summary>
     private static XmlNode GetOrCreateNode(XmlDocument document, XmlNode node, string path)
     {
-      var parts = path.Split(new[] {'/'}, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim());
-      foreach (var part in parts)
+      foreach (var part in path.Split(new[] {'/'}, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()))
       {
         var child = node.SelectSingleNode(part);
         if (child == null)
